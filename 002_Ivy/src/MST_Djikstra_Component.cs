@@ -1,0 +1,85 @@
+using System;
+using System.Linq;
+
+using Grasshopper.Kernel;
+
+namespace Ivy
+{
+    /// <summary>
+    /// Builds one tree over the graph from a single start face using the Djikstra routine. It is
+    /// labelled as a minimum spanning tree.
+    /// </summary>
+    public class MST_Djikstra_Component : GH_Component
+    {
+        /// <summary>
+        /// Initializes a new instance of the MST_Djikstra_Component class.
+        /// </summary>
+        public MST_Djikstra_Component()
+          : base("MST Djikstra", "mstD",
+              "Compute the minimum spanning tree for the mesh graph using Djikstra's algorithm ",
+             "Ivy", "3|Primary Segmentation")
+        {
+        }
+        public override GH_Exposure Exposure => GH_Exposure.primary ;
+        /// <summary>
+        /// Registers all the input parameters for this component.
+        /// </summary>
+        protected override void RegisterInputParams(GH_InputParamManager pManager)
+        {
+            pManager.AddParameter(new MGraphParameter(),"MeshGraph", "G", "The MGraph object used for MST calculation", GH_ParamAccess.item);
+            pManager.AddIntegerParameter("StartFace", "S", "The starting face for the MST algorithm", GH_ParamAccess.item);
+            pManager[1].Optional = true;
+        }
+
+        /// <summary>
+        /// Registers all the output parameters for this component.
+        /// </summary>
+        protected override void RegisterOutputParams(GH_OutputParamManager pManager)
+        {
+            pManager.AddParameter(new MGraphParameter(), "MSTGraph", "G", "The minimum spanning tree/trees MGraph object", GH_ParamAccess.item);
+        }
+
+        /// <summary>
+        /// This is the method that actually does the work.
+        /// </summary>
+        /// <param name="DA">The DA object is used to retrieve from inputs and store in outputs.</param>
+        protected override void SolveInstance(IGH_DataAccess DA)
+        {
+            MGraphGoo graph = new MGraphGoo();
+            int start = 0;
+            if (!DA.GetData(0, ref graph)) return;
+            // The start face is optional. If it is not connected, start keeps 0, and that is then
+            // checked like any other index.
+            DA.GetData(1, ref start);
+
+            MGraph G4 = new MGraph(graph.Value,true);
+            // Check if the start face is valid
+            if(!G4.nodes.Any(x => x.meshid == start))
+            {
+                
+                // Any start index that matches no node's meshid falls back to the first node. Mesh
+                // ids can have gaps after splits, so this check tests membership rather than
+                // range. A graph with no nodes would throw here.
+                start = G4.nodes[0].meshid;
+            }
+            // 32767 is passed as the second argument of Djikstra. The same value is used by the
+            // shortest path component.
+            MGraph G5 = G4.Djikstra(start, 32767);
+            // The tree is annotated with LeafDistTreeNodes before output, as every tree-producing
+            // component here does.
+            G5.LeafDistTreeNodes();
+           MGraphGoo result = new MGraphGoo(G5);
+            DA.SetData(0, result);
+        }
+
+        /// <summary>
+        /// Provides an Icon for the component.
+        /// </summary>
+        protected override System.Drawing.Bitmap Icon => Properties.Resources.icon_Djikstra;
+
+        /// <summary>
+        /// Gets the unique ID for this component. Do not change this ID after release.
+        /// </summary>
+        public override Guid ComponentGuid => new Guid("{861308b8-e873-4452-b36b-c7d0f3b32175}");
+    }
+}
