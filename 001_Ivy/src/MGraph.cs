@@ -2966,7 +2966,7 @@ namespace Ivy
                 if (out4rings.Count == 0) { break; } else { vertRings.Add(out4rings); }
                 foreach (int r in out4rings)
                 {
-                    int[] vert = MNode.GetVertex4Face(baseMesh, r);
+                    var vert = MNode.GetVertex4Face(baseMesh, r);
                     foreach (int i in vert)
                     {
                         if (!cV.Contains(i) && !allused.Contains(i))
@@ -3037,7 +3037,7 @@ namespace Ivy
                         vertRings.Add(connecd);
                         foreach (int r in connecd)
                         {
-                            int[] vert = MNode.GetVertex4Face(baseMesh, r);
+                            var vert = MNode.GetVertex4Face(baseMesh, r);
                             foreach (int i in vert)
                             {
                                 if (!out4rings.Contains(i) && !allused.Contains(i))

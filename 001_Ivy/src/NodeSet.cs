@@ -7,6 +7,7 @@ using System.Linq;
 
 namespace Ivy
 {
+    [Serializable]
     public class NodeSet<T> : IEquatable<NodeSet<T>>
     {
         private readonly HashSet<T> set;

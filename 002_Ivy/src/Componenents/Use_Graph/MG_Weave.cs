@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
-using Toolpath.Types;
 
 namespace Ivy.Componenents.Use_Graph
 {

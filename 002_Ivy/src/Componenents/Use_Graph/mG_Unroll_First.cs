@@ -83,7 +83,7 @@ namespace Ivy.Componenents.Use_Graph
             List<List<Curve>> contoursList = new List<List<Curve> >();
             // oldnodes and contoursList come back from the unroll and are later needed to map flat
             // pieces back to the original mesh.
-            Mesh flatmesh = unrollG.mesh.UnrollTree(plane, rootID, out oldnodes, out contoursList);
+            Mesh flatmesh = MeshTools.UnrollTree(unrollG, plane, rootID, out oldnodes, out contoursList);
 
             //operations for adding parameters to edges in the meshgraph
             unrollG.AddContoursFromOtherMesh(flatmesh, oldnodes);
@@ -101,7 +101,7 @@ namespace Ivy.Componenents.Use_Graph
             }
 
 
-            //Make now a list of meshgraphs on the original mesh
+            //Make now a list of meshgraphs on the flat mesh
             List<MGraph> origMeshSplits = new List<MGraph>();
             foreach (MGraph sg in splitGraphs)
             {
@@ -109,9 +109,9 @@ namespace Ivy.Componenents.Use_Graph
             }
 
             DA.SetData(0, flatmesh);
-            DA.SetDataList(2, new List<MGraphGoo>(splitGraphs.Select(x => new MGraphGoo(x)).ToList()));
-            // Each original-mesh piece is wrapped in a fresh copy before output.
-            DA.SetDataList(1, new List<MGraphGoo>(origMeshSplits.Select(x => new MGraphGoo(new MGraph(x,true))).ToList()));
+            DA.SetDataList(1, new List<MGraphGoo>(splitGraphs.Select(x => new MGraphGoo(x)).ToList()));
+            // Each flat piece is wrapped in a fresh copy before output.
+            DA.SetDataList(2, new List<MGraphGoo>(origMeshSplits.Select(x => new MGraphGoo(new MGraph(x,true))).ToList()));
             DA.SetDataList(3, splitedges);
         }
 

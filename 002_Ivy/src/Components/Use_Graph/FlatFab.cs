@@ -6,8 +6,7 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
-using Toolpath.Types;
-using Toolpath.Engine;
+using IvyGrasshopper;
 
 namespace Ivy.Components.Use_Graph
 {
@@ -199,11 +198,11 @@ namespace Ivy.Components.Use_Graph
                         // Throws if the edge is missing from the original graph's edge dictionary.
                         MEdge.Bend currBend = oriMgraph.edgeDict[t].bend;
 
-                        if (currBend == MEdge.Bend.IN)
+                        if (currBend == MEdge.Bend.Concave)
                         {
                             GH_foldInCurves.Append(new GH_Curve(node.nodeLines[node.tEdges.IndexOf(t)]), pth);
                         }
-                        else if (currBend == MEdge.Bend.OUT)
+                        else if (currBend == MEdge.Bend.Convex)
                         {
                             GH_foldOutCurves.Append(new GH_Curve(node.nodeLines[node.tEdges.IndexOf(t)]), pth);
                         }

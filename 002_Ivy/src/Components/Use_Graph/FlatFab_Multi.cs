@@ -207,11 +207,11 @@ namespace Ivy.Components.Use_Graph
                             {
                                 curvesCut.Append(new GH_Curve(node.nodeLines[node.tEdges.IndexOf(ies)]), pathEdge);
                             }
-                            else if (OriGraph.edgeDict[ies].bend == MEdge.Bend.DIV)
+                            else if (OriGraph.edgeDict[ies].bend == MEdge.Bend.Concave)
                             {
                                 curvesFlat.Append(new GH_Curve(node.nodeLines[node.tEdges.IndexOf(ies)]), pathEdge);
                             }
-                            else if (OriGraph.edgeDict[ies].bend == MEdge.Bend.SAD)
+                            else if (OriGraph.edgeDict[ies].bend == MEdge.Bend.Convex)
                             {
                                 curvesFoldOut.Append(new GH_Curve(node.nodeLines[node.tEdges.IndexOf(ies)]), pathEdge);
                             }

@@ -1,0 +1,41 @@
+// Stand-in for Rhino's library RhinoCommon (namespace Rhino.Display), written from Ivy's callers:
+// the display pipeline only records what it is asked to draw.
+using System.Collections.Generic;
+using System.Drawing;
+using Rhino.Geometry;
+
+namespace Rhino.Display
+{
+    public class DisplayMaterial
+    {
+        public DisplayMaterial(Color diffuse, double transparency)
+        {
+            Diffuse = diffuse;
+            Transparency = transparency;
+        }
+
+        public Color Diffuse { get; set; }
+        public double Transparency { get; set; }
+    }
+
+    public class DisplayPipeline
+    {
+        /// <summary>Every object asked to be drawn, in call order (meshes and curves).</summary>
+        public List<object> Drawn { get; } = new List<object>();
+
+        public void DrawMeshShaded(Mesh mesh, DisplayMaterial material)
+        {
+            Drawn.Add(mesh);
+        }
+
+        public void DrawMeshWires(Mesh mesh, Color color, int thickness)
+        {
+            Drawn.Add(mesh);
+        }
+
+        public void DrawCurve(Curve curve, Color color, int thickness)
+        {
+            Drawn.Add(curve);
+        }
+    }
+}
