@@ -65,9 +65,9 @@ namespace Ivy
                 }
             }
 
+            Vector3d zAxis = location.ZAxis;
             foreach (MNode node in placed.Values)
             {
-                Vector3d zAxis = location.ZAxis;
                 node.labels = new List<string>();
                 node.placeHolders = new List<Plane>();
                 for (int j = 0; j < node.tEdges.Count; j++)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 
 
 
@@ -16,6 +17,15 @@ namespace Ivy
         public NodeSet(IEnumerable<T> items)
         {
             set = new HashSet<T>(items);
+        }
+
+
+        // The set is filled only by its own deserialization callback, which may come after a
+        // dictionary keyed by this NodeSet asks for its hash; fill it as soon as this is read.
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            set.OnDeserialization(null);
         }
 
 

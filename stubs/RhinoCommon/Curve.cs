@@ -28,8 +28,6 @@ namespace Rhino.Geometry
             return Transform(Rhino.Geometry.Transform.Translation(translationVector));
         }
 
-        public abstract BoundingBox GetBoundingBox(bool accurate);
-
         internal abstract void MorphPoints(SpaceMorph morph);
     }
 
@@ -135,11 +133,6 @@ namespace Rhino.Geometry
                 m_points[i] = xform.ApplyToPoint(m_points[i]);
             }
             return true;
-        }
-
-        public override BoundingBox GetBoundingBox(bool accurate)
-        {
-            return new BoundingBox(m_points);
         }
 
         internal override void MorphPoints(SpaceMorph morph)
@@ -442,8 +435,6 @@ namespace Rhino.Geometry
     [Serializable]
     public class Polyline : List<Point3d>
     {
-        public Polyline() { }
-
         public Polyline(IEnumerable<Point3d> collection) : base(collection) { }
 
         public NurbsCurve ToNurbsCurve()

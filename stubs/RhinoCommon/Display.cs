@@ -10,12 +10,12 @@ namespace Rhino.Display
     {
         public DisplayMaterial(Color diffuse, double transparency)
         {
-            Diffuse = diffuse;
-            Transparency = transparency;
+            m_diffuse = diffuse;
+            m_transparency = transparency;
         }
 
-        public Color Diffuse { get; set; }
-        public double Transparency { get; set; }
+        private readonly Color m_diffuse;
+        private readonly double m_transparency;
     }
 
     public class DisplayPipeline

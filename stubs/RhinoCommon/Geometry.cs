@@ -13,9 +13,6 @@ namespace Rhino.Geometry
 
         public Interval(double t0, double t1) { m_t0 = t0; m_t1 = t1; }
 
-        public double T0 { get { return m_t0; } set { m_t0 = value; } }
-        public double T1 { get { return m_t1; } set { m_t1 = value; } }
-
         /// <summary>True when t lies between the ends (either order), ends included.</summary>
         public bool IncludesParameter(double t)
         {
@@ -38,8 +35,8 @@ namespace Rhino.Geometry
 
         public IndexPair(int i, int j) { m_i = i; m_j = j; }
 
-        public int I { get { return m_i; } set { m_i = value; } }
-        public int J { get { return m_j; } set { m_j = value; } }
+        public int I { get { return m_i; } }
+        public int J { get { return m_j; } }
     }
 
     [Serializable]
@@ -49,8 +46,8 @@ namespace Rhino.Geometry
 
         public Line(Point3d from, Point3d to) { m_from = from; m_to = to; }
 
-        public Point3d From { get { return m_from; } set { m_from = value; } }
-        public Point3d To { get { return m_to; } set { m_to = value; } }
+        public Point3d From { get { return m_from; } }
+        public Point3d To { get { return m_to; } }
 
         public double Length { get { return m_from.DistanceTo(m_to); } }
         public Vector3d Direction { get { return m_to - m_from; } }
@@ -131,15 +128,10 @@ namespace Rhino.Geometry
         {
         }
 
-        public Plane(Plane other)
-        {
-            m_origin = other.m_origin; m_xaxis = other.m_xaxis; m_yaxis = other.m_yaxis; m_zaxis = other.m_zaxis;
-        }
-
-        public Point3d Origin { get { return m_origin; } set { m_origin = value; } }
-        public Vector3d XAxis { get { return m_xaxis; } set { m_xaxis = value; } }
-        public Vector3d YAxis { get { return m_yaxis; } set { m_yaxis = value; } }
-        public Vector3d ZAxis { get { return m_zaxis; } set { m_zaxis = value; } }
+        public Point3d Origin { get { return m_origin; } }
+        public Vector3d XAxis { get { return m_xaxis; } }
+        public Vector3d YAxis { get { return m_yaxis; } }
+        public Vector3d ZAxis { get { return m_zaxis; } }
         public Vector3d Normal { get { return m_zaxis; } }
 
         public static Plane WorldXY
@@ -516,7 +508,7 @@ namespace Rhino.Geometry
     {
         private Point3d m_min, m_max;
 
-        public BoundingBox(Point3d min, Point3d max) { m_min = min; m_max = max; }
+        internal BoundingBox(Point3d min, Point3d max) { m_min = min; m_max = max; }
 
         internal BoundingBox(IEnumerable<Point3d> points)
         {
@@ -530,9 +522,9 @@ namespace Rhino.Geometry
         /// <summary>The invalid box (Min above Max), neutral for Union.</summary>
         public static BoundingBox Empty { get { return new BoundingBox(new Point3d(1, 0, 0), new Point3d(-1, 0, 0)); } }
 
-        public Point3d Min { get { return m_min; } set { m_min = value; } }
-        public Point3d Max { get { return m_max; } set { m_max = value; } }
-        public bool IsValid { get { return m_min.X <= m_max.X && m_min.Y <= m_max.Y && m_min.Z <= m_max.Z; } }
+        public Point3d Min { get { return m_min; } }
+        public Point3d Max { get { return m_max; } }
+        internal bool IsValid { get { return m_min.X <= m_max.X && m_min.Y <= m_max.Y && m_min.Z <= m_max.Z; } }
         public Point3d Center { get { return (m_min + m_max) / 2; } }
 
         public void Union(BoundingBox other)
@@ -550,15 +542,9 @@ namespace Rhino.Geometry
             m_max = new Point3d(Math.Max(m_max.X, other.m_max.X), Math.Max(m_max.Y, other.m_max.Y), Math.Max(m_max.Z, other.m_max.Z));
         }
 
-        public void Union(Point3d point)
+        internal void Union(Point3d point)
         {
             Union(new BoundingBox(point, point));
-        }
-
-        public static BoundingBox Union(BoundingBox a, BoundingBox b)
-        {
-            a.Union(b);
-            return a;
         }
 
         public override string ToString() { return string.Format("{0} - {1}", m_min, m_max); }

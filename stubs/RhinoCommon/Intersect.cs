@@ -31,7 +31,7 @@ namespace Rhino.Geometry.Intersect
 
         public int Count { get { return m_events.Count; } }
 
-        public IntersectionEvent this[int index] { get { return m_events[index]; } }
+        internal IntersectionEvent this[int index] { get { return m_events[index]; } }
     }
 
     public static class Intersection
@@ -57,8 +57,8 @@ namespace Rhino.Geometry.Intersect
 
         /// <summary>
         /// Intersections of two curves, segment by segment: crossing or touching points, each
-        /// counted once, and overlapping stretches, one per overlapping pair of segments. A tolerance of 0 or less uses a tight one
-        /// scaled to the curves' size.
+        /// counted once, and overlapping stretches, one per overlapping pair of segments. A
+        /// tolerance of 0 or less uses a tight one scaled to the curves' size.
         /// </summary>
         public static CurveIntersections CurveCurve(Curve curveA, Curve curveB, double tolerance, double overlapTolerance)
         {

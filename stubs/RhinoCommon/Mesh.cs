@@ -19,10 +19,10 @@ namespace Rhino.Geometry
         public MeshFace(int a, int b, int c) { m_a = a; m_b = b; m_c = c; m_d = c; }
         public MeshFace(int a, int b, int c, int d) { m_a = a; m_b = b; m_c = c; m_d = d; }
 
-        public int A { get { return m_a; } set { m_a = value; } }
-        public int B { get { return m_b; } set { m_b = value; } }
-        public int C { get { return m_c; } set { m_c = value; } }
-        public int D { get { return m_d; } set { m_d = value; } }
+        public int A { get { return m_a; } }
+        public int B { get { return m_b; } }
+        public int C { get { return m_c; } }
+        public int D { get { return m_d; } }
 
         public bool IsTriangle { get { return m_c == m_d; } }
         public bool IsQuad { get { return m_c != m_d; } }
@@ -37,17 +37,6 @@ namespace Rhino.Geometry
                     case 1: return m_b;
                     case 2: return m_c;
                     case 3: return m_d;
-                }
-                throw new IndexOutOfRangeException();
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: m_a = value; return;
-                    case 1: m_b = value; return;
-                    case 2: m_c = value; return;
-                    case 3: m_d = value; return;
                 }
                 throw new IndexOutOfRangeException();
             }
@@ -107,8 +96,14 @@ namespace Rhino.Geometry
             {
                 MeshTopology top = Topology;
                 int[] parent = Enumerable.Range(0, top.VertexCount).ToArray();
-                Func<int, int> find = null;
-                find = x => parent[x] == x ? x : (parent[x] = find(parent[x]));
+                Func<int, int> find = x =>
+                {
+                    while (parent[x] != x)
+                    {
+                        x = parent[x] = parent[parent[x]];
+                    }
+                    return x;
+                };
                 foreach (MeshFace f in m_faces)
                 {
                     int[] t = f.Corners.Select(v => top.VertexToTopo[v]).ToArray();
@@ -212,7 +207,7 @@ namespace Rhino.Geometry
             return DuplicateMesh();
         }
 
-        public override BoundingBox GetBoundingBox(bool accurate)
+        public BoundingBox GetBoundingBox(bool accurate)
         {
             return new BoundingBox(m_vertices.Select(v => (Point3d)v));
         }
@@ -226,13 +221,13 @@ namespace Rhino.Geometry
         {
             for (int i = 0; i < m_vertices.Count; i++)
             {
-                m_vertices[i] = (Point3f)xform.ApplyToPoint(m_vertices[i]);
+                m_vertices[i] = Point3f.From(xform.ApplyToPoint(m_vertices[i]));
             }
             Func<Vector3f, Vector3f> turn = n =>
             {
                 Vector3d v = xform.ApplyToVector(n);
                 v.Unitize();
-                return (Vector3f)v;
+                return Vector3f.From(v);
             };
             m_faceNormals = m_faceNormals.Select(turn).ToList();
             m_normals = m_normals.Select(turn).ToList();
@@ -244,7 +239,7 @@ namespace Rhino.Geometry
         {
             for (int i = 0; i < m_vertices.Count; i++)
             {
-                m_vertices[i] = (Point3f)morph.MorphPoint(m_vertices[i]);
+                m_vertices[i] = Point3f.From(morph.MorphPoint(m_vertices[i]));
             }
             Changed();
             if (m_faceNormals.Count > 0 || m_normals.Count > 0)
@@ -510,11 +505,12 @@ namespace Rhino.Geometry
     internal class MeshTopology
     {
         public readonly int[] VertexToTopo;
-        public readonly List<int[]> TopoToVertices = new List<int[]>();
         public readonly List<Point3f> TopoPoints = new List<Point3f>();
         public readonly List<IndexPair> EdgeVertices = new List<IndexPair>();
         public readonly List<List<int>> EdgeFaces = new List<List<int>>();
         public readonly int[][] FaceEdges;
+        // The faces around each topology vertex, ascending.
+        public readonly List<List<int>> VertexFaces = new List<List<int>>();
         private readonly Mesh m_mesh;
 
         public int VertexCount { get { return TopoPoints.Count; } }
@@ -524,7 +520,6 @@ namespace Rhino.Geometry
             m_mesh = mesh;
             VertexToTopo = new int[mesh.m_vertices.Count];
             Dictionary<Point3f, int> byPosition = new Dictionary<Point3f, int>();
-            List<List<int>> members = new List<List<int>>();
             for (int i = 0; i < mesh.m_vertices.Count; i++)
             {
                 int t;
@@ -533,12 +528,17 @@ namespace Rhino.Geometry
                     t = TopoPoints.Count;
                     byPosition[mesh.m_vertices[i]] = t;
                     TopoPoints.Add(mesh.m_vertices[i]);
-                    members.Add(new List<int>());
                 }
-                members[t].Add(i);
                 VertexToTopo[i] = t;
             }
-            TopoToVertices.AddRange(members.Select(m => m.ToArray()));
+            VertexFaces.AddRange(TopoPoints.Select(p => new List<int>()));
+            for (int f = 0; f < mesh.m_faces.Count; f++)
+            {
+                foreach (int t in mesh.m_faces[f].Corners.Select(v => VertexToTopo[v]).Distinct())
+                {
+                    VertexFaces[t].Add(f);
+                }
+            }
 
             Dictionary<long, int> edgeLookup = new Dictionary<long, int>();
             FaceEdges = new int[mesh.m_faces.Count][];

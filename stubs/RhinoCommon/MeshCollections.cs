@@ -29,14 +29,14 @@ namespace Rhino.Geometry.Collections
 
         public int Add(Point3d vertex)
         {
-            m_mesh.m_vertices.Add((Point3f)vertex);
+            m_mesh.m_vertices.Add(Point3f.From(vertex));
             m_mesh.Changed();
             return m_mesh.m_vertices.Count - 1;
         }
 
         public void AddVertices(IEnumerable<Point3d> vertices)
         {
-            m_mesh.m_vertices.AddRange(vertices.Select(v => (Point3f)v));
+            m_mesh.m_vertices.AddRange(vertices.Select(Point3f.From));
             m_mesh.Changed();
         }
 
@@ -46,7 +46,7 @@ namespace Rhino.Geometry.Collections
             {
                 return false;
             }
-            this[index] = (Point3f)vertex;
+            this[index] = Point3f.From(vertex);
             return true;
         }
 
@@ -84,16 +84,7 @@ namespace Rhino.Geometry.Collections
         public int[] GetVertexFaces(int vertexIndex)
         {
             MeshTopology top = m_mesh.Topology;
-            int t = top.VertexToTopo[vertexIndex];
-            List<int> faces = new List<int>();
-            for (int f = 0; f < m_mesh.m_faces.Count; f++)
-            {
-                if (m_mesh.m_faces[f].Corners.Any(v => top.VertexToTopo[v] == t))
-                {
-                    faces.Add(f);
-                }
-            }
-            return faces.ToArray();
+            return top.VertexFaces[top.VertexToTopo[vertexIndex]].ToArray();
         }
 
         public IEnumerator<Point3f> GetEnumerator() { return m_mesh.m_vertices.GetEnumerator(); }
@@ -131,11 +122,7 @@ namespace Rhino.Geometry.Collections
 
         public int QuadCount { get { return m_mesh.m_faces.Count(f => f.IsQuad); } }
 
-        public MeshFace this[int index]
-        {
-            get { return m_mesh.m_faces[index]; }
-            set { SetFace(index, value); }
-        }
+        public MeshFace this[int index] { get { return m_mesh.m_faces[index]; } }
 
         public int AddFace(MeshFace face)
         {
@@ -200,7 +187,7 @@ namespace Rhino.Geometry.Collections
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public class MeshFaceNormalList : IEnumerable<Vector3f>
+    public class MeshFaceNormalList
     {
         private readonly Mesh m_mesh;
 
@@ -213,23 +200,19 @@ namespace Rhino.Geometry.Collections
         /// <summary>One unit normal per face: (B-A)x(C-A) for a triangle, (C-A)x(D-B) for a quad.</summary>
         public bool ComputeFaceNormals()
         {
-            m_mesh.m_faceNormals = Enumerable.Range(0, m_mesh.m_faces.Count).Select(f => (Vector3f)m_mesh.FaceNormal(f)).ToList();
+            m_mesh.m_faceNormals = Enumerable.Range(0, m_mesh.m_faces.Count).Select(f => Vector3f.From(m_mesh.FaceNormal(f))).ToList();
             return true;
         }
 
-        public IEnumerator<Vector3f> GetEnumerator() { return m_mesh.m_faceNormals.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public class MeshVertexNormalList : IEnumerable<Vector3f>
+    public class MeshVertexNormalList
     {
         private readonly Mesh m_mesh;
 
         internal MeshVertexNormalList(Mesh mesh) { m_mesh = mesh; }
 
         public int Count { get { return m_mesh.m_normals.Count; } }
-
-        public Vector3f this[int index] { get { return m_mesh.m_normals[index]; } }
 
         /// <summary>Each vertex's normal: the unitized sum of the normals of the faces using it.</summary>
         public bool ComputeNormals()
@@ -238,15 +221,13 @@ namespace Rhino.Geometry.Collections
             {
                 m_mesh.FaceNormals.ComputeFaceNormals();
             }
-            m_mesh.m_normals = m_mesh.ComputeVertexNormals().Select(n => (Vector3f)n).ToList();
+            m_mesh.m_normals = m_mesh.ComputeVertexNormals().Select(Vector3f.From).ToList();
             return true;
         }
 
-        public IEnumerator<Vector3f> GetEnumerator() { return m_mesh.m_normals.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public class MeshVertexColorList : IEnumerable<Color>
+    public class MeshVertexColorList
     {
         private readonly Mesh m_mesh;
 
@@ -254,11 +235,7 @@ namespace Rhino.Geometry.Collections
 
         public int Count { get { return m_mesh.m_colors.Count; } }
 
-        public Color this[int index]
-        {
-            get { return m_mesh.m_colors[index]; }
-            set { m_mesh.m_colors[index] = value; }
-        }
+        public Color this[int index] { get { return m_mesh.m_colors[index]; } }
 
         public int Add(Color color)
         {
@@ -266,8 +243,6 @@ namespace Rhino.Geometry.Collections
             return m_mesh.m_colors.Count - 1;
         }
 
-        public IEnumerator<Color> GetEnumerator() { return m_mesh.m_colors.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     /// <summary>One topology vertex per distinct vertex position, numbered in order of first use.</summary>
@@ -278,8 +253,6 @@ namespace Rhino.Geometry.Collections
         internal MeshTopologyVertexList(Mesh mesh) { m_mesh = mesh; }
 
         public int Count { get { return m_mesh.Topology.VertexCount; } }
-
-        public Point3f this[int topologyVertexIndex] { get { return m_mesh.Topology.TopoPoints[topologyVertexIndex]; } }
 
         public int TopologyVertexIndex(int vertexIndex)
         {

@@ -20,9 +20,9 @@ namespace Rhino.Geometry
         public Point3d(Point3f point) { m_x = point.X; m_y = point.Y; m_z = point.Z; }
         public Point3d(Vector3d vector) { m_x = vector.X; m_y = vector.Y; m_z = vector.Z; }
 
-        public double X { get { return m_x; } set { m_x = value; } }
-        public double Y { get { return m_y; } set { m_y = value; } }
-        public double Z { get { return m_z; } set { m_z = value; } }
+        public double X { get { return m_x; } }
+        public double Y { get { return m_y; } }
+        public double Z { get { return m_z; } }
 
         public static Point3d Origin { get { return new Point3d(0, 0, 0); } }
         public static Point3d Unset { get { return new Point3d(RhinoMath.UnsetValue, RhinoMath.UnsetValue, RhinoMath.UnsetValue); } }
@@ -42,7 +42,6 @@ namespace Rhino.Geometry
         public static Point3d operator -(Point3d a, Vector3d v) { return new Point3d(a.m_x - v.X, a.m_y - v.Y, a.m_z - v.Z); }
         public static Vector3d operator -(Point3d a, Point3d b) { return new Vector3d(a.m_x - b.m_x, a.m_y - b.m_y, a.m_z - b.m_z); }
         public static Point3d operator *(Point3d a, double t) { return new Point3d(a.m_x * t, a.m_y * t, a.m_z * t); }
-        public static Point3d operator *(double t, Point3d a) { return new Point3d(a.m_x * t, a.m_y * t, a.m_z * t); }
         public static Point3d operator /(Point3d a, double t) { return new Point3d(a.m_x / t, a.m_y / t, a.m_z / t); }
         public static bool operator ==(Point3d a, Point3d b) { return a.m_x == b.m_x && a.m_y == b.m_y && a.m_z == b.m_z; }
         public static bool operator !=(Point3d a, Point3d b) { return !(a == b); }
@@ -63,20 +62,18 @@ namespace Rhino.Geometry
 
         public Point3f(float x, float y, float z) { m_x = x; m_y = y; m_z = z; }
 
-        public float X { get { return m_x; } set { m_x = value; } }
-        public float Y { get { return m_y; } set { m_y = value; } }
-        public float Z { get { return m_z; } set { m_z = value; } }
+        public float X { get { return m_x; } }
+        public float Y { get { return m_y; } }
+        public float Z { get { return m_z; } }
 
-        public void Transform(Transform xform) { this = (Point3f)xform.ApplyToPoint(new Point3d(this)); }
+        internal static Point3f From(Point3d point) { return new Point3f((float)point.X, (float)point.Y, (float)point.Z); }
+
+        public void Transform(Transform xform) { this = From(xform.ApplyToPoint(new Point3d(this))); }
 
         public static Vector3f operator -(Point3f a, Point3f b) { return new Vector3f(a.m_x - b.m_x, a.m_y - b.m_y, a.m_z - b.m_z); }
-        public static bool operator ==(Point3f a, Point3f b) { return a.m_x == b.m_x && a.m_y == b.m_y && a.m_z == b.m_z; }
-        public static bool operator !=(Point3f a, Point3f b) { return !(a == b); }
 
-        public static explicit operator Point3f(Point3d point) { return new Point3f((float)point.X, (float)point.Y, (float)point.Z); }
-
-        public bool Equals(Point3f other) { return this == other; }
-        public override bool Equals(object obj) { return obj is Point3f && this == (Point3f)obj; }
+        public bool Equals(Point3f other) { return m_x == other.m_x && m_y == other.m_y && m_z == other.m_z; }
+        public override bool Equals(object obj) { return obj is Point3f && Equals((Point3f)obj); }
         public override int GetHashCode() { return m_x.GetHashCode() ^ (m_y.GetHashCode() * 397) ^ (m_z.GetHashCode() * 7919); }
         public override string ToString() { return string.Format("{0},{1},{2}", m_x, m_y, m_z); }
     }
@@ -88,11 +85,11 @@ namespace Rhino.Geometry
 
         public Vector3f(float x, float y, float z) { m_x = x; m_y = y; m_z = z; }
 
-        public float X { get { return m_x; } set { m_x = value; } }
-        public float Y { get { return m_y; } set { m_y = value; } }
-        public float Z { get { return m_z; } set { m_z = value; } }
+        public float X { get { return m_x; } }
+        public float Y { get { return m_y; } }
+        public float Z { get { return m_z; } }
 
-        public static explicit operator Vector3f(Vector3d v) { return new Vector3f((float)v.X, (float)v.Y, (float)v.Z); }
+        internal static Vector3f From(Vector3d v) { return new Vector3f((float)v.X, (float)v.Y, (float)v.Z); }
 
         public override string ToString() { return string.Format("{0},{1},{2}", m_x, m_y, m_z); }
     }
@@ -104,12 +101,11 @@ namespace Rhino.Geometry
 
         public Vector3d(double x, double y, double z) { m_x = x; m_y = y; m_z = z; }
         public Vector3d(Vector3f vector) { m_x = vector.X; m_y = vector.Y; m_z = vector.Z; }
-        public Vector3d(Vector3d vector) { m_x = vector.m_x; m_y = vector.m_y; m_z = vector.m_z; }
         public Vector3d(Point3d point) { m_x = point.X; m_y = point.Y; m_z = point.Z; }
 
-        public double X { get { return m_x; } set { m_x = value; } }
-        public double Y { get { return m_y; } set { m_y = value; } }
-        public double Z { get { return m_z; } set { m_z = value; } }
+        public double X { get { return m_x; } }
+        public double Y { get { return m_y; } }
+        public double Z { get { return m_z; } }
 
         public static Vector3d Zero { get { return new Vector3d(0, 0, 0); } }
         public static Vector3d XAxis { get { return new Vector3d(1, 0, 0); } }

@@ -169,8 +169,6 @@ namespace Grasshopper.Kernel
 
             public IGH_Param this[int index] => m_owner.Params.Input[index];
 
-            public int ParamCount => m_owner.Params.Input.Count;
-
             public int AddParameter(IGH_Param parameter, string name, string nickname, string description, GH_ParamAccess access)
             {
                 return Register(m_owner.Params.Input, parameter, name, nickname, description, access);
@@ -261,8 +259,6 @@ namespace Grasshopper.Kernel
             }
 
             public IGH_Param this[int index] => m_owner.Params.Output[index];
-
-            public int ParamCount => m_owner.Params.Output.Count;
 
             public int AddParameter(IGH_Param parameter, string name, string nickname, string description, GH_ParamAccess access)
             {

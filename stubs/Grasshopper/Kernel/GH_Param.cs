@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 
@@ -23,11 +22,8 @@ namespace Grasshopper.Kernel
         Guid ComponentGuid { get; }
         GH_ParamAccess Access { get; set; }
         bool Optional { get; set; }
-        /// <summary>The goo type the data is cast to.</summary>
-        Type Type { get; }
         IGH_Structure VolatileData { get; }
         int VolatileDataCount { get; }
-        IList<IGH_Param> Sources { get; }
         void AddSource(IGH_Param source);
         void AddVolatileData(GH_Path path, int index, object data);
         void AddVolatileDataList(GH_Path path, IEnumerable list);
@@ -59,15 +55,11 @@ namespace Grasshopper.Kernel
 
         public bool Hidden { get; set; }
 
-        public Type Type => typeof(T);
-
         public GH_Structure<T> VolatileData => m_data;
 
         IGH_Structure IGH_Param.VolatileData => m_data;
 
         public int VolatileDataCount => m_data.DataCount;
-
-        public IList<IGH_Param> Sources => m_sources.AsReadOnly();
 
         /// <summary>Wires the output of another object into this parameter.</summary>
         public void AddSource(IGH_Param source)
@@ -76,11 +68,6 @@ namespace Grasshopper.Kernel
             {
                 m_sources.Add(source);
             }
-        }
-
-        public void RemoveAllSources()
-        {
-            m_sources.Clear();
         }
 
         /// <summary>Puts an item at the index of the branch (padding the branch with nulls).</summary>
@@ -182,8 +169,6 @@ namespace Grasshopper.Kernel
           : base(name, nickname, description, category, subcategory, access)
         {
         }
-
-        public GH_Structure<T> PersistentData => m_persistent;
 
         /// <summary>Replaces the persistent data by the values, as one list at {0}.</summary>
         public void SetPersistentData(params object[] values)

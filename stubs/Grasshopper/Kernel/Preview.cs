@@ -32,13 +32,11 @@ namespace Grasshopper.Kernel
     /// <summary>What a shaded preview draws with.</summary>
     public class GH_PreviewMeshArgs
     {
-        public GH_PreviewMeshArgs(DisplayPipeline pipeline, DisplayMaterial material)
+        public GH_PreviewMeshArgs(DisplayPipeline pipeline)
         {
             Pipeline = pipeline;
-            Material = material;
         }
 
         public DisplayPipeline Pipeline { get; }
-        public DisplayMaterial Material { get; }
     }
 }

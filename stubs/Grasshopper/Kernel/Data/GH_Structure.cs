@@ -40,11 +40,7 @@ namespace Grasshopper.Kernel.Data
 
         public IList<List<T>> Branches => m_data.Values;
 
-        public int PathCount => m_data.Count;
-
         public int DataCount => m_data.Values.Sum(x => x.Count);
-
-        public bool IsEmpty => DataCount == 0;
 
         /// <summary>The branch at the path, or null when there is none.</summary>
         public List<T> get_Branch(GH_Path path)

@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Grasshopper.Kernel;
+using Ivy.Componenents.Use_Graph;
+using Ivy.Components.Use_Graph;
+using IvyGrasshopper;
+using Rhino.Geometry;
+using Xunit;
+
+namespace Ivy.Tests
+{
+    public class OwnClassesJobTests
+    {
+        // 4x4 grid graph; Custom Edge Weight spreads the distinct weights i*7 mod 24 over 0..1.
+        static MGraph Weighted()
+        {
+            var g = Kit.Graph(Kit.Grid(4, 4));
+            var w = Enumerable.Range(0, g.edges.Count).Select(i => (double)(i * 7 % 24)).ToList();
+            return Kit.Out<MGraph>(Kit.Run(new Custom_Edge_Weight_Component(), g, w), 0).Single();
+        }
+
+        static MGraph Tree(GH_Component c, MGraph g, int start) => Kit.Out<MGraph>(Kit.Run(c, g, start), 0).Single();
+
+        static Flap MakeFlap(GH_Component c, params object[] inputs) => Kit.Out<Flap>(Kit.Run(c, inputs), 0).Single();
+
+        static double Area(Mesh m) => Enumerable.Range(0, m.Faces.Count)
+            .Select(f => MNode.GetVertex4Face(m, f).Select(v => (Point3d)m.Vertices[v]).ToList())
+            .Sum(p => AreaMassProperties.Compute(new PolylineCurve(p.Append(p[0]))).Area);
+
+        [Fact]
+        public void GraphToMesh_GivesBackTheFaces()
+        {
+            var grid = Kit.Grid(3, 2);
+            var m = Kit.Out<Mesh>(Kit.Run(new MeshFromGraph(), Kit.Graph(grid)), 0).Single();
+            Assert.Equal(6, m.Faces.Count);
+            Assert.Equal(12, m.Vertices.Count);
+            for (int f = 0; f < 6; f++) Assert.Equal(0, m.Faces.GetFaceCenter(f).DistanceTo(grid.Faces.GetFaceCenter(f)), 9);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void MstPrimAndDjikstra_SpanningTreeRootedAtTheStartFace(bool prim)
+        {
+            var t = Tree(prim ? (GH_Component)new MST_Prim_Component() : new MST_Djikstra_Component(), Weighted(), 9);
+            Assert.True(t.IsTree());
+            Assert.Equal(16, t.nodes.Count);
+            Assert.Equal(9, t.root.meshid);
+        }
+
+        [Fact]
+        public void KMeans_TwoPiecesSplitTheGridInTwo()
+        {
+            var g = Kit.Graph(Kit.Grid(4, 4));
+            g.edges.ForEach(e => e.weight = 1);
+            var c = new KMeansStep();
+            // Reset picks two seeds; the next solution moves them one step.
+            foreach (bool reset in new[] { true, false })
+            {
+                var parts = Kit.Out<MGraph>(Kit.Run(c, reset, g, 2), 0);
+                Assert.Equal(2, parts.Count);
+                Assert.All(parts, p => Assert.NotEmpty(p.nodes));
+                Assert.Equal(Enumerable.Range(0, 16), parts.SelectMany(p => p.nodes.Select(n => n.meshid)).OrderBy(x => x));
+            }
+        }
+
+        [Fact]
+        public void ThinMesh_HalfGivesANarrowerMeshAndAThinGraph()
+        {
+            var c = Kit.Run(new MG_Thin(), Kit.Graph(Kit.Grid(4, 4)), 0.5);
+            // 16 faces of a quarter size (4) and two 0.5 x 0.25 strips per interior edge (6), not 16.
+            Assert.Equal(10, Area(Kit.Out<Mesh>(c, 1).Single()), 9);
+            var thin = Kit.Out<MGraph>(c, 2).Single();
+            Assert.Equal(64, thin.nodes.Count);
+            // Each strip joins its face and the strip across the edge: 24 x 3 graph edges.
+            Assert.Equal(72, thin.edges.Count);
+        }
+
+        [Fact]
+        public void ThinMesh_NodeFacesKeepTheirThinVertices()
+        {
+            var g = Kit.Out<MGraph>(Kit.Run(new MG_Thin(), Kit.Graph(Kit.Grid(3, 3)), 0.5), 0).Single();
+            foreach (var t in g.thinMshCoresp.Where(x => x.Item2 != -1))
+                Assert.Equal(g.nodeDict[t.Item2].thinVerts.OrderBy(x => x), MNode.GetVertex4Face(g.thinMsh, t.Item1).OrderBy(x => x));
+        }
+
+        [Fact]
+        public void SimpleAndCustomFlap_GiveAFlapOnTheChosenEdge()
+        {
+            var g = Kit.Graph(Kit.Grid(2, 2));
+            var ln = g.baseMesh.TopologyEdges.EdgeLine(3);
+            var simple = MakeFlap(new SimpleFlap(), g, 0.2, 0.05, false, 3);
+            Assert.Equal(new object[] { 3, false, ln.From, ln.To }, new object[] { simple.tEdge, simple.IsDouble, simple.From, simple.To });
+            var c = simple.GeoA.Single();
+            Assert.Equal(new[] { ln.From, ln.To }, new[] { c.PointAtStart, c.PointAtEnd });
+
+            var a = new List<Curve> { new LineCurve(new Point3d(0, 0, 0), new Point3d(0, 0.1, 0)) };
+            var single = MakeFlap(new CustomFlap(), g, null, null, a, null, 4);
+            var dbl = MakeFlap(new CustomFlap(), g, new Vector3d(1, 0, 0), new Vector3d(-1, 0, 0), a, a, 4);
+            Assert.Equal(new object[] { 4, false, 1.0 }, new object[] { single.tEdge, single.IsDouble, single.DirA.Z });
+            Assert.Equal(new object[] { 4, true, -1.0 }, new object[] { dbl.tEdge, dbl.IsDouble, dbl.DirB.X });
+        }
+
+        [Theory]
+        [InlineData(0.1)]
+        [InlineData(-0.1)]
+        public void SimpleFlap_StandsOffAlongTheNormalWithTheBevelOnTheFarSide(double bevel)
+        {
+            var f = MakeFlap(new SimpleFlap(), Kit.Graph(Kit.Grid(2, 2)), 0.2, bevel, true, 3);
+            var far = f.GeoB.Single().DuplicateSegments()[1];
+            Assert.Equal(1 - 2 * bevel, far.GetLength(), 9);
+            Assert.Equal(0.2, far.PointAtStart.Z, 9);
+        }
+
+        [Fact]
+        public void MeshWiredIntoAGraphInput_BecomesAGraph()
+        {
+            Assert.Equal(Enumerable.Range(0, 6), Kit.Out<int>(Kit.Run(new Graph_Nodes(), Kit.Grid(3, 2)), 0).OrderBy(x => x));
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void MeshWiredIntoAGraphInput_DisjointOrNonManifoldFails(bool disjoint)
+        {
+            var m = Kit.Grid(1, 1);
+            if (disjoint) { var o = Kit.Grid(1, 1); o.Translate(new Vector3d(3, 0, 0)); m.Append(o); }
+            // A fin: three faces on the edge 0-1.
+            else { m.Vertices.Add(new Point3d(0, 0, 1)); m.Vertices.Add(new Point3d(0, 0, -1)); m.Faces.AddFace(0, 1, 4); m.Faces.AddFace(1, 0, 5); }
+            var c = Kit.Run(new MeshFromGraph(), m);
+            Assert.Empty(Kit.Out<Mesh>(c, 0));
+            Assert.NotEmpty(c.Params.Input[0].RuntimeMessages(GH_RuntimeMessageLevel.Error));
+        }
+
+        [Fact]
+        public void GraphFromMesh_JoinsLooseFacesAndUnifiesTheirWinding()
+        {
+            // 2x2 grid whose faces each have their own vertices, face 3 wound the other way.
+            var grid = Kit.Grid(2, 2);
+            var m = new Mesh();
+            for (int f = 0; f < 4; f++)
+            {
+                var v = MNode.GetVertex4Face(grid, f);
+                if (f == 3) v.Reverse();
+                m.Vertices.AddVertices(v.Select(i => (Point3d)grid.Vertices[i]));
+                m.Faces.AddFace(4 * f, 4 * f + 1, 4 * f + 2, 4 * f + 3);
+            }
+            var g = Kit.Graph(m);
+            Assert.Equal(9, g.baseMesh.Vertices.Count);
+            Assert.Equal(4, g.edges.Count);
+            Assert.All(g.edges, e => Assert.Equal(MEdge.Bend.Flat, e.bend));
+            Assert.Equal(16, m.Vertices.Count);
+        }
+
+        [Fact]
+        public void Prim_SameMinimumTreeFromEveryStartFace()
+        {
+            var g = Weighted();
+            var trees = new[] { 0, 6, 15 }.Select(s => Tree(new MST_Prim_Component(), g, s).edges.Select(e => e.meshid).OrderBy(x => x).ToList()).ToList();
+            Assert.All(trees, t => Assert.Equal(trees[0], t));
+            // With distinct weights every face's lightest edge is in the minimum tree.
+            Assert.All(g.nodes, n => Assert.Contains(n.edges.OrderBy(e => e.weight).First().meshid, trees[0]));
+        }
+
+        [Fact]
+        public void Djikstra_KeysAreTheShortestDistancesFromTheStartFace()
+        {
+            var g = Weighted();
+            var t = Tree(new MST_Djikstra_Component(), g, 5);
+            var d = t.nodes.ToDictionary(n => n.meshid, n => n.Key);
+            Func<MEdge, double> gap = e => Math.Abs(d[e.nodes[0].meshid] - d[e.nodes[1].meshid]);
+            Assert.Equal(0, d[5]);
+            // No edge gives a shortcut, and every tree edge is tight.
+            Assert.All(g.edges, e => Assert.True(gap(e) <= e.weight + 1e-9));
+            Assert.All(t.edges, e => Assert.Equal(e.weight, gap(e), 9));
+        }
+    }
+}

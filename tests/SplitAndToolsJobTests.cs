@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Types;
+using Ivy.Componenents.Use_Graph;
+using Rhino.Geometry;
+using Xunit;
+
+namespace Ivy.Tests
+{
+    public class SplitAndToolsJobTests
+    {
+        // A grid's graph with every edge weighing 1, so path costs count faces.
+        static MGraph Unit(int nx, int ny)
+        {
+            var g = Kit.Graph(Kit.Grid(nx, ny));
+            g.edges.ForEach(e => e.weight = 1);
+            return g;
+        }
+
+        static string Faces(IEnumerable<MGraph> parts) =>
+            string.Join("|", parts.Select(p => string.Join(",", p.nodes.Select(n => n.meshid).OrderBy(i => i))).OrderBy(s => s));
+
+        static string Errors(GH_Component c) => string.Join(";", Kit.Msgs(c, GH_RuntimeMessageLevel.Error));
+
+        // A strip of 6 faces (a tree) whose edge between faces 1 and 2 weighs 1, the rest 0.
+        [Theory]
+        [InlineData(0.5, 2, "0,1|2,3,4,5")]
+        [InlineData(0.5, 3, "0,1,2,3,4,5")]
+        [InlineData(0.0, 3, "0,1,2|3,4,5")]
+        public void WeightSplit_CutsEdgesInTheIntervalKeepingMinFaces(double from, int minFaces, string parts)
+        {
+            var g = Kit.Graph(Kit.Grid(6, 1));
+            var w = g.edges.Select(e => e.nodes.Min(n => n.meshid) == 1 ? 1.0 : 0.0).ToList();
+            var weighted = Kit.Out<MGraph>(Kit.Run(new Custom_Edge_Weight_Component(), g, w), 0).Single();
+            var c = Kit.Run(new Weight_Split_Component(), weighted, new Interval(from, 1), minFaces);
+            Assert.Equal(parts, Faces(Kit.Out<MGraph>(c, 0)));
+            Assert.All(Kit.Out<MGraph>(c, 0), p => Assert.True(p.IsTree()));
+        }
+
+        // A 2x2 grid's graph is a cycle; each of these components needs a tree.
+        [Theory]
+        [InlineData(typeof(Weight_Split_Component), GH_RuntimeMessageLevel.Error)]
+        [InlineData(typeof(GetDeepestNodes), GH_RuntimeMessageLevel.Warning)]
+        [InlineData(typeof(MG_Crease), GH_RuntimeMessageLevel.Error)]
+        [InlineData(typeof(MG_Structure), GH_RuntimeMessageLevel.Error)]
+        public void TreeComponents_RejectAGraphWithACycle(Type type, GH_RuntimeMessageLevel level)
+        {
+            var c = Kit.Run((GH_Component)Activator.CreateInstance(type), Kit.Graph(Kit.Grid(2, 2)), type == typeof(Weight_Split_Component) ? (object)new Interval(0, 1) : null);
+            Assert.Contains(Kit.Msgs(c, level), m => m.Contains("needs to be a tree"));
+            Assert.Equal(0, Kit.Tree(c, 0).DataCount);
+        }
+
+        // A strip of 10 unit faces seeded at faces 1 and 4: the reset splits at the midpoint
+        // (faces 0-2 against 3-9); one step moves each seed to its cluster's centre (1 and 6)
+        // and the split to 0-3 against 4-9, computed in parallel or not.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void KMeans_ResetWithSeedsThenStepsToTheCentres(bool parallel)
+        {
+            var c = new KMeansStep();
+            if (!parallel)
+            {
+                var menu = new ToolStripDropDown();
+                c.AppendAdditionalMenuItems(menu);
+                menu.Items.OfType<ToolStripMenuItem>().Single(x => x.Text == "Parallel Calculation").PerformClick();
+            }
+            Kit.Run(c, true, Unit(10, 1), null, new[] { 1, 4 });
+            Assert.Equal("", Errors(c));
+            Assert.Equal("0,1,2|3,4,5,6,7,8,9", Faces(Kit.Out<MGraph>(c, 0)));
+            Assert.Equal(new[] { 1, 4 }, Kit.Out<int>(c, 1).OrderBy(i => i));
+            Kit.Run(c, false);
+            Assert.Equal("0,1,2,3|4,5,6,7,8,9", Faces(Kit.Out<MGraph>(c, 0)));
+            Assert.Equal(new[] { 1, 6 }, Kit.Out<int>(c, 1).OrderBy(i => i));
+            Kit.Run(c, false);
+            Assert.Equal("0,1,2,3|4,5,6,7,8,9", Faces(Kit.Out<MGraph>(c, 0)));
+        }
+
+        [Fact]
+        public void KMeans_PiecesAndSeedsTogetherErrButPadWithRandomSeeds_NeitherWarns()
+        {
+            var c = Kit.Run(new KMeansStep(), true, Unit(10, 1), 3, new[] { 1, 4 });
+            Assert.Contains("both", Errors(c));
+            var parts = Kit.Out<MGraph>(c, 0);
+            Assert.Equal(3, parts.Count);
+            Assert.Equal(Enumerable.Range(0, 10), parts.SelectMany(p => p.nodes.Select(n => n.meshid)).OrderBy(i => i));
+            Assert.Contains(1, Kit.Out<int>(c, 1));
+            Assert.Contains(4, Kit.Out<int>(c, 1));
+
+            var none = Kit.Run(new KMeansStep(), true, Unit(10, 1));
+            Assert.Contains(Kit.Msgs(none, GH_RuntimeMessageLevel.Warning), m => m.Contains("either a number of seeds"));
+            Assert.Equal(0, Kit.Tree(none, 0).DataCount);
+        }
+
+        // On a 4x3 grid of unit edges a cheapest path crosses Manhattan distance + 1 faces, from
+        // the end back to the start; a new start on the same component is taken up.
+        [Fact]
+        public void ShortestPaths_FromAStartToSeveralEndsCrossManhattanDistancePlusOneFaces()
+        {
+            var c = Kit.Run(new Shortest_Path_Component(), Unit(4, 3), 5, new[] { 11, 0, 8, 5 });
+            var paths = Kit.Out<MGraph>(c, 0);
+            Assert.Equal(new[] { 4, 3, 3, 1 }, paths.Select(p => p.nodes.Count));
+            Assert.Equal(new[] { 11, 0, 8, 5 }, paths.Select(p => p.nodes.First().meshid));
+            Assert.All(paths, p => Assert.Equal(5, p.nodes.Last().meshid));
+            Assert.All(paths, p => Assert.Equal(p.nodes.Count - 1, p.edges.Count));
+            Kit.Run(c, null, 0, new[] { 11 });
+            Assert.Equal(6, Kit.Out<MGraph>(c, 0).Single().nodes.Count);
+        }
+
+        [Fact]
+        public void DeepestNodes_AreTheMiddleOfAStrip()
+        {
+            Assert.Equal(new[] { 4 }, Kit.Out<int>(Kit.Run(new GetDeepestNodes(), Kit.Graph(Kit.Grid(9, 1))), 0));
+            Assert.Equal(new[] { 3, 4 }, Kit.Out<int>(Kit.Run(new GetDeepestNodes(), Kit.Graph(Kit.Grid(8, 1))), 0).OrderBy(i => i));
+        }
+
+        // A strip of 3 faces rooted at face 0, end height 0, root height 1, coefficient 0.5:
+        // the face centres rise 0.5, 0.25 and 0.125, the two tree edges' midpoints to the mean of
+        // their faces, 0.375 and 0.1875.
+        [Fact]
+        public void CreaseMesh_RaisesFaceCentresAndTreeEdgesByTheirHeights()
+        {
+            var c = Kit.Run(new MG_Crease(), Kit.Graph(Kit.Grid(3, 1)), 0.0, 1.0, 0.5);
+            var m = Kit.Out<Mesh>(c, 0).Single();
+            // Each face becomes a fan of triangles, two for each tree edge: 5 + 6 + 5.
+            Assert.Equal(16, m.Faces.Count);
+            Assert.Equal(new[] { 0, 0.125, 0.1875, 0.25, 0.375, 0.5 },
+                Enumerable.Range(0, m.Vertices.Count).Select(i => Math.Round(m.Vertices[i].Z, 6)).Distinct().OrderBy(z => z));
+        }
+
+        [Fact]
+        public void GraphStructure_OneBranchPerFaceRisingByItsHeight()
+        {
+            var c = Kit.Run(new MG_Structure(), Kit.Graph(Kit.Grid(3, 1)), 0.0, 1.0, 0.5);
+            var tree = Kit.Tree(c, 0);
+            Assert.Equal(new[] { "{0}", "{1}", "{2}" }, tree.Paths.Select(p => p.ToString()));
+            Assert.Equal(new[] { 2, 3, 2 }, tree.Paths.Select(p => tree.get_Branch(p).Count));
+            Assert.Equal(new[] { 0.5, 0.25, 0.125 }, tree.Paths.Select(p => Math.Round(((GH_Curve)tree.get_Branch(p)[0]).Value.GetLength(), 6)));
+        }
+
+        [Theory]
+        [InlineData(0.0, 0)]
+        [InlineData(1.5, 0)]
+        [InlineData(1.0, 3)]
+        public void ThinMesh_TakesACoefficientInZeroToOne(double coef, int faces)
+        {
+            var c = Kit.Run(new MG_Thin(), Kit.Graph(Kit.Grid(3, 1)), coef);
+            Assert.Equal(faces == 0, Errors(c).Contains("between 0.0 and 1.0"));
+            Assert.Equal(faces, Kit.Out<Mesh>(c, 1).Sum(m => m.Faces.Count));
+        }
+
+        static MGraph Thin(MGraph g) => Kit.Out<MGraph>(Kit.Run(new MG_Thin(), g, 0.5), 0).Single();
+
+        // A strip of 4 faces woven with its two halves (split at the middle edge): the whole
+        // strip starts above the surface over faces 0-1 and crosses below over 2-3; each half
+        // takes the other side.
+        [Fact]
+        public void Weave_PutsTheTwoListsOnOppositeSides()
+        {
+            var g = Kit.Graph(Kit.Grid(4, 1));
+            var halves = Kit.Out<MGraph>(Kit.Run(new Weight_Split_Component(), g, new Interval(0, 1), 2), 0).Select(Thin).ToList();
+            var c = Kit.Run(new MG_Weave(), new[] { Thin(g) }, halves, 0.1);
+            Assert.Equal("", Errors(c));
+            Func<Mesh, int, int> side = (m, f) => Math.Sign(Math.Round(m.Faces.GetFaceCenter(f).Z, 6));
+            Assert.Equal(new[] { 1, 1, -1, -1 }, Enumerable.Range(0, 4).Select(f => side(Kit.Out<Mesh>(c, 2).Single(), f)));
+            var woven = Kit.Out<Mesh>(c, 3);
+            Assert.Equal(2, woven.Count);
+            for (int i = 0; i < 2; i++)
+            {
+                int s = halves[i].nodes.Any(n => n.meshid == 0) ? -1 : 1;
+                Assert.All(Enumerable.Range(0, 2), f => Assert.Equal(s, side(woven[i], f)));
+            }
+            Assert.Equal(2, Kit.Out<MGraph>(c, 1).Count);
+        }
+
+        [Fact]
+        public void Weave_RejectsMixedOriginalsAndPartsNotThinned()
+        {
+            var g = Kit.Graph(Kit.Grid(4, 1));
+            var mixed = Kit.Run(new MG_Weave(), new[] { Thin(g), Thin(Kit.Graph(Kit.Grid(4, 1))) }, new[] { Thin(g) }, 0.1);
+            Assert.Contains("same original graph", Errors(mixed));
+            var plain = Kit.Run(new MG_Weave(), new[] { Thin(g) }, new[] { g }, 0.1);
+            Assert.Contains("Run first the Thin Mesh", Errors(plain));
+        }
+    }
+}
