@@ -1366,7 +1366,7 @@ namespace Ivy
             // node or nodes.
             List<MNode> visitedNodes = nodes.Where(x => x.edges.Count <= 1).ToList();
             List<MNode> nextnodes = new List<MNode>();
-            HashSet<MNode> usedNodes = new HashSet<MNode>();
+            HashSet<MNode> usedNodes = new HashSet<MNode>(visitedNodes);
             while (true)
             {
                 foreach (var v in visitedNodes)
