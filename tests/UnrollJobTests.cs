@@ -82,6 +82,14 @@ namespace Ivy.Tests
         }
 
         [Fact]
+        public void Unroll_FlatMeshStaysOnePieceThoughFacesMeetAcrossCuts()
+        {
+            var u = Kit.Run(new MG_Unroll_First(), Tree(Kit.Grid(3, 3)), 4, new Plane(new Point3d(1, 2, 3), new Vector3d(0.3, -1, 2)));
+            Assert.Empty(Kit.Out<int>(u, 3));
+            Assert.Equal(9, Kit.Out<MGraph>(u, 2).Single().nodes.Count);
+        }
+
+        [Fact]
         public void FlatFab_RunsOnTheUnrollPartsWiredByName()
         {
             var u = Kit.Run(new MG_Unroll_First(), Tree(Saddle()));

@@ -28,7 +28,7 @@ namespace Ivy
             Vector3d normal = FaceFitNormal(mesh, rootFace);
             Vector3d xDir = rootPts[1] - rootPts[0];
             // The first side is laid across the normal, which only matters for a non-planar root.
-            xDir = xDir + normal * -(xDir.X * normal.X + xDir.Y * normal.Y + xDir.Z * normal.Z);
+            xDir = xDir - normal * (xDir * normal);
             Plane rootPlane = new Plane(mesh.Faces.GetFaceCenter(rootFace), xDir, Vector3d.CrossProduct(normal, xDir));
             // The projection only takes out what a non-planar face sticks out of the plane.
             Transform toPlane = Transform.PlanarProjection(plane) * Transform.PlaneToPlane(rootPlane, plane);
@@ -162,9 +162,9 @@ namespace Ivy
             }
             Vector3d normal = fit.ZAxis;
             normal.Unitize();
-            if (normal.X * faceNormal.X + normal.Y * faceNormal.Y + normal.Z * faceNormal.Z < 0)
+            if (normal * faceNormal < 0)
             {
-                normal = normal * -1;
+                normal = -normal;
             }
             return normal;
         }
