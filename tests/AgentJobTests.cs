@@ -11,14 +11,6 @@ namespace Ivy.Tests
 {
     public class AgentJobTests
     {
-        // 6x6 grid graph; Custom Edge Weight spreads the weights i*7 mod 11 over 0..1.
-        static MGraph Weighted()
-        {
-            var g = Kit.Graph(Kit.Grid(6, 6));
-            var w = Enumerable.Range(0, g.edges.Count).Select(i => (double)(i * 7 % 11)).ToList();
-            return Kit.Out<MGraph>(Kit.Run(new Custom_Edge_Weight_Component(), g, w), 0).Single();
-        }
-
         // One branch per character: T = consume, F = explore.
         static GH_Structure<GH_Boolean> Pattern(string steps)
         {
@@ -35,13 +27,13 @@ namespace Ivy.Tests
         public void AgentsControlRandom_GrowsTwoDisjointTreesOverTheGrid()
         {
             var c = new AgentsControlRand();
-            var last = Run(c, Weighted(), new[] { 0, 35 }, null, null, new[] { 0.3, 0.7 });
+            var last = Run(c, Kit.Weighted(6, 11), new[] { 0, 35 }, null, null, new[] { 0.3, 0.7 });
             Assert.Equal(new[] { 0, 35 }, last.Select(x => x.root.meshid));
             Assert.All(last, x => Assert.True(x.IsTree()));
             Assert.Equal(Enumerable.Range(0, 36), last.SelectMany(x => x.nodes.Select(n => n.meshid)).OrderBy(x => x));
             int count = int.Parse(c.Message.Split('=')[1]);
             Assert.InRange(count, 6, 35);
-            var first = Run(c, Weighted(), new[] { 0, 35 }, null, null, new[] { 0.3, 0.7 }, 0);
+            var first = Run(c, Kit.Weighted(6, 11), new[] { 0, 35 }, null, null, new[] { 0.3, 0.7 }, 0);
             Assert.InRange(first.Sum(x => x.nodes.Count), 3, 6);
         }
 
@@ -52,7 +44,7 @@ namespace Ivy.Tests
         public void AgentsProgrammed_ConsumeGrowsRingsExploreSingleFaces(string pattern, string count, int first, int second)
         {
             var c = new AgentProgrammed();
-            var g = Weighted();
+            var g = Kit.Weighted(6, 11);
             Assert.Equal(first, Run(c, g, new[] { 14 }, null, null, Pattern(pattern), 0).Single().nodes.Count);
             Assert.EndsWith(count, c.Message);
             Assert.Equal(second, Run(c, g, new[] { 14 }, null, null, Pattern(pattern), 1).Single().nodes.Count);
@@ -61,7 +53,7 @@ namespace Ivy.Tests
         [Fact]
         public void LiveAll_BehaviourIsTheConsumeChanceFromAFixedSeed()
         {
-            var g = Weighted();
+            var g = Kit.Weighted(6, 11);
             var full = new List<Interval> { new Interval(0, 1) };
             Func<double, List<List<MGraph>>> live = b => MAgent.LiveAll(new MGraph(g, true), new List<int> { 14 }, full, full, new List<double> { b });
             Assert.Equal(new[] { 5, 13 }, live(1).Take(2).Select(s => s[0].nodes.Count));
@@ -79,7 +71,7 @@ namespace Ivy.Tests
         [Fact]
         public void LiveAll_AgentsCrossOnlyEdgesInTheirIntervals()
         {
-            var g = Weighted();
+            var g = Kit.Weighted(6, 11);
             var low = new List<Interval> { new Interval(0, 0.5) };
             var none = new List<Interval> { new Interval(2, 3) };
             var roots = new List<int> { 14 };
@@ -107,7 +99,7 @@ namespace Ivy.Tests
         [InlineData(true, 4, "behaviors per step")]
         public void Agents_ShortListsAreErrorsDuplicateRootsAWarning(bool programmed, int input, string message)
         {
-            var inputs = new object[] { Weighted(), new[] { 0, 35 }, null, null, null };
+            var inputs = new object[] { Kit.Weighted(6, 11), new[] { 0, 35 }, null, null, null };
             inputs[input] = input == 1 ? new[] { 0, 0 } : input == 4 ? (programmed ? Pattern("T") : (object)new[] { 0.5 }) : new[] { new Interval(0, 1) };
             var c = programmed ? (GH_Component)new AgentProgrammed() : new AgentsControlRand();
             var level = input == 1 ? GH_RuntimeMessageLevel.Warning : GH_RuntimeMessageLevel.Error;

@@ -67,5 +67,13 @@ namespace Ivy.Tests
         public static IList<string> Msgs(GH_Component component, GH_RuntimeMessageLevel level) => component.RuntimeMessages(level);
 
         public static MGraph Graph(Mesh mesh) => Out<MGraph>(Run(new GraphFromMesh(), mesh), 0).Single();
+
+        /// <summary>Graph of an n by n grid whose edge weights i*7 mod m Custom Edge Weight spreads over 0..1.</summary>
+        public static MGraph Weighted(int n, int m)
+        {
+            var g = Graph(Grid(n, n));
+            var w = Enumerable.Range(0, g.edges.Count).Select(i => (double)(i * 7 % m)).ToList();
+            return Out<MGraph>(Run(new Custom_Edge_Weight_Component(), g, w), 0).Single();
+        }
     }
 }

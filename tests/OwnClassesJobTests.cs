@@ -12,14 +12,6 @@ namespace Ivy.Tests
 {
     public class OwnClassesJobTests
     {
-        // 4x4 grid graph; Custom Edge Weight spreads the distinct weights i*7 mod 24 over 0..1.
-        static MGraph Weighted()
-        {
-            var g = Kit.Graph(Kit.Grid(4, 4));
-            var w = Enumerable.Range(0, g.edges.Count).Select(i => (double)(i * 7 % 24)).ToList();
-            return Kit.Out<MGraph>(Kit.Run(new Custom_Edge_Weight_Component(), g, w), 0).Single();
-        }
-
         static MGraph Tree(GH_Component c, MGraph g, int start) => Kit.Out<MGraph>(Kit.Run(c, g, start), 0).Single();
 
         static Flap MakeFlap(GH_Component c, params object[] inputs) => Kit.Out<Flap>(Kit.Run(c, inputs), 0).Single();
@@ -43,7 +35,7 @@ namespace Ivy.Tests
         [InlineData(false)]
         public void MstPrimAndDjikstra_SpanningTreeRootedAtTheStartFace(bool prim)
         {
-            var t = Tree(prim ? (GH_Component)new MST_Prim_Component() : new MST_Djikstra_Component(), Weighted(), 9);
+            var t = Tree(prim ? (GH_Component)new MST_Prim_Component() : new MST_Djikstra_Component(), Kit.Weighted(4, 24), 9);
             Assert.True(t.IsTree());
             Assert.Equal(16, t.nodes.Count);
             Assert.Equal(9, t.root.meshid);
@@ -156,7 +148,7 @@ namespace Ivy.Tests
         [Fact]
         public void Prim_SameMinimumTreeFromEveryStartFace()
         {
-            var g = Weighted();
+            var g = Kit.Weighted(4, 24);
             var trees = new[] { 0, 6, 15 }.Select(s => Tree(new MST_Prim_Component(), g, s).edges.Select(e => e.meshid).OrderBy(x => x).ToList()).ToList();
             Assert.All(trees, t => Assert.Equal(trees[0], t));
             // With distinct weights every face's lightest edge is in the minimum tree.
@@ -166,7 +158,7 @@ namespace Ivy.Tests
         [Fact]
         public void Djikstra_KeysAreTheShortestDistancesFromTheStartFace()
         {
-            var g = Weighted();
+            var g = Kit.Weighted(4, 24);
             var t = Tree(new MST_Djikstra_Component(), g, 5);
             var d = t.nodes.ToDictionary(n => n.meshid, n => n.Key);
             Func<MEdge, double> gap = e => Math.Abs(d[e.nodes[0].meshid] - d[e.nodes[1].meshid]);
