@@ -75,13 +75,6 @@ namespace Rhino.Geometry
             return PointAt(ClosestParameter(testPoint, limitToFiniteSegment));
         }
 
-        public void Flip()
-        {
-            Point3d t = m_from;
-            m_from = m_to;
-            m_to = t;
-        }
-
         public NurbsCurve ToNurbsCurve()
         {
             return new NurbsCurve(new[] { m_from, m_to });
@@ -132,7 +125,6 @@ namespace Rhino.Geometry
         public Vector3d XAxis { get { return m_xaxis; } }
         public Vector3d YAxis { get { return m_yaxis; } }
         public Vector3d ZAxis { get { return m_zaxis; } }
-        public Vector3d Normal { get { return m_zaxis; } }
 
         public static Plane WorldXY
         {
@@ -381,15 +373,6 @@ namespace Rhino.Geometry
             return i == 0 ? v.X : (i == 1 ? v.Y : v.Z);
         }
 
-        /// <summary>
-        /// Change of basis: takes coordinates given in plane0's frame to the coordinates of the same
-        /// point in plane1's frame.
-        /// </summary>
-        public static Transform ChangeBasis(Plane plane0, Plane plane1)
-        {
-            return ToFrame(plane1) * FromFrame(plane0);
-        }
-
         // local (u, v, w) -> world
         private static Transform FromFrame(Plane p)
         {
@@ -423,65 +406,6 @@ namespace Rhino.Geometry
                 }
             }
             return r;
-        }
-
-        public bool TryGetInverse(out Transform inverseTransform)
-        {
-            double[,] m = new double[4, 8];
-            for (int i = 0; i < 4; i++)
-            {
-                for (int j = 0; j < 4; j++)
-                {
-                    m[i, j] = this[i, j];
-                }
-                m[i, 4 + i] = 1;
-            }
-            for (int col = 0; col < 4; col++)
-            {
-                int pivot = col;
-                for (int r = col + 1; r < 4; r++)
-                {
-                    if (Math.Abs(m[r, col]) > Math.Abs(m[pivot, col]))
-                    {
-                        pivot = r;
-                    }
-                }
-                if (Math.Abs(m[pivot, col]) < 1e-300)
-                {
-                    inverseTransform = Identity;
-                    return false;
-                }
-                for (int k = 0; k < 8; k++)
-                {
-                    double tmp = m[col, k]; m[col, k] = m[pivot, k]; m[pivot, k] = tmp;
-                }
-                double d = m[col, col];
-                for (int k = 0; k < 8; k++)
-                {
-                    m[col, k] /= d;
-                }
-                for (int r = 0; r < 4; r++)
-                {
-                    if (r == col || m[r, col] == 0)
-                    {
-                        continue;
-                    }
-                    double f = m[r, col];
-                    for (int k = 0; k < 8; k++)
-                    {
-                        m[r, k] -= f * m[col, k];
-                    }
-                }
-            }
-            inverseTransform = new Transform();
-            for (int i = 0; i < 4; i++)
-            {
-                for (int j = 0; j < 4; j++)
-                {
-                    inverseTransform[i, j] = m[i, 4 + j];
-                }
-            }
-            return true;
         }
 
         internal Point3d ApplyToPoint(Point3d p)
@@ -525,7 +449,6 @@ namespace Rhino.Geometry
         public Point3d Min { get { return m_min; } }
         public Point3d Max { get { return m_max; } }
         internal bool IsValid { get { return m_min.X <= m_max.X && m_min.Y <= m_max.Y && m_min.Z <= m_max.Z; } }
-        public Point3d Center { get { return (m_min + m_max) / 2; } }
 
         public void Union(BoundingBox other)
         {

@@ -24,7 +24,6 @@ namespace Rhino.Geometry
         public int C { get { return m_c; } }
         public int D { get { return m_d; } }
 
-        public bool IsTriangle { get { return m_c == m_d; } }
         public bool IsQuad { get { return m_c != m_d; } }
 
         public int this[int index]

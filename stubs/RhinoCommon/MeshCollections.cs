@@ -40,16 +40,6 @@ namespace Rhino.Geometry.Collections
             m_mesh.Changed();
         }
 
-        public bool SetVertex(int index, Point3d vertex)
-        {
-            if (index < 0 || index >= Count)
-            {
-                return false;
-            }
-            this[index] = Point3f.From(vertex);
-            return true;
-        }
-
         /// <summary>
         /// Joins vertices at the same position (and, unless ignored, with the same normal and
         /// colour), keeping the first of each; true when vertices were removed.
@@ -139,17 +129,6 @@ namespace Rhino.Geometry.Collections
         public int AddFace(int vertex1, int vertex2, int vertex3, int vertex4)
         {
             return AddFace(new MeshFace(vertex1, vertex2, vertex3, vertex4));
-        }
-
-        public bool SetFace(int index, MeshFace face)
-        {
-            if (index < 0 || index >= Count)
-            {
-                return false;
-            }
-            m_mesh.m_faces[index] = face;
-            m_mesh.Changed();
-            return true;
         }
 
         /// <summary>Removes the faces (and their face normals), then the vertices left unused; returns the number removed.</summary>

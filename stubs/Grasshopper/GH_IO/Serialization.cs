@@ -23,7 +23,6 @@ namespace GH_IO.Serialization
     public interface GH_IReader
     {
         bool ItemExists(string item_name);
-        bool GetBoolean(string item_name);
         bool TryGetBoolean(string item_name, ref bool value);
         byte[] GetByteArray(string item_name);
     }
@@ -53,11 +52,6 @@ namespace GH_IO.Serialization
         public bool ItemExists(string item_name)
         {
             return m_items.ContainsKey(item_name);
-        }
-
-        public bool GetBoolean(string item_name)
-        {
-            return (bool)Item(item_name);
         }
 
         public bool TryGetBoolean(string item_name, ref bool value)
