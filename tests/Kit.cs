@@ -5,6 +5,11 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
+using Xunit;
+
+// Mono's WinForms (the component menus) opens its display from whichever thread first makes a
+// control; tests made in parallel threads then fail or crash it, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Ivy.Tests
 {
