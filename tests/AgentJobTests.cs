@@ -90,6 +90,25 @@ namespace Ivy.Tests
             Assert.Single(Assert.Single(steps)[0].nodes);
         }
 
+        // Given graph B after graph A, with its other inputs unchanged, a component reruns the
+        // agents, as a fresh component on B does.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Agents_ANewGraphRerunsTheAgents(bool programmed)
+        {
+            Func<GH_Component> make = () => programmed ? (GH_Component)new AgentProgrammed() : new AgentsControlRand();
+            object behaviour = programmed ? (object)Pattern("T") : new[] { 1.0 };
+            var a = Kit.Graph(Kit.Grid(5, 4));
+            a = Kit.Out<MGraph>(Kit.Run(new Custom_Edge_Weight_Component(), a, Enumerable.Range(0, a.edges.Count).Select(i => (double)(i * 7 % 11)).ToList()), 0).Single();
+            var b = new MGraph(a, true);
+            b.edges.ForEach(e => e.weight = 0.1);
+            var c = make();
+            Assert.Equal(9, Run(c, a, new[] { 0 }, new[] { new Interval(0, 0.3) }, null, behaviour).Sum(x => x.nodes.Count));
+            Assert.Equal(20, Run(make(), b, new[] { 0 }, new[] { new Interval(0, 0.3) }, null, behaviour).Sum(x => x.nodes.Count));
+            Assert.Equal(20, Run(c, b).Sum(x => x.nodes.Count));
+        }
+
         [Theory]
         [InlineData(false, 1, "duplicates")]
         [InlineData(false, 2, "consume intervals")]

@@ -108,6 +108,16 @@ namespace Ivy.Tests
             Assert.Equal(new[] { 0.333, 1, 0.667, 0 }, Nodes(Solve(new Face_Size_Node_WeightComponent(), sizes)));
         }
 
+        // Every fold of a cube is 90 degrees: equal inputs all weigh 0, and Prim still spans the cube.
+        [Fact]
+        public void FaceAngleWeight_EqualFoldsWeighZeroAndPrimSpansTheCube()
+        {
+            var g = Solve(new Face_Angle_Weight(), Kit.Graph(Kit.Cube()));
+            Assert.Equal(new double[12], Edges(g));
+            var tree = Solve(new MST_Prim_Component(), g, 0);
+            Assert.True(tree.IsTree() && tree.nodes.Count == 6);
+        }
+
         [Fact]
         public void FaceSizeWeight_ErrorForAGraphReadBackWithoutItsMesh()
         {

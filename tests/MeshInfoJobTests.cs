@@ -24,16 +24,24 @@ namespace Ivy.Tests
 
         static double EdgeX(MGraph g, int meshid) => g.baseMesh.TopologyEdges.EdgeLine(meshid).From.X;
 
+        // A valley at x = 1 and ridges at x = 2 and 3, each folding 45 degrees, have the same angle;
+        // a tilted plane folds nowhere.
         [Fact]
-        public void EdgeAngle_ValleyIsConcaveRidgeConvex()
+        public void EdgeAngle_ValleyIsConcaveRidgeConvexOfTheSameAngle()
         {
-            var g = Kit.Graph(Step());
+            var g = Kit.Graph(GraphAndWeightJobTests.Strip(new double[] { 0, 1, 2, 3, 4 }, new double[] { 0, 0, 1, 1, 0 }));
             var c = Kit.Run(new MeshEdgeAngle(), g);
             var ids = Kit.Out<int>(c, 0);
             Assert.Equal(g.edges.Select(e => e.meshid), ids);
-            // A concave fold is reported folded into [0, PI): PI - PI/4.
-            Assert.Equal(ids.Select(i => Math.Round(EdgeX(g, i) == 1 ? 3 * Math.PI / 4 : Math.PI / 4, 6)), Kit.Out<double>(c, 1).Select(a => Math.Round(a, 6)));
+            Assert.All(Kit.Out<double>(c, 1), a => Assert.Equal(Math.PI / 4, a, 6));
             Assert.Equal(ids.Select(i => EdgeX(g, i) == 1 ? 2.0 : 3.0), Kit.Out<double>(c, 2));
+
+            var plane = Kit.Grid(4, 3);
+            var shear = Transform.Identity;
+            shear[2, 0] = 0.3;
+            shear[2, 1] = 0.2;
+            plane.Transform(shear);
+            Assert.All(Kit.Out<double>(Kit.Run(new MeshEdgeAngle(), plane), 1), a => Assert.Equal(0, a, 6));
         }
 
         // Centre to edge midpoint to centre: 0.5 on the flat face plus sqrt(0.5) on the slope,

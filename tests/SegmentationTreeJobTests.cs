@@ -94,6 +94,24 @@ namespace Ivy.Tests
             Assert.True(all.IsTree() && all.nodes.Count == 9);
         }
 
+        // The piece of faces 3, 7 and 11 that MST Kruskal (Max Size 4) cuts from a 4x3 grid: its
+        // start and end faces are face ids, not positions in its node list.
+        [Fact]
+        public void OnAPieceOfAForest_PrimDfsAndShortestPathsTakeFaceIds()
+        {
+            var g = Kit.Graph(Kit.Grid(4, 3));
+            g = Kit.Out<MGraph>(Kit.Run(new Custom_Edge_Weight_Component(), g, Enumerable.Range(0, 17).Select(i => (double)(7 * i % 17)).ToList()), 0).Single();
+            var piece = Kit.Out<MGraph>(Kit.Run(new MST_Kruskal(), g, null, 4), 0).Single(p => p.nodes.Any(n => n.meshid == 11));
+            Assert.Equal(new[] { 3, 7, 11 }, piece.nodes.Select(n => n.meshid).OrderBy(i => i));
+            foreach (var c in new GH_Component[] { new MST_Prim_Component(), new DFS_Weighted() })
+            {
+                var tree = Kit.Out<MGraph>(Kit.Run(c, piece, 11), 0).Single();
+                Assert.Equal((11, 3, 2), (tree.root.meshid, tree.nodes.Count, tree.edges.Count));
+            }
+            var path = Kit.Out<MGraph>(Kit.Run(new Shortest_Path_Component(), piece, 11, new[] { 3 }), 0).Single();
+            Assert.Equal(new[] { 3, 7, 11 }, path.nodes.Select(n => n.meshid));
+        }
+
         // Depth first, heaviest edge first; a face already waiting keeps its first parent.
         [Theory]
         [InlineData(4, 4, "0-1,1-2,1-4,3-4,4-5,4-7,6-7,7-8")]

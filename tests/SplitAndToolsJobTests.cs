@@ -23,6 +23,21 @@ namespace Ivy.Tests
         static string Faces(IEnumerable<MGraph> parts) =>
             string.Join("|", parts.Select(p => string.Join(",", p.nodes.Select(n => n.meshid).OrderBy(i => i))).OrderBy(s => s));
 
+        // Each K-Means segment holds only the edges between its own faces and is rooted at its
+        // seed, so Prim from the seed spans it.
+        static void OwnFacesOnly(GH_Component c)
+        {
+            var parts = Kit.Out<MGraph>(c, 0);
+            var seeds = Kit.Out<int>(c, 1);
+            for (int i = 0; i < parts.Count; i++)
+            {
+                Assert.Equal(seeds[i], parts[i].root.meshid);
+                Assert.All(parts[i].edges, e => Assert.All(e.nodes, n => Assert.Contains(n, parts[i].nodes)));
+                var tree = Kit.Out<MGraph>(Kit.Run(new MST_Prim_Component(), parts[i], seeds[i]), 0).Single();
+                Assert.True(tree.IsTree() && tree.nodes.Count == parts[i].nodes.Count);
+            }
+        }
+
         static string Errors(GH_Component c) => string.Join(";", Kit.Msgs(c, GH_RuntimeMessageLevel.Error));
 
         // A strip of 6 faces (a tree) whose edge between faces 1 and 2 weighs 1, the rest 0.
@@ -30,6 +45,7 @@ namespace Ivy.Tests
         [InlineData(0.5, 2, "0,1|2,3,4,5")]
         [InlineData(0.5, 3, "0,1,2,3,4,5")]
         [InlineData(0.0, 3, "0,1,2|3,4,5")]
+        [InlineData(0.0, 1, "0|1|2|3|4|5")]
         public void WeightSplit_CutsEdgesInTheIntervalKeepingMinFaces(double from, int minFaces, string parts)
         {
             var g = Kit.Graph(Kit.Grid(6, 1));
@@ -72,9 +88,13 @@ namespace Ivy.Tests
             Assert.Equal("", Errors(c));
             Assert.Equal("0,1,2|3,4,5,6,7,8,9", Faces(Kit.Out<MGraph>(c, 0)));
             Assert.Equal(new[] { 1, 4 }, Kit.Out<int>(c, 1).OrderBy(i => i));
+            OwnFacesOnly(c);
             Kit.Run(c, false);
             Assert.Equal("0,1,2,3|4,5,6,7,8,9", Faces(Kit.Out<MGraph>(c, 0)));
             Assert.Equal(new[] { 1, 6 }, Kit.Out<int>(c, 1).OrderBy(i => i));
+            OwnFacesOnly(c);
+            Kit.Run(c, false);
+            OwnFacesOnly(c);
         }
 
         [Fact]
@@ -87,6 +107,9 @@ namespace Ivy.Tests
             Assert.Equal(Enumerable.Range(0, 10), parts.SelectMany(p => p.nodes.Select(n => n.meshid)).OrderBy(i => i));
             Assert.Contains(1, Kit.Out<int>(c, 1));
             Assert.Contains(4, Kit.Out<int>(c, 1));
+            // The random seeds never repeat a given one: on 3 faces with seeds 0 and 1, P = 3 adds 2.
+            for (int i = 0; i < 10; i++)
+                Assert.Equal(new[] { 0, 1, 2 }, Kit.Out<int>(Kit.Run(new KMeansStep(), true, Unit(3, 1), 3, new[] { 0, 1 }), 1).OrderBy(x => x));
 
             var none = Kit.Run(new KMeansStep(), true, Unit(10, 1));
             Assert.Contains(Kit.Msgs(none, GH_RuntimeMessageLevel.Warning), m => m.Contains("either a number of seeds"));
@@ -117,8 +140,8 @@ namespace Ivy.Tests
         }
 
         // A strip of 3 faces rooted at face 0, end height 0, root height 1, coefficient 0.5:
-        // the face centres rise 0.5, 0.25 and 0.125, the two tree edges' midpoints to the mean of
-        // their faces, 0.375 and 0.1875.
+        // the face centres rise 1, 0.25 and 0, the two tree edges' midpoints to the mean of
+        // their faces, 0.625 and 0.125.
         [Fact]
         public void CreaseMesh_RaisesFaceCentresAndTreeEdgesByTheirHeights()
         {
@@ -126,18 +149,21 @@ namespace Ivy.Tests
             var m = Kit.Out<Mesh>(c, 0).Single();
             // Each face becomes a fan of triangles, two for each tree edge: 5 + 6 + 5.
             Assert.Equal(16, m.Faces.Count);
-            Assert.Equal(new[] { 0, 0.125, 0.1875, 0.25, 0.375, 0.5 },
+            Assert.Equal(new[] { 0, 0.125, 0.25, 0.625, 1 },
                 Enumerable.Range(0, m.Vertices.Count).Select(i => Math.Round(m.Vertices[i].Z, 6)).Distinct().OrderBy(z => z));
         }
 
+        // A strip of 5 faces through MST Prim from face 2, end height 0.1, root height 0.9,
+        // coefficient 0.5: the post at each face is 0.9 at the root, 0.1 at the tips and
+        // 0.1 + 0.8 * 0.5 * 0.5 between.
         [Fact]
         public void GraphStructure_OneBranchPerFaceRisingByItsHeight()
         {
-            var c = Kit.Run(new MG_Structure(), Kit.Graph(Kit.Grid(3, 1)), 0.0, 1.0, 0.5);
-            var tree = Kit.Tree(c, 0);
-            Assert.Equal(new[] { "{0}", "{1}", "{2}" }, tree.Paths.Select(p => p.ToString()));
-            Assert.Equal(new[] { 2, 3, 2 }, tree.Paths.Select(p => tree.get_Branch(p).Count));
-            Assert.Equal(new[] { 0.5, 0.25, 0.125 }, tree.Paths.Select(p => Math.Round(((GH_Curve)tree.get_Branch(p)[0]).Value.GetLength(), 6)));
+            var prim = Kit.Out<MGraph>(Kit.Run(new MST_Prim_Component(), Kit.Graph(Kit.Grid(5, 1)), 2), 0).Single();
+            var tree = Kit.Tree(Kit.Run(new MG_Structure(), prim, 0.1, 0.9, 0.5), 0);
+            Assert.Equal(new[] { "{0}", "{1}", "{2}", "{3}", "{4}" }, tree.Paths.Select(p => p.ToString()));
+            Assert.Equal(new[] { 2, 3, 3, 3, 2 }, tree.Paths.Select(p => tree.get_Branch(p).Count));
+            Assert.Equal(new[] { 0.1, 0.3, 0.9, 0.3, 0.1 }, tree.Paths.Select(p => Math.Round(((GH_Curve)tree.get_Branch(p)[0]).Value.GetLength(), 6)));
         }
 
         [Theory]
@@ -153,26 +179,36 @@ namespace Ivy.Tests
 
         static MGraph Thin(MGraph g) => Kit.Out<MGraph>(Kit.Run(new MG_Thin(), g, 0.5), 0).Single();
 
-        // A strip of 4 faces woven with its two halves (split at the middle edge): the whole
-        // strip starts above the surface over faces 0-1 and crosses below over 2-3; each half
-        // takes the other side.
+        // The rows 0-2, 3-5, 6-8 of a 3x3 grid woven with its columns 0-6, 1-7, 2-8, each thinned
+        // by half, offset 0.2: every face sits 0.2 above or below the grid, a row and a column
+        // on opposite sides where they cross, and a part whose faces all sit on one side has its
+        // strips lifted with them.
         [Fact]
         public void Weave_PutsTheTwoListsOnOppositeSides()
         {
-            var g = Kit.Graph(Kit.Grid(4, 1));
-            var halves = Kit.Out<MGraph>(Kit.Run(new Weight_Split_Component(), g, new Interval(0, 1), 2), 0).Select(Thin).ToList();
-            var c = Kit.Run(new MG_Weave(), new[] { Thin(g) }, halves, 0.1);
+            var g = Kit.Graph(Kit.Grid(3, 3));
+            Func<int, int, MGraph> path = (a, b) => Thin(Kit.Out<MGraph>(Kit.Run(new Shortest_Path_Component(), g, a, new[] { b }), 0).Single());
+            var rows = new[] { path(0, 2), path(3, 5), path(6, 8) };
+            var columns = new[] { path(0, 6), path(1, 7), path(2, 8) };
+            var c = Kit.Run(new MG_Weave(), rows, columns, 0.2);
             Assert.Equal("", Errors(c));
-            Func<Mesh, int, int> side = (m, f) => Math.Sign(Math.Round(m.Faces.GetFaceCenter(f).Z, 6));
-            Assert.Equal(new[] { 1, 1, -1, -1 }, Enumerable.Range(0, 4).Select(f => side(Kit.Out<Mesh>(c, 2).Single(), f)));
-            var woven = Kit.Out<Mesh>(c, 3);
-            Assert.Equal(2, woven.Count);
-            for (int i = 0; i < 2; i++)
+            var z = new Dictionary<int, double>();
+            var parts = rows.Concat(columns).ToList();
+            var woven = Kit.Out<Mesh>(c, 2).Concat(Kit.Out<Mesh>(c, 3)).ToList();
+            for (int i = 0; i < 6; i++)
             {
-                int s = halves[i].nodes.Any(n => n.meshid == 0) ? -1 : 1;
-                Assert.All(Enumerable.Range(0, 2), f => Assert.Equal(s, side(woven[i], f)));
+                var m = woven[i];
+                var sides = Enumerable.Range(0, 3).Select(f => Math.Round(m.Faces.GetFaceCenter(f).Z, 6)).ToList();
+                Assert.All(sides, h => Assert.Equal(0.2, Math.Abs(h)));
+                for (int f = 0; f < 3; f++)
+                {
+                    int face = parts[i].nodes[f].meshid;
+                    if (z.ContainsKey(face)) Assert.Equal(-z[face], sides[f]);
+                    else z[face] = sides[f];
+                }
+                if (sides.Distinct().Count() == 1)
+                    Assert.All(Enumerable.Range(0, m.Faces.Count).SelectMany(f => MNode.GetVertex4Face(m, f)), v => Assert.NotEqual(0, Math.Round(m.Vertices[v].Z, 6)));
             }
-            Assert.Equal(2, Kit.Out<MGraph>(c, 1).Count);
         }
 
         [Fact]

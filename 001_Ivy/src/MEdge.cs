@@ -233,9 +233,9 @@ namespace Ivy
             } else {
                 bendType = Bend.Flat;
             }
-            // This folds the result into [0, PI). For example, a sweep of 4.0 gives 4.0 - PI ≈
-            // 0.858, and a sweep of exactly PI returns 0.
-            return (angle + Math.PI) % Math.PI;
+            // This returns the fold angle in [0, PI], the same for a valley and a ridge: a sweep
+            // above PI gives 2 PI minus it, so a sweep of 4.0 gives about 2.283.
+            return angle > Math.PI ? 2 * Math.PI - angle : angle;
         }
 
         // Util functions
@@ -245,7 +245,8 @@ namespace Ivy
 
             // This maps [minInput, maxInput] linearly onto [minValue, maxValue]. For example, {2,
             // 4, 6} mapped to [0, 1] uses a divisor of 4, giving 0, 0.5 and 1. Input whose values
-            // are all equal makes the divisor zero.
+            // are all equal would make the divisor zero, so it all maps to minValue.
+            if (maxInput == minInput) return input.Select(x => minValue).ToList();
             return input.Select(x => (x / ((maxInput - minInput) / (maxValue - minValue)) - (minInput / ((maxInput - minInput) / (maxValue - minValue)) - minValue))).ToList();
         }
 

@@ -428,8 +428,8 @@ namespace Ivy
         /// <returns>Returns a single MGraph tree graph object</returns>
         public MGraph Prim(int root)
         {
-            // Minimum spanning tree by Prim. root is a position in the nodes list. Works on a
-            // shallow copy, so parent and Key are written on this graph's shared nodes.
+            // Minimum spanning tree by Prim. root is a face id (meshid). Works on a shallow
+            // copy, so parent and Key are written on this graph's shared nodes.
             MGraph uRoot = new MGraph(this);
             uRoot.UpdateNodes();
             List<MEdge> edges = new List<MEdge>();
@@ -440,7 +440,7 @@ namespace Ivy
             }
             // Key is the weight of the cheapest known edge into the tree. Only the root starts at
             // 0, so it is extracted first.
-            uRoot.nodes[root].Key = 0;
+            uRoot.nodes.Where(x => x.meshid == root).Single().Key = 0;
             PriorityQueue Q = new PriorityQueue(uRoot.nodes);
             int iter = 0;
             while (Q.size() > 0)
@@ -476,7 +476,7 @@ namespace Ivy
             }
             uRoot.edges = new List<MEdge>(edges);
             uRoot.UpdateNodes();
-            uRoot.root = uRoot.nodes[root];
+            uRoot.root = uRoot.nodes.Where(x => x.meshid == root).Single();
             // Parents are recomputed from the new root by breadth-first search, so they describe
             // the tree and not the order in which nodes were extracted.
             uRoot.UpdateAllParents();
@@ -1538,9 +1538,9 @@ namespace Ivy
                         {
                             foreach (var r in tree.SplitTreeAtEdge(e))
                             {
-                                // Only pieces with more than twice minSize can still yield two
+                                // Only pieces of at least twice minSize can still yield two
                                 // parts of at least minSize, so only those are split again.
-                                if (r.nodes.Count > minSize * 2)
+                                if (r.nodes.Count >= minSize * 2)
                                 {
                                     nextSplitterTrees.Add(r);
                                 }
@@ -2657,12 +2657,16 @@ namespace Ivy
             while (true)
             {
                 // Heights shrink toward minHeight ring by ring. With min 1, max 5 and multiplier
-                // 0.5, the root gets 3, the next ring 2 and the one after 1.5.
+                // 0.5, the root keeps 5, the next ring gets 2, the one after 1.5 and the tips 1.
                 interval *= multiplicator;
                 foreach (MNode node in visitedNodes)
                 {
                     nextNodes.Add(node);
-                    if (node.edges.Count == 1)
+                    if (node == root)
+                    {
+                        node.height = maxHeight;
+                    }
+                    else if (node.edges.Count == 1)
                     {
                         node.height = minHeight;
                     }
@@ -2673,7 +2677,6 @@ namespace Ivy
 
 
 
-                    node.height = interval + minHeight;
                     foreach (MEdge e in node.edges)
                     {
                         MNode node2 = e.nodes.Where(x => x != node).Single();
@@ -3530,7 +3533,7 @@ namespace Ivy
                 faceNormal.Unitize();
                 MeshTools.MoveVertexes(firstGraph.root.tMesh, firstGraph.root.thinVerts, faceNormal * dir);
                 List<MNode> nodeList = new List<MNode>();
-                List<MNode> visited = new List<MNode>();
+                List<MNode> visited = new List<MNode> { firstGraph.root };
                 List<MEdge> used = new List<MEdge>();
                 while (true)
                 {
@@ -3856,6 +3859,8 @@ namespace Ivy
                 {
                     thinMesh.Vertices.AddVertices(tempPts);
                     thinMesh.Faces.AddFace(new MeshFace(thinMesh.Vertices.Count - 4, thinMesh.Vertices.Count - 3, thinMesh.Vertices.Count - 2, thinMesh.Vertices.Count - 1));
+                    // The strip's middle vertices, on the mesh edge, which the weave lifts.
+                    edge.thinVerts.AddRange(new List<int> { thinMesh.Vertices.Count - 4, thinMesh.Vertices.Count - 3 });
                     var dist1 = tempPts[1].DistanceToSquared(tempPts[2]);
                     if (dist1 < shortestEdge) shortestEdge = dist1;
                 }

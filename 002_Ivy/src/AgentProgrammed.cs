@@ -105,6 +105,8 @@ namespace Ivy
                 }
             }
             else { flag = true; }
+            // A new graph reruns the agents too; the same graph object keeps the last run.
+            if (myGraph.Value != inGraph_ref.Value) { flag = true; }
 
             if (flag)
             {

@@ -96,6 +96,8 @@ namespace Ivy
                 for (int i = 0; i < behaviour.Count; i++) { if (behaviour[i] != behaviour_ref[i]) { flag = true; } }
             }
             else { flag = true; }
+            // A new graph reruns the agents too; the same graph object keeps the last run.
+            if (myGraph.Value != inGraph_ref.Value) { flag = true; }
 
             if (flag)
             {

@@ -49,7 +49,7 @@ namespace Ivy
     /// <param name="DA">The DA object is used to retrieve from inputs and store in outputs.</param>
     protected override void SolveInstance(IGH_DataAccess DA)
     {
-      // Starts at -1 so a missing input falls into the out-of-range branch and the first node is
+      // Starts at -1 so a missing input falls into the not-present branch and the first node is
       // used.
       int start = -1;
 
@@ -62,9 +62,9 @@ namespace Ivy
       //create a new graph and calculate the weights
       MGraph graph = new MGraph(goo_graph.Value, true);
 
-      // The range check compares the face index with the node count, and the else branch then
-      // looks up the node whose meshid equals start.
-      if (start < 0 || start > (graph.nodes.Count - 1))
+      // Presence is tested by face id, as the else branch looks up the node whose meshid equals
+      // start.
+      if (!graph.nodes.Any(x => x.meshid == start))
       {
         start = 0;
 

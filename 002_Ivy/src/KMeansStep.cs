@@ -119,17 +119,17 @@ namespace Ivy
                         uniqueMPieceSeeds.Add(seed);
                     }
                 }
-                // Random face indices fill the list up to the requested count; the set keeps them
-                // distinct among themselves.
+                // Random face indices fill the list up to the requested count; the set starts with
+                // the given seeds, so it keeps the new ones distinct from those and among themselves.
                 if (uniqueMPieceSeeds.Count < pieces)
                 {
-                    tempSet = new HashSet<int>();
-                    while (tempSet.Count < pieces - uniqueMPieceSeeds.Count)
+                    tempSet = new HashSet<int>(uniqueMPieceSeeds);
+                    while (tempSet.Count < pieces)
                     {
                         int s = rand.Next(0, newGraph.nodes.Count);
                         tempSet.Add(s);
                     }
-                    uniqueMPieceSeeds.AddRange(tempSet);
+                    uniqueMPieceSeeds.AddRange(tempSet.Except(uniqueMPieceSeeds).ToList());
                 }
                 // Each seed and its distance field are added together under one lock, so seeds[k]
                 // always belongs to djikstras[k], although their order can differ between runs.
@@ -249,27 +249,27 @@ namespace Ivy
                 seedHist.Add(tempSeeds);
                 workDjikstras = new List<MGraph>(tempDjikstras);
                 workSeeds = new List<int>(tempSeeds);
-
-                // Each segment is rebound to the full graph and rooted at its new seed before
-                // edges are rebuilt, so the root must be a face inside that segment.
-                for (int i = 0; i < segments.Count; i++)
-                {
-                    MGraph seg = segments[i];
-                    int seed = workSeeds[i];
-                    MGraph tempGraph = seg;
-                    tempGraph.nodeDict = seg.nodes.ToDictionary(x => x.meshid);
-                    seg.baseMesh = newGraph.baseMesh;
-                    seg.OriGraph = newGraph;
-                    seg.root = seg.nodeDict[seed];
-                    seg.thinMsh = new Mesh();
-                    seg.thinMshCoresp = new List<Tuple<int, int>>();
-                    seg.UpdateEdges();
-                }
             }
 
             // Segments are rebuilt from the distance fields on every solution, both after a reset
             // and after a step.
             MakeSegments(weightTweaks);
+
+            // Each segment is rebound to the full graph and rooted at its seed before edges are
+            // rebuilt from its own faces, so the root must be a face inside that segment.
+            for (int i = 0; i < segments.Count; i++)
+            {
+                MGraph seg = segments[i];
+                int seed = workSeeds[i];
+                MGraph tempGraph = seg;
+                tempGraph.nodeDict = seg.nodes.ToDictionary(x => x.meshid);
+                seg.baseMesh = newGraph.baseMesh;
+                seg.OriGraph = newGraph;
+                seg.root = seg.nodeDict[seed];
+                seg.thinMsh = new Mesh();
+                seg.thinMshCoresp = new List<Tuple<int, int>>();
+                seg.UpdateEdges();
+            }
 
             // With no pieces at all the whole graph is output as a single segment.
             if (segments.Count == 0)

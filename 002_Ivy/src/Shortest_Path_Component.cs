@@ -72,10 +72,9 @@ namespace Ivy
             }
             foreach (int end in endlist)
             {
-                // The end value is used directly as a position in nodes, not matched against
-                // meshid, so it must be a valid list index. The path is traced back from that node
-                // through its parents to the start.
-                MGraph pathresults = djikstra2.FollowParent2Root(djikstra2.nodes[end]);
+                // The end node is looked up by face id, like the start. The path is traced back
+                // from that node through its parents to the start.
+                MGraph pathresults = djikstra2.FollowParent2Root(djikstra2.nodes.Where(x => x.meshid == end).Single());
                 outgoo.Add(new MGraphGoo(pathresults));
             }
 
