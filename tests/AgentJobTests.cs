@@ -21,7 +21,7 @@ namespace Ivy.Tests
 
         static List<MGraph> Run(GH_Component c, params object[] inputs) => Kit.Out<MGraph>(Kit.Run(c, inputs), 0);
 
-        static List<List<int>> Faces(List<List<MGraph>> steps) => steps.Select(s => s.SelectMany(x => x.nodes.Select(n => n.meshid)).ToList()).ToList();
+        static string Faces(MGraph g) => string.Join(",", g.nodes.Select(n => n.meshid));
 
         [Fact]
         public void AgentsControlRandom_GrowsTwoDisjointTreesOverTheGrid()
@@ -50,44 +50,46 @@ namespace Ivy.Tests
             Assert.Equal(second, Run(c, g, new[] { 14 }, null, null, Pattern(pattern), 1).Single().nodes.Count);
         }
 
+        // Behaviour is the chance to consume, drawn from a fixed seed: 1 grows rings, 0 one face a
+        // step, 0.5 both, the same on every run; each step is a tree of its own nodes.
         [Fact]
-        public void LiveAll_BehaviourIsTheConsumeChanceFromAFixedSeed()
+        public void AgentsControlRandom_BehaviourIsTheConsumeChanceFromAFixedSeed()
         {
             var g = Kit.Weighted(6, 11);
-            var full = new List<Interval> { new Interval(0, 1) };
-            Func<double, List<List<MGraph>>> live = b => MAgent.LiveAll(new MGraph(g, true), new List<int> { 14 }, full, full, new List<double> { b });
-            Assert.Equal(new[] { 5, 13 }, live(1).Take(2).Select(s => s[0].nodes.Count));
-            Assert.Equal(new[] { 2, 3 }, live(0).Take(2).Select(s => s[0].nodes.Count));
-            var mixed = live(0.5);
-            Assert.Equal(Faces(mixed), Faces(live(0.5)));
-            var sizes = mixed.Select(s => s[0].nodes.Count).ToList();
+            Func<GH_Component, double, int, MGraph> step = (c, b, i) => Run(c, g, new[] { 14 }, null, null, new[] { b }, i).Single();
+            Assert.Equal(new[] { 5, 13 }, new[] { 0, 1 }.Select(i => step(new AgentsControlRand(), 1, i).nodes.Count));
+            Assert.Equal(new[] { 2, 3 }, new[] { 0, 1 }.Select(i => step(new AgentsControlRand(), 0, i).nodes.Count));
+            var mixed = new AgentsControlRand();
+            step(mixed, 0.5, -1);
+            int count = int.Parse(mixed.Message.Split('=')[1]);
+            Assert.InRange(count, 7, 34);
+            var steps = Enumerable.Range(0, count).Select(i => step(mixed, 0.5, i)).ToList();
+            Assert.Equal(steps.Select(Faces), Enumerable.Range(0, count).Select(i => Faces(step(new AgentsControlRand(), 0.5, i))));
+            var sizes = steps.Select(x => x.nodes.Count).ToList();
             Assert.Contains(sizes.Zip(sizes.Skip(1), (a, b) => b - a), d => d > 1);
-            Assert.InRange(mixed.Count, 7, 34);
-            // Every snapshot is its own tree: no node object is shared with the next one.
-            Assert.All(mixed, s => Assert.True(s[0].IsTree()));
-            Assert.DoesNotContain(mixed[0][0].nodes, n => mixed[1][0].nodes.Any(m => ReferenceEquals(n, m)));
+            Assert.All(steps, x => Assert.True(x.IsTree()));
+            Assert.DoesNotContain(steps[0].nodes, n => steps[1].nodes.Any(m => ReferenceEquals(n, m)));
         }
 
+        // An explorer takes the lightest root edge inside its interval, a consumer every one at
+        // once; with no edge in any interval the one iteration holds only the root.
         [Fact]
-        public void LiveAll_AgentsCrossOnlyEdgesInTheirIntervals()
+        public void AgentsControlRandom_AgentsCrossOnlyEdgesInTheirIntervals()
         {
             var g = Kit.Weighted(6, 11);
-            var low = new List<Interval> { new Interval(0, 0.5) };
-            var none = new List<Interval> { new Interval(2, 3) };
-            var roots = new List<int> { 14 };
+            var low = new[] { new Interval(0, 0.5) };
+            var none = new[] { new Interval(2, 3) };
             var rootEdges = g.nodeDict[14].edges.Where(e => e.weight <= 0.5).ToList();
             Assert.NotEmpty(rootEdges);
-            // An explorer first takes the lightest root edge inside its interval.
-            var steps = MAgent.LiveAll(new MGraph(g, true), roots, none, low, new List<double> { 0 });
-            Assert.Equal(rootEdges.Min(e => e.weight), steps[0][0].edges.Single().weight);
-            Assert.All(steps.Last()[0].edges, e => Assert.InRange(e.weight, 0, 0.5));
-            // A consumer takes every neighbour across its interval at once.
-            steps = MAgent.LiveAll(new MGraph(g, true), roots, low, none, new List<double> { 1 });
-            Assert.Equal(rootEdges.Count + 1, steps[0][0].nodes.Count);
-            Assert.All(steps.Last()[0].edges, e => Assert.InRange(e.weight, 0, 0.5));
-            // No edge in any interval: one iteration holding only the root.
-            steps = MAgent.LiveAll(new MGraph(g, true), roots, none, none, new List<double> { 0.5 });
-            Assert.Single(Assert.Single(steps)[0].nodes);
+            Func<Interval[], Interval[], double, int, MGraph> step = (consume, explore, b, i) =>
+                Run(new AgentsControlRand(), g, new[] { 14 }, consume, explore, new[] { b }, i).Single();
+            Assert.Equal(rootEdges.Min(e => e.weight), step(none, low, 0, 0).edges.Single().weight);
+            Assert.All(step(none, low, 0, -1).edges, e => Assert.InRange(e.weight, 0, 0.5));
+            Assert.Equal(rootEdges.Count + 1, step(low, none, 1, 0).nodes.Count);
+            Assert.All(step(low, none, 1, -1).edges, e => Assert.InRange(e.weight, 0, 0.5));
+            var c = new AgentsControlRand();
+            Assert.Single(Run(c, g, new[] { 14 }, none, none, new[] { 0.5 }).Single().nodes);
+            Assert.EndsWith("=1", c.Message);
         }
 
         // Given graph B after graph A, with its other inputs unchanged, a component reruns the

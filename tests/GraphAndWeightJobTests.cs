@@ -68,7 +68,7 @@ namespace Ivy.Tests
         {
             var colours = new[] { Color.Blue, Color.Red, Color.White, Color.Black, Color.Blue };
             var m = Kit.Grid(4, 1);
-            foreach (var v in m.Vertices) m.VertexColors.Add(colours[(int)v.X]);
+            for (int i = 0; i < m.Vertices.Count; i++) m.VertexColors.Add(colours[(int)m.Vertices[i].X]);
             Assert.Equal(new[] { 0.5, 1, 0 }, Edges(Solve(new Color_Weight(), Kit.Graph(m))));
 
             m = Kit.Grid(4, 1);

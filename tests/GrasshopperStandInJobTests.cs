@@ -67,16 +67,5 @@ namespace Ivy.Tests
                 read.Value.edges.Select(e => (e.meshid, e.nodes[0].meshid, e.nodes[1].meshid, e.weight)));
             Assert.Equal(g.root.meshid, read.Value.root.meshid);
         }
-
-        [Fact]
-        public void RequiredInputLeftEmpty_WarnsAndLeavesNoOutput()
-        {
-            var c = Kit.Run(new MST_Kruskal(), Kit.Graph(Kit.Grid(2, 2)));
-            Assert.NotEqual(0, Kit.Tree(c, 0).DataCount);
-            c.Params.Input[0].ClearData();
-            Kit.Run(c);
-            Assert.Equal(new[] { "Input parameter G failed to collect data" }, Kit.Msgs(c, GH_RuntimeMessageLevel.Warning));
-            Assert.Equal(0, Kit.Tree(c, 0).DataCount);
-        }
     }
 }

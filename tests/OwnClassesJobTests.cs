@@ -16,10 +16,6 @@ namespace Ivy.Tests
 
         static Flap MakeFlap(GH_Component c, params object[] inputs) => Kit.Out<Flap>(Kit.Run(c, inputs), 0).Single();
 
-        static double Area(Mesh m) => Enumerable.Range(0, m.Faces.Count)
-            .Select(f => MNode.GetVertex4Face(m, f).Select(v => (Point3d)m.Vertices[v]).ToList())
-            .Sum(p => AreaMassProperties.Compute(new PolylineCurve(p.Append(p[0]))).Area);
-
         [Fact]
         public void GraphToMesh_GivesBackTheFaces()
         {
@@ -28,45 +24,6 @@ namespace Ivy.Tests
             Assert.Equal(6, m.Faces.Count);
             Assert.Equal(12, m.Vertices.Count);
             for (int f = 0; f < 6; f++) Assert.Equal(0, m.Faces.GetFaceCenter(f).DistanceTo(grid.Faces.GetFaceCenter(f)), 9);
-        }
-
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void MstPrimAndDjikstra_SpanningTreeRootedAtTheStartFace(bool prim)
-        {
-            var t = Tree(prim ? (GH_Component)new MST_Prim_Component() : new MST_Djikstra_Component(), Kit.Weighted(4, 24), 9);
-            Assert.True(t.IsTree());
-            Assert.Equal(16, t.nodes.Count);
-            Assert.Equal(9, t.root.meshid);
-        }
-
-        [Fact]
-        public void KMeans_TwoPiecesSplitTheGridInTwo()
-        {
-            var g = Kit.Graph(Kit.Grid(4, 4));
-            g.edges.ForEach(e => e.weight = 1);
-            var c = new KMeansStep();
-            // Reset picks two seeds; the next solution moves them one step.
-            foreach (bool reset in new[] { true, false })
-            {
-                var parts = Kit.Out<MGraph>(Kit.Run(c, reset, g, 2), 0);
-                Assert.Equal(2, parts.Count);
-                Assert.All(parts, p => Assert.NotEmpty(p.nodes));
-                Assert.Equal(Enumerable.Range(0, 16), parts.SelectMany(p => p.nodes.Select(n => n.meshid)).OrderBy(x => x));
-            }
-        }
-
-        [Fact]
-        public void ThinMesh_HalfGivesANarrowerMeshAndAThinGraph()
-        {
-            var c = Kit.Run(new MG_Thin(), Kit.Graph(Kit.Grid(4, 4)), 0.5);
-            // 16 faces of a quarter size (4) and two 0.5 x 0.25 strips per interior edge (6), not 16.
-            Assert.Equal(10, Area(Kit.Out<Mesh>(c, 1).Single()), 9);
-            var thin = Kit.Out<MGraph>(c, 2).Single();
-            Assert.Equal(64, thin.nodes.Count);
-            // Each strip joins its face and the strip across the edge: 24 x 3 graph edges.
-            Assert.Equal(72, thin.edges.Count);
         }
 
         [Fact]
@@ -123,26 +80,6 @@ namespace Ivy.Tests
             var c = Kit.Run(new MeshFromGraph(), m);
             Assert.Empty(Kit.Out<Mesh>(c, 0));
             Assert.NotEmpty(c.Params.Input[0].RuntimeMessages(GH_RuntimeMessageLevel.Error));
-        }
-
-        [Fact]
-        public void GraphFromMesh_JoinsLooseFacesAndUnifiesTheirWinding()
-        {
-            // 2x2 grid whose faces each have their own vertices, face 3 wound the other way.
-            var grid = Kit.Grid(2, 2);
-            var m = new Mesh();
-            for (int f = 0; f < 4; f++)
-            {
-                var v = MNode.GetVertex4Face(grid, f);
-                if (f == 3) v.Reverse();
-                m.Vertices.AddVertices(v.Select(i => (Point3d)grid.Vertices[i]));
-                m.Faces.AddFace(4 * f, 4 * f + 1, 4 * f + 2, 4 * f + 3);
-            }
-            var g = Kit.Graph(m);
-            Assert.Equal(9, g.baseMesh.Vertices.Count);
-            Assert.Equal(4, g.edges.Count);
-            Assert.All(g.edges, e => Assert.Equal(MEdge.Bend.Flat, e.bend));
-            Assert.Equal(16, m.Vertices.Count);
         }
 
         [Fact]

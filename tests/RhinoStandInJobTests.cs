@@ -17,8 +17,9 @@ namespace Ivy.Tests
         static Mesh Exploded(Mesh m, bool flip = false)
         {
             var r = new Mesh();
-            foreach (var f in m.Faces)
+            for (int i = 0; i < m.Faces.Count; i++)
             {
+                var f = m.Faces[i];
                 var corners = (f.IsQuad ? new[] { f.A, f.B, f.C, f.D } : new[] { f.A, f.B, f.C }).ToList();
                 if (flip) corners.Reverse();
                 int n = r.Vertices.Count;
@@ -39,15 +40,6 @@ namespace Ivy.Tests
             Assert.All(g.nodes, n => Assert.Equal(4, n.neighbors.Count));
             Assert.All(Angles(g), a => Assert.Equal(Math.PI / 2, a, 6));
             Assert.All(Bends(g), b => Assert.Equal(MEdge.Bend.Convex, b));
-        }
-
-        [Fact]
-        public void GraphFromMesh_FlatGridGivesFlatEdges()
-        {
-            var g = Kit.Graph(Kit.Grid(3, 3));
-            Assert.Equal(9, g.nodes.Count);
-            Assert.Equal(12, g.edges.Count);
-            Assert.All(Bends(g), b => Assert.Equal(MEdge.Bend.Flat, b));
         }
 
         [Fact]

@@ -34,7 +34,7 @@ namespace Rhino.Geometry
     /// <summary>Deforms space point by point; Morph moves every control point of a geometry.</summary>
     public abstract class SpaceMorph
     {
-        public abstract Point3d MorphPoint(Point3d point);
+        internal abstract Point3d MorphPoint(Point3d point);
 
         public bool Morph(GeometryBase geometry)
         {

@@ -25,7 +25,6 @@ namespace Rhino.Geometry
         public bool Equals(Interval other) { return this == other; }
         public override bool Equals(object obj) { return obj is Interval && this == (Interval)obj; }
         public override int GetHashCode() { return m_t0.GetHashCode() ^ (m_t1.GetHashCode() * 397); }
-        public override string ToString() { return string.Format("{0},{1}", m_t0, m_t1); }
     }
 
     [Serializable]
@@ -79,8 +78,6 @@ namespace Rhino.Geometry
         {
             return new NurbsCurve(new[] { m_from, m_to });
         }
-
-        public override string ToString() { return string.Format("{0},{1}", m_from, m_to); }
     }
 
     public enum PlaneFitResult { Success = 0, Inconclusive = 1, Failure = -1 }
@@ -115,15 +112,9 @@ namespace Rhino.Geometry
             m_zaxis.Unitize();
         }
 
-        /// <summary>Plane through three points: origin a, x-axis towards b, c on the positive y side.</summary>
-        public Plane(Point3d origin, Point3d xPoint, Point3d yPoint)
-            : this(origin, xPoint - origin, yPoint - origin)
-        {
-        }
-
         public Point3d Origin { get { return m_origin; } }
-        public Vector3d XAxis { get { return m_xaxis; } }
-        public Vector3d YAxis { get { return m_yaxis; } }
+        internal Vector3d XAxis { get { return m_xaxis; } }
+        internal Vector3d YAxis { get { return m_yaxis; } }
         public Vector3d ZAxis { get { return m_zaxis; } }
 
         public static Plane WorldXY
@@ -152,19 +143,6 @@ namespace Rhino.Geometry
         {
             Vector3d d = ptSample - m_origin;
             ptPlane = new Point3d(d * m_xaxis, d * m_yaxis, d * m_zaxis);
-            return true;
-        }
-
-        public bool Transform(Transform xform)
-        {
-            Point3d o = xform.ApplyToPoint(m_origin);
-            Vector3d x = xform.ApplyToPoint(m_origin + m_xaxis) - o;
-            Vector3d y = xform.ApplyToPoint(m_origin + m_yaxis) - o;
-            if (x.IsZero || y.IsZero)
-            {
-                return false;
-            }
-            this = new Plane(o, x, y);
             return true;
         }
 
@@ -271,7 +249,6 @@ namespace Rhino.Geometry
         public bool Equals(Plane other) { return this == other; }
         public override bool Equals(object obj) { return obj is Plane && this == (Plane)obj; }
         public override int GetHashCode() { return m_origin.GetHashCode() ^ (m_zaxis.GetHashCode() * 397); }
-        public override string ToString() { return string.Format("O({0}) Z({1})", m_origin, m_zaxis); }
     }
 
     /// <summary>4x4 matrix acting on points as M * (x, y, z, 1).</summary>
@@ -443,14 +420,12 @@ namespace Rhino.Geometry
             }
         }
 
-        /// <summary>The invalid box (Min above Max), neutral for Union.</summary>
+        /// <summary>The invalid box (its minimum above its maximum), neutral for Union.</summary>
         public static BoundingBox Empty { get { return new BoundingBox(new Point3d(1, 0, 0), new Point3d(-1, 0, 0)); } }
 
-        public Point3d Min { get { return m_min; } }
-        public Point3d Max { get { return m_max; } }
         internal bool IsValid { get { return m_min.X <= m_max.X && m_min.Y <= m_max.Y && m_min.Z <= m_max.Z; } }
 
-        public void Union(BoundingBox other)
+        internal void Union(BoundingBox other)
         {
             if (!other.IsValid)
             {
@@ -469,7 +444,5 @@ namespace Rhino.Geometry
         {
             Union(new BoundingBox(point, point));
         }
-
-        public override string ToString() { return string.Format("{0} - {1}", m_min, m_max); }
     }
 }

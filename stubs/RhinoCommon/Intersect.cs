@@ -8,7 +8,7 @@ using Rhino.Geometry;
 namespace Rhino.Geometry.Intersect
 {
     /// <summary>One intersection: a point, or an overlap running from PointA to PointA2 on curve A.</summary>
-    public class IntersectionEvent
+    internal class IntersectionEvent
     {
         internal IntersectionEvent(bool overlap, Point3d pointA, Point3d pointA2)
         {

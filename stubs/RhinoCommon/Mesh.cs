@@ -26,27 +26,10 @@ namespace Rhino.Geometry
 
         public bool IsQuad { get { return m_c != m_d; } }
 
-        public int this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return m_a;
-                    case 1: return m_b;
-                    case 2: return m_c;
-                    case 3: return m_d;
-                }
-                throw new IndexOutOfRangeException();
-            }
-        }
-
         // The face's corners in order: 3 for a triangle, 4 for a quad.
         internal int[] Corners { get { return IsQuad ? new[] { m_a, m_b, m_c, m_d } : new[] { m_a, m_b, m_c }; } }
 
         internal MeshFace Flipped { get { return IsQuad ? new MeshFace(m_a, m_d, m_c, m_b) : new MeshFace(m_a, m_c, m_b); } }
-
-        public override string ToString() { return string.Format("{0},{1},{2},{3}", m_a, m_b, m_c, m_d); }
     }
 
     [Serializable]

@@ -1,7 +1,6 @@
 // Stand-in for Rhino's library RhinoCommon (Rhino.Geometry.Collections), written from Ivy's
 // callers: the mesh's vertex, face, normal, colour and topology lists, each a view on its mesh.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
@@ -9,7 +8,7 @@ using Rhino.Geometry;
 
 namespace Rhino.Geometry.Collections
 {
-    public class MeshVertexList : IEnumerable<Point3f>
+    public class MeshVertexList
     {
         private readonly Mesh m_mesh;
 
@@ -76,12 +75,9 @@ namespace Rhino.Geometry.Collections
             MeshTopology top = m_mesh.Topology;
             return top.VertexFaces[top.VertexToTopo[vertexIndex]].ToArray();
         }
-
-        public IEnumerator<Point3f> GetEnumerator() { return m_mesh.m_vertices.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public class MeshFaceList : IEnumerable<MeshFace>
+    public class MeshFaceList
     {
         private readonly Mesh m_mesh;
 
@@ -161,9 +157,6 @@ namespace Rhino.Geometry.Collections
             }
             return sum / corners.Length;
         }
-
-        public IEnumerator<MeshFace> GetEnumerator() { return m_mesh.m_faces.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public class MeshFaceNormalList

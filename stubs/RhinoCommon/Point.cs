@@ -18,7 +18,6 @@ namespace Rhino.Geometry
         public Point3d(double x, double y, double z) { m_x = x; m_y = y; m_z = z; }
         public Point3d(Point3d point) { m_x = point.m_x; m_y = point.m_y; m_z = point.m_z; }
         public Point3d(Point3f point) { m_x = point.X; m_y = point.Y; m_z = point.Z; }
-        public Point3d(Vector3d vector) { m_x = vector.X; m_y = vector.Y; m_z = vector.Z; }
 
         public double X { get { return m_x; } }
         public double Y { get { return m_y; } }
@@ -47,12 +46,10 @@ namespace Rhino.Geometry
         public static bool operator !=(Point3d a, Point3d b) { return !(a == b); }
 
         public static implicit operator Point3d(Point3f point) { return new Point3d(point); }
-        public static explicit operator Point3d(Vector3d vector) { return new Point3d(vector); }
 
         public bool Equals(Point3d other) { return this == other; }
         public override bool Equals(object obj) { return obj is Point3d && this == (Point3d)obj; }
         public override int GetHashCode() { return m_x.GetHashCode() ^ (m_y.GetHashCode() * 397) ^ (m_z.GetHashCode() * 7919); }
-        public override string ToString() { return string.Format("{0},{1},{2}", m_x, m_y, m_z); }
     }
 
     [Serializable]
@@ -75,7 +72,6 @@ namespace Rhino.Geometry
         public bool Equals(Point3f other) { return m_x == other.m_x && m_y == other.m_y && m_z == other.m_z; }
         public override bool Equals(object obj) { return obj is Point3f && Equals((Point3f)obj); }
         public override int GetHashCode() { return m_x.GetHashCode() ^ (m_y.GetHashCode() * 397) ^ (m_z.GetHashCode() * 7919); }
-        public override string ToString() { return string.Format("{0},{1},{2}", m_x, m_y, m_z); }
     }
 
     [Serializable]
@@ -90,8 +86,6 @@ namespace Rhino.Geometry
         public float Z { get { return m_z; } }
 
         internal static Vector3f From(Vector3d v) { return new Vector3f((float)v.X, (float)v.Y, (float)v.Z); }
-
-        public override string ToString() { return string.Format("{0},{1},{2}", m_x, m_y, m_z); }
     }
 
     [Serializable]
@@ -108,13 +102,13 @@ namespace Rhino.Geometry
         public double Z { get { return m_z; } }
 
         public static Vector3d Zero { get { return new Vector3d(0, 0, 0); } }
-        public static Vector3d XAxis { get { return new Vector3d(1, 0, 0); } }
-        public static Vector3d YAxis { get { return new Vector3d(0, 1, 0); } }
+        internal static Vector3d XAxis { get { return new Vector3d(1, 0, 0); } }
+        internal static Vector3d YAxis { get { return new Vector3d(0, 1, 0); } }
         public static Vector3d ZAxis { get { return new Vector3d(0, 0, 1); } }
         internal static Vector3d Unset { get { return new Vector3d(RhinoMath.UnsetValue, RhinoMath.UnsetValue, RhinoMath.UnsetValue); } }
 
         public double Length { get { return Math.Sqrt(m_x * m_x + m_y * m_y + m_z * m_z); } }
-        public bool IsZero { get { return m_x == 0 && m_y == 0 && m_z == 0; } }
+        internal bool IsZero { get { return m_x == 0 && m_y == 0 && m_z == 0; } }
 
         /// <summary>Scales the vector to length 1; false (vector unchanged) for a zero or invalid vector.</summary>
         public bool Unitize()
@@ -133,7 +127,7 @@ namespace Rhino.Geometry
             return new Vector3d(a.m_y * b.m_z - a.m_z * b.m_y, a.m_z * b.m_x - a.m_x * b.m_z, a.m_x * b.m_y - a.m_y * b.m_x);
         }
 
-        public static double Multiply(Vector3d a, Vector3d b) { return a.m_x * b.m_x + a.m_y * b.m_y + a.m_z * b.m_z; }
+        internal static double Multiply(Vector3d a, Vector3d b) { return a.m_x * b.m_x + a.m_y * b.m_y + a.m_z * b.m_z; }
 
         /// <summary>
         /// The angle from a to b measured counter-clockwise about the plane's normal, both vectors
@@ -171,18 +165,15 @@ namespace Rhino.Geometry
         public static Vector3d operator -(Vector3d a, Vector3d b) { return new Vector3d(a.m_x - b.m_x, a.m_y - b.m_y, a.m_z - b.m_z); }
         public static Vector3d operator -(Vector3d a) { return new Vector3d(-a.m_x, -a.m_y, -a.m_z); }
         public static Vector3d operator *(Vector3d a, double t) { return new Vector3d(a.m_x * t, a.m_y * t, a.m_z * t); }
-        public static Vector3d operator *(double t, Vector3d a) { return new Vector3d(a.m_x * t, a.m_y * t, a.m_z * t); }
         public static double operator *(Vector3d a, Vector3d b) { return Multiply(a, b); }
         public static Vector3d operator /(Vector3d a, double t) { return new Vector3d(a.m_x / t, a.m_y / t, a.m_z / t); }
         public static bool operator ==(Vector3d a, Vector3d b) { return a.m_x == b.m_x && a.m_y == b.m_y && a.m_z == b.m_z; }
         public static bool operator !=(Vector3d a, Vector3d b) { return !(a == b); }
 
         public static implicit operator Vector3d(Vector3f vector) { return new Vector3d(vector); }
-        public static explicit operator Vector3d(Point3d point) { return new Vector3d(point); }
 
         public bool Equals(Vector3d other) { return this == other; }
         public override bool Equals(object obj) { return obj is Vector3d && this == (Vector3d)obj; }
         public override int GetHashCode() { return m_x.GetHashCode() ^ (m_y.GetHashCode() * 397) ^ (m_z.GetHashCode() * 7919); }
-        public override string ToString() { return string.Format("{0},{1},{2}", m_x, m_y, m_z); }
     }
 }

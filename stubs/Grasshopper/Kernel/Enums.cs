@@ -15,19 +15,14 @@ namespace Grasshopper.Kernel
     [Flags]
     public enum GH_Exposure
     {
-        hidden = 1,
         primary = 2,
         secondary = 4,
         tertiary = 8,
-        quarternary = 16,
-        quinary = 32,
-        senary = 64,
-        septenary = 128
+        quarternary = 16
     }
 
     public enum GH_RuntimeMessageLevel
     {
-        Blank,
         Remark,
         Warning,
         Error

@@ -17,8 +17,6 @@ namespace Grasshopper.Kernel
     /// <summary>What SolveInstance reads its inputs from and writes its outputs to.</summary>
     public interface IGH_DataAccess
     {
-        /// <summary>The index of the current solve (0 when the component solves once).</summary>
-        int Iteration { get; }
         bool GetData<T>(int index, ref T destination);
         bool GetDataList<T>(int index, List<T> list);
         bool GetDataTree<T>(int index, out GH_Structure<T> tree) where T : IGH_Goo;
@@ -220,11 +218,6 @@ namespace Grasshopper.Kernel
                 return AddParameter(new Param_Mesh(), name, nickname, description, access);
             }
 
-            public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access)
-            {
-                return AddParameter(new Param_Plane(), name, nickname, description, access);
-            }
-
             public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access, Plane @default)
             {
                 Param_Plane param = new Param_Plane();
@@ -346,7 +339,8 @@ namespace Grasshopper.Kernel
                 m_iterations = iterations;
             }
 
-            public int Iteration { get; internal set; }
+            /// <summary>The index of the current solve (0 when the component solves once).</summary>
+            internal int Iteration { get; set; }
 
             private IGH_Param Param(List<IGH_Param> list, int index, string kind)
             {

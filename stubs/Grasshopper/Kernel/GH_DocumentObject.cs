@@ -25,7 +25,7 @@ namespace Grasshopper.Kernel
         public string NickName { get; set; }
         public string Description { get; set; }
         public string Category { get; set; }
-        public string SubCategory { get; set; }
+        internal string SubCategory { get; set; }
 
         public abstract Guid ComponentGuid { get; }
 
@@ -98,7 +98,7 @@ namespace Grasshopper.Kernel
             return m_messages.Where(x => x.Key == level).Select(x => x.Value).ToList();
         }
 
-        public virtual void ClearRuntimeMessages()
+        internal virtual void ClearRuntimeMessages()
         {
             m_messages.Clear();
         }

@@ -171,7 +171,7 @@ namespace Grasshopper.Kernel
         }
 
         /// <summary>Replaces the persistent data by the values, as one list at {0}.</summary>
-        public void SetPersistentData(params object[] values)
+        internal void SetPersistentData(params object[] values)
         {
             m_persistent.Clear();
             List<T> branch = m_persistent.EnsurePath(new GH_Path(0));

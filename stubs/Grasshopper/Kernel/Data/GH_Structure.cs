@@ -207,10 +207,5 @@ namespace Grasshopper.Kernel.Data
         {
             return GetEnumerator();
         }
-
-        public override string ToString()
-        {
-            return "Tree (Paths:" + m_data.Count + ", Data:" + DataCount + ")";
-        }
     }
 }

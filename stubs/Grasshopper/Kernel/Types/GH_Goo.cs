@@ -12,7 +12,6 @@ namespace Grasshopper.Kernel.Types
         string TypeName { get; }
         string TypeDescription { get; }
         IGH_Goo Duplicate();
-        string ToString();
         bool CastFrom(object source);
         bool CastTo<T>(out T target);
         object ScriptVariable();
@@ -57,8 +56,6 @@ namespace Grasshopper.Kernel.Types
         public abstract string TypeDescription { get; }
 
         public abstract IGH_Goo Duplicate();
-
-        public abstract override string ToString();
 
         /// <summary>Takes the value from another object; the base knows no conversion.</summary>
         public virtual bool CastFrom(object source)

@@ -33,7 +33,6 @@ namespace Grasshopper.Kernel.Types
         public override string TypeName => "Integer";
         public override string TypeDescription => "A 32-bit signed integer";
         public override IGH_Goo Duplicate() => new GH_Integer(Value);
-        public override string ToString() => Value.ToString();
 
         /// <summary>Numbers are rounded to the nearest integer.</summary>
         public override bool CastFrom(object source)
@@ -64,7 +63,6 @@ namespace Grasshopper.Kernel.Types
         public override string TypeName => "Number";
         public override string TypeDescription => "A double precision floating point number";
         public override IGH_Goo Duplicate() => new GH_Number(Value);
-        public override string ToString() => Value.ToString();
 
         public override bool CastFrom(object source)
         {
@@ -95,7 +93,6 @@ namespace Grasshopper.Kernel.Types
         public override string TypeName => "Boolean";
         public override string TypeDescription => "A boolean (True or False)";
         public override IGH_Goo Duplicate() => new GH_Boolean(Value);
-        public override string ToString() => Value ? "True" : "False";
 
         public override bool CastFrom(object source)
         {
@@ -114,13 +111,11 @@ namespace Grasshopper.Kernel.Types
         public override string TypeName => "Text";
         public override string TypeDescription => "A string of characters";
         public override IGH_Goo Duplicate() => new GH_String(Value);
-        public override string ToString() => Value ?? string.Empty;
 
-        /// <summary>Text takes strings, and any other item as the text it shows.</summary>
+        /// <summary>Text takes strings.</summary>
         public override bool CastFrom(object source)
         {
             if (source is string) { Value = (string)source; return true; }
-            if (source is IGH_Goo) { Value = source.ToString(); return true; }
             return false;
         }
     }
@@ -134,7 +129,6 @@ namespace Grasshopper.Kernel.Types
         public override string TypeName => "Domain";
         public override string TypeDescription => "A numeric interval (domain)";
         public override IGH_Goo Duplicate() => new GH_Interval(Value);
-        public override string ToString() => Value.ToString();
 
         public override bool CastFrom(object source)
         {
@@ -153,7 +147,6 @@ namespace Grasshopper.Kernel.Types
         public override string TypeName => "Point";
         public override string TypeDescription => "A 3D point";
         public override IGH_Goo Duplicate() => new GH_Point(Value);
-        public override string ToString() => Value.ToString();
 
         public override bool CastFrom(object source)
         {
@@ -172,7 +165,6 @@ namespace Grasshopper.Kernel.Types
         public override string TypeName => "Vector";
         public override string TypeDescription => "A 3D vector";
         public override IGH_Goo Duplicate() => new GH_Vector(Value);
-        public override string ToString() => Value.ToString();
 
         public override bool CastFrom(object source)
         {
@@ -191,7 +183,6 @@ namespace Grasshopper.Kernel.Types
         public override string TypeName => "Line";
         public override string TypeDescription => "A line segment";
         public override IGH_Goo Duplicate() => new GH_Line(Value);
-        public override string ToString() => Value.ToString();
 
         public override bool CastFrom(object source)
         {
@@ -210,7 +201,6 @@ namespace Grasshopper.Kernel.Types
         public override string TypeName => "Plane";
         public override string TypeDescription => "A 3D plane";
         public override IGH_Goo Duplicate() => new GH_Plane(Value);
-        public override string ToString() => Value.ToString();
 
         public override bool CastFrom(object source)
         {
@@ -229,7 +219,6 @@ namespace Grasshopper.Kernel.Types
         public override string TypeName => "Curve";
         public override string TypeDescription => "A curve";
         public override IGH_Goo Duplicate() => new GH_Curve(Value?.DuplicateCurve());
-        public override string ToString() => Value == null ? "Null Curve" : Value.ToString();
 
         /// <summary>Curves, and lines as line curves.</summary>
         public override bool CastFrom(object source)
@@ -251,7 +240,6 @@ namespace Grasshopper.Kernel.Types
         public override string TypeName => "Mesh";
         public override string TypeDescription => "A polygon mesh";
         public override IGH_Goo Duplicate() => new GH_Mesh(Value?.DuplicateMesh());
-        public override string ToString() => Value == null ? "Null Mesh" : "Mesh (V:" + Value.Vertices.Count + " F:" + Value.Faces.Count + ")";
 
         public override bool CastFrom(object source)
         {
@@ -271,7 +259,6 @@ namespace Grasshopper.Kernel.Types
         public override string TypeName => Value == null ? "Null" : Value.GetType().Name;
         public override string TypeDescription => "A wrapped object";
         public override IGH_Goo Duplicate() => new GH_ObjectWrapper(Value);
-        public override string ToString() => Value == null ? "Null" : Value.ToString();
 
         public override bool CastFrom(object source)
         {
