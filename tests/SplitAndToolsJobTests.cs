@@ -116,6 +116,30 @@ namespace Ivy.Tests
             Assert.Equal(0, Kit.Tree(none, 0).DataCount);
         }
 
+        // On a 4x4 grid MaxSize 6 fills seed 0's cluster before face 15 comes up, so face 15 is
+        // handed to the other cluster: a segment without its seed's face is rooted at its first
+        // face, after the reset and after a step.
+        [Fact]
+        public void KMeans_ASegmentThatLostItsSeedsFaceIsRootedAtItsFirstFace()
+        {
+            var c = Kit.Run(new KMeansStep(), true, Kit.Weighted(4, 11), null, new[] { 0, 15 }, 6);
+            Assert.DoesNotContain(Kit.Out<MGraph>(c, 0)[Kit.Out<int>(c, 1).IndexOf(15)].nodes, n => n.meshid == 15);
+            for (int step = 0; step < 2; step++)
+            {
+                Assert.Equal("", Errors(c));
+                var parts = Kit.Out<MGraph>(c, 0);
+                var seeds = Kit.Out<int>(c, 1);
+                Assert.Equal(2, parts.Count);
+                for (int i = 0; i < 2; i++)
+                {
+                    var own = parts[i].nodes.Exists(n => n.meshid == seeds[i]) ? seeds[i] : parts[i].nodes[0].meshid;
+                    Assert.Equal(own, parts[i].root.meshid);
+                    Assert.All(parts[i].edges, e => Assert.All(e.nodes, n => Assert.Contains(n, parts[i].nodes)));
+                }
+                Kit.Run(c, false);
+            }
+        }
+
         // On a 4x3 grid of unit edges a cheapest path crosses Manhattan distance + 1 faces, from
         // the end back to the start; a new start on the same component is taken up.
         [Fact]

@@ -256,7 +256,8 @@ namespace Ivy
             MakeSegments(weightTweaks);
 
             // Each segment is rebound to the full graph and rooted at its seed before edges are
-            // rebuilt from its own faces, so the root must be a face inside that segment.
+            // rebuilt from its own faces. A segment whose seed's face went to another, full-up
+            // cluster is rooted at its first face; an empty one keeps the root it was copied with.
             for (int i = 0; i < segments.Count; i++)
             {
                 MGraph seg = segments[i];
@@ -265,7 +266,7 @@ namespace Ivy
                 tempGraph.nodeDict = seg.nodes.ToDictionary(x => x.meshid);
                 seg.baseMesh = newGraph.baseMesh;
                 seg.OriGraph = newGraph;
-                seg.root = seg.nodeDict[seed];
+                seg.root = seg.nodeDict.ContainsKey(seed) ? seg.nodeDict[seed] : seg.nodes.FirstOrDefault() ?? seg.root;
                 seg.thinMsh = new Mesh();
                 seg.thinMshCoresp = new List<Tuple<int, int>>();
                 seg.UpdateEdges();
