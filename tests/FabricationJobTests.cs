@@ -119,6 +119,19 @@ namespace Ivy.Tests
             Assert.Equal(Kit.Out<string>(fab, 4).OrderBy(x => x), Kit.Out<string>(multi, 4).OrderBy(x => x));
         }
 
+        // A branch with no parts is an error, not a crash.
+        [Fact]
+        public void FlatFabMulti_ABranchWithNoPartsIsAnError()
+        {
+            var net = Net(Kit.Graph(Kit.Cube()));
+            var sm = AsTree(net[0]);
+            var sf = AsTree(net[1]);
+            sm.EnsurePath(new GH_Path(1));
+            sf.EnsurePath(new GH_Path(1));
+            var multi = Kit.Run(new FlatFab_Multi(), sm, sf);
+            Assert.Equal(new[] { "Each branch needs at least one part" }, Kit.Msgs(multi, GH_RuntimeMessageLevel.Error));
+        }
+
         static string Key(Curve c) => string.Join(";", Pts(c).Select(p => string.Format("{0:F5},{1:F5}", p.X, p.Y)));
 
         [Fact]

@@ -76,6 +76,20 @@ namespace Ivy.Tests
             var c = Kit.Run(new Color_Weight(), Kit.Graph(m));
             Assert.Equal(new[] { "Not enough color info in the base mesh" }, Kit.Msgs(c, GH_RuntimeMessageLevel.Error));
             Assert.Equal(0, Kit.Tree(c, 0).DataCount);
+
+            // Three quads on four vertices each, grey by x: the edge at x = 2 reads the grey of the
+            // vertices at its ends, not of those whose list places match its topology vertices.
+            m = new Mesh();
+            for (int f = 0; f < 3; f++)
+            {
+                foreach (var p in new[] { new Point3d(f, 0, 0), new Point3d(f + 1, 0, 0), new Point3d(f + 1, 1, 0), new Point3d(f, 1, 0) })
+                {
+                    m.Vertices.Add(p);
+                    m.VertexColors.Add(Color.FromArgb((int)p.X * 85, (int)p.X * 85, (int)p.X * 85));
+                }
+                m.Faces.AddFace(4 * f, 4 * f + 1, 4 * f + 2, 4 * f + 3);
+            }
+            Assert.Equal(2 / 3.0, Kit.Graph(m).edges.Single(e => e.nodes.Min(n => n.meshid) == 1).GetEdgeBrightness(m), 6);
         }
 
         // Values go on a copy in list order, scaled to 0..1; a count other than the graph's warns

@@ -1,5 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using GH_IO.Serialization;
 using Grasshopper.Kernel;
@@ -66,6 +69,13 @@ namespace Ivy.Tests
             Assert.Equal(g.edges.Select(e => (e.meshid, e.nodes[0].meshid, e.nodes[1].meshid, e.weight)),
                 read.Value.edges.Select(e => (e.meshid, e.nodes[0].meshid, e.nodes[1].meshid, e.weight)));
             Assert.Equal(g.root.meshid, read.Value.root.meshid);
+
+            // Stored bytes that hold anything but a graph's types are refused, not read as no graph.
+            var bytes = new MemoryStream();
+            new BinaryFormatter().Serialize(bytes, new Version(1, 2));
+            var other = new GH_Archive();
+            other.CreateTopLevelNode("MGraph").SetByteArray("MGraph", bytes.ToArray());
+            Assert.Throws<SerializationException>(() => new MGraphGoo().Read(other.GetRootNode));
         }
     }
 }

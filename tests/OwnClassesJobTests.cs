@@ -82,6 +82,19 @@ namespace Ivy.Tests
             Assert.NotEmpty(c.Params.Input[0].RuntimeMessages(GH_RuntimeMessageLevel.Error));
         }
 
+        // Nodes equal by face id, and edges by their two faces in either order, hash alike, so sets
+        // and Distinct find them across copies of a graph.
+        [Fact]
+        public void NodesAndEdgesEqualByFaceIds_AreFoundAcrossCopies()
+        {
+            var g = Kit.Graph(Kit.Grid(2, 1));
+            var copy = new MGraph(g, true);
+            Assert.Contains(copy.nodes[1], new HashSet<MNode>(g.nodes));
+            Assert.Equal(g.edges[0], copy.edges[0]);
+            Assert.Single(g.edges.Concat(copy.edges).Distinct());
+            Assert.Contains(new MEdge(copy.nodes[1], copy.nodes[0]), new HashSet<MEdge>(g.edges));
+        }
+
         [Fact]
         public void Prim_SameMinimumTreeFromEveryStartFace()
         {

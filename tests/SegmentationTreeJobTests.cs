@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using GH_IO.Serialization;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
@@ -122,6 +123,36 @@ namespace Ivy.Tests
             Assert.Equal(forest, Forest(c));
             Assert.Equal(root, Kit.Out<MGraph>(c, 0).Single().root.meshid);
             Assert.Equal(start == root ? 0 : 1, Kit.Msgs(c, GH_RuntimeMessageLevel.Remark).Count(m => m == "Start face not present in the graph. Using first node in the graph"));
+        }
+
+        // A mesh of two separate strips, of 3 and 2 faces: MST Prim spans each strip, and ends
+        // instead of looking for the other strip from the start face for ever.
+        [Fact]
+        public async Task MstPrim_OnTwoSeparatePartsSpansEachPart()
+        {
+            var m = Kit.Grid(3, 1);
+            var other = Kit.Grid(2, 1);
+            other.Translate(new Vector3d(0, 5, 0));
+            m.Append(other);
+            var run = Task.Run(() => Kit.Out<MGraph>(Kit.Run(new MST_Prim_Component(), Kit.Graph(m), 0), 0).Single());
+            Assert.Same(run, await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(30))));
+            var tree = await run;
+            Assert.Equal(5, tree.nodes.Count);
+            Assert.Equal(new[] { "0-1", "1-2", "3-4" }, tree.edges.Select(e => string.Join("-", e.nodes.Select(n => n.meshid).OrderBy(x => x))).OrderBy(x => x));
+        }
+
+        // A strip of 5 faces whose edges weigh 0.1, 0.1, 0.9 and 0.5: Kruskal under 0.3 gives the
+        // piece 0-2, kept at 2 faces or more, and face 3 is joined on through its edge into one
+        // tree; face 4 touches no kept piece and stays out.
+        [Fact]
+        public void PartitionByWeight_JoinsASmallPieceOnThroughItsEdge()
+        {
+            var g = Kit.Graph(Kit.Grid(5, 1));
+            double[] w = { 0.1, 0.1, 0.9, 0.5 };
+            g.edges.ForEach(e => e.weight = w[e.nodes.Min(n => n.meshid)]);
+            var part = g.PartitionByWeight(new Interval(0, 0.3), 2).Single();
+            Assert.Equal(new[] { 0, 1, 2, 3 }, part.nodes.Select(n => n.meshid).OrderBy(x => x));
+            Assert.True(part.IsTree());
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
@@ -98,7 +99,7 @@ namespace Ivy.Tests
         }
 
         [Fact]
-        public void KMeans_PiecesAndSeedsTogetherErrButPadWithRandomSeeds_NeitherWarns()
+        public async Task KMeans_PiecesAndSeedsTogetherErrButPadWithRandomSeeds_NeitherWarns()
         {
             var c = Kit.Run(new KMeansStep(), true, Unit(10, 1), 3, new[] { 1, 4 });
             Assert.Contains("both", Errors(c));
@@ -110,6 +111,10 @@ namespace Ivy.Tests
             // The random seeds never repeat a given one: on 3 faces with seeds 0 and 1, P = 3 adds 2.
             for (int i = 0; i < 10; i++)
                 Assert.Equal(new[] { 0, 1, 2 }, Kit.Out<int>(Kit.Run(new KMeansStep(), true, Unit(3, 1), 3, new[] { 0, 1 }), 1).OrderBy(x => x));
+            // More pieces than faces: every face is a seed.
+            var all = Task.Run(() => Kit.Out<int>(Kit.Run(new KMeansStep(), true, Unit(3, 1), 5), 1));
+            Assert.Same(all, await Task.WhenAny(all, Task.Delay(TimeSpan.FromSeconds(30))));
+            Assert.Equal(new[] { 0, 1, 2 }, (await all).OrderBy(x => x));
 
             var none = Kit.Run(new KMeansStep(), true, Unit(10, 1));
             Assert.Contains(Kit.Msgs(none, GH_RuntimeMessageLevel.Warning), m => m.Contains("either a number of seeds"));
@@ -175,6 +180,9 @@ namespace Ivy.Tests
             Assert.Equal(16, m.Faces.Count);
             Assert.Equal(new[] { 0, 0.125, 0.25, 0.625, 1 },
                 Enumerable.Range(0, m.Vertices.Count).Select(i => Math.Round(m.Vertices[i].Z, 6)).Distinct().OrderBy(z => z));
+            // Left unconnected, the coefficient is 0.5.
+            var d = Kit.Out<Mesh>(Kit.Run(new MG_Crease(), Kit.Graph(Kit.Grid(3, 1)), 0.0, 1.0), 0).Single();
+            Assert.Equal(Enumerable.Range(0, m.Vertices.Count).Select(i => m.Vertices[i].Z), Enumerable.Range(0, d.Vertices.Count).Select(i => d.Vertices[i].Z));
         }
 
         // A strip of 5 faces through MST Prim from face 2, end height 0.1, root height 0.9,
@@ -199,6 +207,40 @@ namespace Ivy.Tests
             var c = Kit.Run(new MG_Thin(), Kit.Graph(Kit.Grid(3, 1)), coef);
             Assert.Equal(faces == 0, Errors(c).Contains("between 0.0 and 1.0"));
             Assert.Equal(faces, Kit.Out<Mesh>(c, 1).Sum(m => m.Faces.Count));
+        }
+
+        // A strip of 3 faces thinned by half, twice: MoveThinMesh lifts the first copy's root face
+        // by 0.2 and lowers its counterpart in the second by 0.2, once; an edge's offset moves the
+        // edge side of its strips and leaves their face side.
+        [Fact]
+        public void ThinMeshMoves_OffsetTheRootsCounterpartOnceAndAStripsEdgeSide()
+        {
+            var first = Kit.Graph(Kit.Grid(3, 1));
+            var second = Kit.Graph(Kit.Grid(3, 1));
+            first.PopulateThinMesh(0.5);
+            second.PopulateThinMesh(0.5);
+            MGraph.MoveThinMesh(new List<MGraph> { first }, new List<MGraph> { second }, 0.2);
+            Assert.Equal(0.2, first.root.tMesh.Vertices[0].Z, 6);
+            Assert.Equal(-0.2, second.nodes[0].tMesh.Vertices[0].Z, 6);
+
+            var strip = first.edges[0];
+            Func<Mesh, double[]> z = t => Enumerable.Range(0, 4).Select(v => Math.Round(t.Vertices[v].Z, 6)).ToArray();
+            var before = strip.tMesh.Select(z).ToList();
+            strip.OffsetThinEdgeMesh(new Vector3d(0, 0, 1));
+            for (int i = 0; i < strip.tMesh.Count; i++)
+                Assert.Equal(before[i].Select((h, v) => v < 2 ? h + 1 : h), z(strip.tMesh[i]));
+        }
+
+        // The same strip: each face's thin mesh takes its strips (2, 3 and 2 faces) and goes into
+        // the thin graph once, and the first face of each is marked with its source face.
+        [Fact]
+        public void MakeGraphFromThinMesh_TakesEachFaceOnceMarkingItsFirstFace()
+        {
+            var g = Kit.Graph(Kit.Grid(3, 1));
+            g.PopulateThinMesh(0.5);
+            var thin = g.MakeGraphFromThinMesh(out var nodeMesh);
+            Assert.Equal(new[] { 2, 3, 2 }, nodeMesh.Select(m => m.Faces.Count));
+            Assert.Equal(new[] { 0, -1, 1, -1, -1, 2, -1 }, thin.nodes.Select(n => n.tMeshOrigId));
         }
 
         static MGraph Thin(MGraph g) => Kit.Out<MGraph>(Kit.Run(new MG_Thin(), g, 0.5), 0).Single();

@@ -136,6 +136,10 @@ namespace Ivy.Tests
             double[] moved = Moved(Kit.Run(new MG_Unroll_Viz(), tree, 0, 1.0, 2));
             Assert.All(near.Append(0), f => Assert.Equal(0, moved[f], 6));
             Assert.All(Enumerable.Range(0, 6).Except(near.Append(0)), f => Assert.True(moved[f] > 0.5));
+            // D counts steps from the root face, which is 0 steps from itself.
+            tree.RootDistTreeNodes();
+            Assert.Equal(0, tree.root.rootDist);
+            Assert.All(near, f => Assert.Equal(1, tree.nodeDict[f].rootDist));
         }
 
         [Fact]

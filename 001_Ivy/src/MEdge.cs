@@ -113,8 +113,10 @@ namespace Ivy
             }
             return false;
         }
+        // Equal edges have the same nodes in some order, so the node hashes are combined in
+        // ascending order.
         public override int GetHashCode() {
-            return base.GetHashCode();
+            return nodes.Select(x => x.GetHashCode()).Distinct().OrderBy(x => x).Aggregate(17, (hash, next) => hash * 31 + next);
         }
 
         public List<MEdge> ExpandEdge() {
@@ -260,9 +262,10 @@ namespace Ivy
         }
 
         public double GetEdgeBrightness(Mesh mesh) {
-            // Topology vertex indices are used here to index VertexColors.
-            int vert1 = mesh.TopologyEdges.GetTopologyVertices(meshid).I;
-            int vert2 = mesh.TopologyEdges.GetTopologyVertices(meshid).J;
+            // VertexColors is indexed by mesh vertex, so each end's topology vertex is read
+            // through the first mesh vertex at it.
+            int vert1 = mesh.TopologyVertices.MeshVertexIndices(mesh.TopologyEdges.GetTopologyVertices(meshid).I)[0];
+            int vert2 = mesh.TopologyVertices.MeshVertexIndices(mesh.TopologyEdges.GetTopologyVertices(meshid).J)[0];
 
             double b1 = mesh.VertexColors[vert1].GetBrightness();
             double b2 = mesh.VertexColors[vert2].GetBrightness();
@@ -310,9 +313,8 @@ namespace Ivy
         /// </summary>
         public void OffsetThinEdgeMesh(Vector3d dir) {
             foreach (Mesh tmesh in tMesh) {
-                Transform trans = Transform.Translation(dir);
-                tmesh.Vertices[0].Transform(trans);
-                tmesh.Vertices[1].Transform(trans);
+                // The vertex list hands out copies, so the moved points are written back.
+                MeshTools.MoveVertexes(tmesh, new List<int> { 0, 1 }, dir);
             }
         }
 

@@ -1290,7 +1290,7 @@ namespace Ivy
 
         /// <summary>
         /// Breadth-first from root. Root is its own parent, which is how FollowParent2Root
-        /// recognizes the top. Every node must be reachable, or the loop never ends.
+        /// recognizes the top. A node that cannot be reached from root keeps a null parent.
         /// </summary>
         public void UpdateAllParents()
         {
@@ -1302,7 +1302,7 @@ namespace Ivy
                 node.parent = null;
             }
             root.parent = root;
-            while (allnodes.Count < this.nodes.Count)
+            while (allnodes.Count < this.nodes.Count && visitedNodes.Count > 0)
             {
                 foreach (var v in visitedNodes)
                 {
@@ -1423,9 +1423,8 @@ namespace Ivy
         {
             List<MNode> visitedNodes = new List<MNode> { root };
             List<MNode> nextnodes = new List<MNode>();
-            // The root is not seeded as used, so its neighbors put it back into a later layer, and
-            // its rootDist ends up as a larger value.
-            HashSet<MNode> usedNodes = new HashSet<MNode>();
+            // The root is seeded as used, so its neighbors do not put it back into a later layer.
+            HashSet<MNode> usedNodes = new HashSet<MNode> { root };
             int dist = 0;
             while (true)
             {
@@ -1728,9 +1727,9 @@ namespace Ivy
             List<MEdge> sortEdgesTemp = new List<MEdge>(this.edges);
             sortEdgesTemp.Sort((x, y) => x.weight.CompareTo(y.weight));
             joined = new MGraph(graph1);
-            // graph2 is deep copied, so joined holds new node objects for it. The bridging edge
-            // added below still refers to the original nodes.
-            MGraph g2 = new MGraph(graph2, true);
+            // graph2 is copied shallow, like graph1, so joined holds the original node objects
+            // that the bridging edge added below refers to.
+            MGraph g2 = new MGraph(graph2);
             joined.nodes.AddRange(g2.nodes);
             joined.edges.AddRange(g2.edges);
             foreach (MEdge e in sortEdgesTemp)
@@ -3368,7 +3367,7 @@ namespace Ivy
                 Vector3d faceNormal = new Vector3d(firstGraph.baseMesh.FaceNormals[firstGraph.root.meshid]);
                 firstGraph.root.OffsetThinNodeMesh(faceNormal * dir);
                 List<MNode> nodeList = new List<MNode>();
-                List<MNode> visited = new List<MNode>();
+                List<MNode> visited = new List<MNode> { firstGraph.root };
                 List<MEdge> used = new List<MEdge>();
                 while (true)
                 {
@@ -3669,7 +3668,7 @@ namespace Ivy
             }
             List<MNode> visitedNodes = new List<MNode> { tempGraph.root };
             List<MNode> nextNodes = new List<MNode>();
-            List<MNode> useNodes = new List<MNode>();
+            List<MNode> useNodes = new List<MNode> { tempGraph.root };
             List<MEdge> usedEdges = new List<MEdge>();
             int counter = 0;
             List<Tuple<int,int>> origMshidFaces = new List<Tuple<int, int>>();
@@ -3682,7 +3681,7 @@ namespace Ivy
                     var chrLggr = "";
                     thinMesh.IsValidWithLog(out chrLggr);
                     origMshidFaces.Add(new Tuple<int, int> (counter, node.meshid));
-                    counter = node.tMesh.Faces.Count++;
+                    counter += node.tMesh.Faces.Count;
                     foreach (var n in node.neighbors)
                     {
                         if (!useNodes.Contains(n))
@@ -3698,8 +3697,8 @@ namespace Ivy
                 visitedNodes = new List<MNode>(nextNodes);
                 nextNodes = new List<MNode>();
             }
-            // The graph is built from the merged thin mesh. Each recorded counter is used as a
-            // node index to store the source face id.
+            // The graph is built from the merged thin mesh. Each recorded counter, the index of a
+            // node mesh's first face, is used as a node index to store the source face id.
             MGraph meshGraph = new MGraph(thinMesh);
             foreach (var tuple in origMshidFaces)
             {

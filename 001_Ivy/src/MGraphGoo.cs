@@ -7,7 +7,10 @@ using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using Rhino.Geometry.Collections;
 using System.Drawing;
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 
 namespace Ivy
 {
@@ -340,10 +343,46 @@ namespace Ivy
                 return true;
             }
             MemoryStream memstream = new MemoryStream(reader.GetByteArray(MGraphKey));
-            BinaryFormatter binarF = new BinaryFormatter();
+            BinaryFormatter binarF = new BinaryFormatter { Binder = new GraphBinder() };
             memstream.Position = 0;
             Value = binarF.Deserialize(memstream) as MGraph;
             return true;
+        }
+
+        /// <summary>
+        /// Lets the formatter make only the types that a stored graph holds: this assembly's, the
+        /// geometry library's, plain values, and the system's collections and comparers of them.
+        /// </summary>
+        private sealed class GraphBinder : SerializationBinder
+        {
+            private static readonly HashSet<string> SystemTypes = new HashSet<string> {
+                "System.String", "System.Collections.Generic.List`1", "System.Collections.Generic.Dictionary`2",
+                "System.Collections.Generic.HashSet`1", "System.Collections.Generic.KeyValuePair`2", "System.Tuple`2",
+                "System.Collections.Generic.GenericEqualityComparer`1", "System.Drawing.Color" };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !Allowed(type))
+                {
+                    throw new SerializationException("A stored graph holds no " + typeName);
+                }
+                return type;
+            }
+
+            private static bool Allowed(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return Allowed(type.GetElementType());
+                }
+                if (type.IsGenericType && !type.IsGenericTypeDefinition)
+                {
+                    return Allowed(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(Allowed);
+                }
+                return type.Assembly == typeof(MGraph).Assembly || type.Assembly == typeof(Mesh).Assembly
+                    || type.IsPrimitive || type.IsEnum || SystemTypes.Contains(type.FullName);
+            }
         }
     }
 }

@@ -180,9 +180,10 @@ namespace Ivy
         }
 
 
+        // Equal nodes have the same meshid, so they hash alike.
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return meshid.GetHashCode();
         }
 
 

@@ -117,7 +117,7 @@ namespace Ivy
             DA.SetDataTree(3, edgeTree);
             DA.SetDataTree(4, neighborIdTree);
             DA.SetDataTree(5, depthTree);
-            DA.SetDataList(6, nodeTree);
+            DA.SetDataTree(6, nodeTree);
         }
 
 		protected override System.Drawing.Bitmap Icon

@@ -119,12 +119,13 @@ namespace Ivy
                         uniqueMPieceSeeds.Add(seed);
                     }
                 }
-                // Random face indices fill the list up to the requested count; the set starts with
-                // the given seeds, so it keeps the new ones distinct from those and among themselves.
+                // Random face indices fill the list up to the requested count, or up to one seed per
+                // face when fewer faces are there; the set starts with the given seeds, so it keeps
+                // the new ones distinct from those and among themselves.
                 if (uniqueMPieceSeeds.Count < pieces)
                 {
                     tempSet = new HashSet<int>(uniqueMPieceSeeds);
-                    while (tempSet.Count < pieces)
+                    while (tempSet.Count < Math.Min(pieces, newGraph.nodes.Count))
                     {
                         int s = rand.Next(0, newGraph.nodes.Count);
                         tempSet.Add(s);

@@ -33,9 +33,8 @@ namespace Ivy
       pManager.AddParameter(new MGraphParameter(), "MeshGraph", "G", "The MeshGraph object used to create creases.The graph base mesh will be use. The Graph needs to be a TREE", GH_ParamAccess.item);
       pManager.AddNumberParameter("EndHeight", "e", "The height of the crease at the tips of the tree graph. Value can be negative", GH_ParamAccess.item, 0);
       pManager.AddNumberParameter("RootHeight", "r", "The height of the crease at the root of the tree graph. Value can be negative", GH_ParamAccess.item, 0);
-      // Registered default is 0, yet the local default below is 0.50; the registered default is
-      // what reaches the code.
-      pManager.AddNumberParameter("Coefficient", "c", "A multiplication coefficient for the height for each step along the graph. Should be positive and smaller than 1.00 for height decrease towards the tips of the graph", GH_ParamAccess.item, 0);
+      // The registered default, 0.5, is what reaches the code when nothing is connected.
+      pManager.AddNumberParameter("Coefficient", "c", "A multiplication coefficient for the height for each step along the graph. Should be positive and smaller than 1.00 for height decrease towards the tips of the graph", GH_ParamAccess.item, 0.5);
 
     }
 

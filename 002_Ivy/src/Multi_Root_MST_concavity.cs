@@ -120,9 +120,8 @@ namespace Ivy
             }
 
 
-            // This call is given every distinct root, including roots that matched no node, not
-            // only the ones left in CleanUnique.
-            List<MGraph> GraphPost = G4.MultiRootSubgraphsEdge(unique.ToList(), weight, sparse);
+            // Only the roots left in CleanUnique, the ones that match a node, are split from.
+            List<MGraph> GraphPost = G4.MultiRootSubgraphsEdge(CleanUnique, weight, sparse);
 
             GraphPost.ForEach(x => x.LeafDistTreeNodes());
 

@@ -129,9 +129,9 @@ namespace Ivy
       }
 
 
-      // roots is rebuilt from tempSet, which still holds the roots that were warned about and
-      // dropped from Roots, and this list is the one passed to the split.
-      var roots = tempSet.ToList();
+      // roots holds only the roots left in Roots, the ones that match a node, and this list is
+      // the one passed to the split.
+      var roots = Roots;
 
 
 

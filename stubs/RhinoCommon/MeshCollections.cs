@@ -231,6 +231,13 @@ namespace Rhino.Geometry.Collections
             return m_mesh.Topology.VertexToTopo[vertexIndex];
         }
 
+        /// <summary>The mesh vertices at the topology vertex, ascending.</summary>
+        public int[] MeshVertexIndices(int topologyVertexIndex)
+        {
+            int[] toTopo = m_mesh.Topology.VertexToTopo;
+            return Enumerable.Range(0, toTopo.Length).Where(v => toTopo[v] == topologyVertexIndex).ToArray();
+        }
+
         /// <summary>The topology vertices of the face's corners, in the face's order (3 or 4).</summary>
         public int[] IndicesFromFace(int faceIndex)
         {

@@ -72,7 +72,7 @@ namespace Ivy.Components.Use_Graph
             Dictionary<int, Flap> bigFlapDict = inFlaps.Select(x => new Flap(x.Value)).ToDictionary(x => x.tEdge, x => x);
 
             // Both trees are walked by the paths of the split tree, so only the path count is
-            // compared here and matching branch lengths are checked per path.
+            // compared here and matching paths and branch lengths are checked per path.
             if (inputSplit.Paths.Count != inputFlat.Paths.Count)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The Flat and Split structure must be identical");
@@ -82,9 +82,14 @@ namespace Ivy.Components.Use_Graph
             // is read below to get its OriGraph.
             foreach (GH_Path path in inputSplit.Paths)
             {
-                if (inputSplit.get_Branch(path).Count != inputFlat.get_Branch(path).Count)
+                if (!inputFlat.PathExists(path) || inputSplit.get_Branch(path).Count != inputFlat.get_Branch(path).Count)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The Flat and Split structure must be identical");
+                    return;
+                }
+                if (inputSplit.get_Branch(path).Count == 0)
+                {
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Each branch needs at least one part");
                     return;
                 }
 
@@ -239,8 +244,8 @@ namespace Ivy.Components.Use_Graph
             GH_Structure<GH_Plane> ph = placeholders.Duplicate();
             GH_Structure<GH_Curve> cN = curvesInnode.Duplicate();
 
-            // Output 1 is registered as FoldIn but gets the flat curves, and output 3 registered
-            // as Flat gets the fold-in curves; the other outputs go out in registration order.
+            // curvesFlat holds the concave (fold-in) lines and curvesFoldIn the rest, so output 1,
+            // FoldIn, gets cF and output 3, Flat, gets cFI, as in FlatFab; the others go in order.
             DA.SetDataTree(0, cC);
             DA.SetDataTree(1, cF);
             DA.SetDataTree(2, cFO);
