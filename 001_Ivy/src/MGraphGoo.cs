@@ -372,10 +372,6 @@ namespace Ivy
 
             private static bool Allowed(Type type)
             {
-                if (type.IsArray)
-                {
-                    return Allowed(type.GetElementType());
-                }
                 if (type.IsGenericType && !type.IsGenericTypeDefinition)
                 {
                     return Allowed(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(Allowed);
