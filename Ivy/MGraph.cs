@@ -430,18 +430,18 @@ namespace Ivy
         {
             // Minimum spanning tree by Prim. root is a face id (meshid). Works on a shallow
             // copy, so parent and Key are written on this graph's shared nodes.
-            MGraph uRoot = new MGraph(this);
-            uRoot.UpdateNodes();
+            MGraph tree = new MGraph(this);
+            tree.UpdateNodes();
             List<MEdge> edges = new List<MEdge>();
-            foreach (var node in uRoot.nodes)
+            foreach (var node in tree.nodes)
             {
                 node.parent = null;
                 node.Key = double.MaxValue;
             }
             // Key is the weight of the cheapest known edge into the tree. Only the root starts at
             // 0, so it is extracted first.
-            uRoot.nodes.Where(x => x.meshid == root).Single().Key = 0;
-            PriorityQueue Q = new PriorityQueue(uRoot.nodes);
+            tree.nodes.Where(x => x.meshid == root).Single().Key = 0;
+            PriorityQueue Q = new PriorityQueue(tree.nodes);
             int iter = 0;
             while (Q.size() > 0)
             {
@@ -474,13 +474,13 @@ namespace Ivy
                     }                    
                 }
             }
-            uRoot.edges = new List<MEdge>(edges);
-            uRoot.UpdateNodes();
-            uRoot.root = uRoot.nodes.Where(x => x.meshid == root).Single();
+            tree.edges = new List<MEdge>(edges);
+            tree.UpdateNodes();
+            tree.root = tree.nodes.Where(x => x.meshid == root).Single();
             // Parents are recomputed from the new root by breadth-first search, so they describe
             // the tree and not the order in which nodes were extracted.
-            uRoot.UpdateAllParents();
-            return uRoot;
+            tree.UpdateAllParents();
+            return tree;
         }
 
         /// <summary>
@@ -619,14 +619,14 @@ namespace Ivy
         /// <returns></returns>
         private HashSet<int> SubGraphTopoEdges()
         {
-            // Despite the name, this set holds topology edge ids. Rebuilding the set on every pass
-            // costs time proportional to the set size per node.
-            HashSet<int> faceIndices = new HashSet<int>();
+            // This set holds topology edge ids. Rebuilding the set on every pass costs time
+            // proportional to the set size per node.
+            HashSet<int> edgeIds = new HashSet<int>();
             foreach(var node in this.nodes)
             {
-                faceIndices = faceIndices.Concat(node.edges.Select(x => x.meshid)).ToHashSet();
+                edgeIds = edgeIds.Concat(node.edges.Select(x => x.meshid)).ToHashSet();
             }
-            return faceIndices;
+            return edgeIds;
         }
 
         private HashSet<int> SubGraphMeshTopoVerts()
@@ -667,7 +667,7 @@ namespace Ivy
             while (sortedEdges.Count > 0)
             {
                 int index = 0;
-                bool cool = false;
+                bool foundBelowMax = false;
                 for (int i = 0; i < sortedEdges.Count; i++)
                 {
                     // The search picks the first edge in weight order that meets the valence rule.
@@ -676,11 +676,11 @@ namespace Ivy
                     if (valenceCounter[sortedEdges[i].nodes.First().meshid]< maxValence && valenceCounter[sortedEdges[i].nodes.Last().meshid] < maxValence)
                     {
                         index = i;
-                        cool = true;
+                        foundBelowMax = true;
                         break;
                     }
                 }
-                if (!cool)
+                if (!foundBelowMax)
                 {
                     for (int i = 0; i < sortedEdges.Count; i++)
                     {
@@ -865,45 +865,45 @@ namespace Ivy
             while (sortedEdges.Count > 0 & go)
             {
                 go = false;
-                for (int myGraph = 0; myGraph < graphList.Count; myGraph++)
+                for (int graphIndex = 0; graphIndex < graphList.Count; graphIndex++)
                 {
                     List<int> deleteMe = new List<int>();
-                    for (int srtEd = 0; srtEd < sortedEdges.Count; srtEd++)
+                    for (int edgeIndex = 0; edgeIndex < sortedEdges.Count; edgeIndex++)
                     {
-                        MNode startParent = sortedEdges[srtEd].nodes.First().parent;
-                        MNode endParent = sortedEdges[srtEd].nodes.Last().parent;
+                        MNode startParent = sortedEdges[edgeIndex].nodes.First().parent;
+                        MNode endParent = sortedEdges[edgeIndex].nodes.Last().parent;
                         // An edge whose two faces are both claimed can never be used again, so it
                         // is queued for removal.
                         if ((allparents.Contains(startParent)) && (allparents.Contains(endParent)))
                         {
-                            deleteMe.Add(srtEd);
+                            deleteMe.Add(edgeIndex);
                         }
                         else
                         {
-                            // allparents and graphList are filled together, so position myGraph in
+                            // allparents and graphList are filled together, so position graphIndex in
                             // both refers to the same region.
-                            if (allparents[myGraph] == startParent || allparents[myGraph] == endParent)
+                            if (allparents[graphIndex] == startParent || allparents[graphIndex] == endParent)
                             {
                                 if (startParent == null || endParent == null)
                                 {
                                     // Exactly one endpoint is unclaimed here, because the other
                                     // one is this region's root. Single would throw otherwise.
-                                    MNode newNode = sortedEdges[srtEd].nodes.Where(x => x.parent == null).Single();
+                                    MNode newNode = sortedEdges[edgeIndex].nodes.Where(x => x.parent == null).Single();
                                     int[] newNodeUsedVerts = this.baseMesh.TopologyVertices.IndicesFromFace(newNode.meshid);
                                     if (!sparse || localUsedVerts.Intersect(newNodeUsedVerts).Count() <= 2)
                                     {
-                                        graphList[myGraph].edges.Add(sortedEdges[srtEd]);
-                                        newNode.parent = graphList[myGraph].root;
-                                        graphList[myGraph].nodes.Add(newNode);
+                                        graphList[graphIndex].edges.Add(sortedEdges[edgeIndex]);
+                                        newNode.parent = graphList[graphIndex].root;
+                                        graphList[graphIndex].nodes.Add(newNode);
                                         localUsedVerts = localUsedVerts.Concat(newNodeUsedVerts).ToHashSet();
                                         go = true;
                                         // Stops after one claim. Indices already in deleteMe are
-                                        // all below srtEd, so removing them stays valid.
+                                        // all below edgeIndex, so removing them stays valid.
                                         break;
                                     }
                                     else
                                     {
-                                        deleteMe.Add(srtEd);
+                                        deleteMe.Add(edgeIndex);
                                     }
                                 }
                             }
@@ -964,33 +964,33 @@ namespace Ivy
             while (sortedEdges.Count > 0 & go)
             {
                 go = false;
-                for (int myGraph = 0; myGraph < graphList.Count; myGraph++)
+                for (int graphIndex = 0; graphIndex < graphList.Count; graphIndex++)
                 {
                     List<int> deleteMe = new List<int>();
-                    for (int srtEd = 0; srtEd < sortedEdges.Count; srtEd++)
+                    for (int edgeIndex = 0; edgeIndex < sortedEdges.Count; edgeIndex++)
                     {
-                        MNode startParent = sortedEdges[srtEd].nodes.First().parent;
-                        MNode endParent = sortedEdges[srtEd].nodes.Last().parent;
+                        MNode startParent = sortedEdges[edgeIndex].nodes.First().parent;
+                        MNode endParent = sortedEdges[edgeIndex].nodes.Last().parent;
                         if ((allparents.Contains(startParent)) && (allparents.Contains(endParent)))
                         {
-                            deleteMe.Add(srtEd);
+                            deleteMe.Add(edgeIndex);
                         }
                         else
                         {
-                            if (allparents[myGraph] == startParent || allparents[myGraph] == endParent)
+                            if (allparents[graphIndex] == startParent || allparents[graphIndex] == endParent)
                             {
                                 if (startParent == null || endParent == null)
                                 {
                                     // An empty region may take any candidate. After that, the
                                     // first parent edge of the candidate must already be in the
                                     // region.
-                                    if (graphList[myGraph].edges.Count == 0 || graphList[myGraph].edges.Contains(sortedEdges[srtEd].parent[0]))
+                                    if (graphList[graphIndex].edges.Count == 0 || graphList[graphIndex].edges.Contains(sortedEdges[edgeIndex].parent[0]))
                                     {
-                                        graphList[myGraph].edges.Add(sortedEdges[srtEd]);
-                                        MNode newNode = sortedEdges[srtEd].nodes.Where(x => x.parent == null).Single();
-                                        newNode.parent = graphList[myGraph].root;
-                                        graphList[myGraph].nodes.Add(newNode);
-                                        deleteMe.Add(srtEd);
+                                        graphList[graphIndex].edges.Add(sortedEdges[edgeIndex]);
+                                        MNode newNode = sortedEdges[edgeIndex].nodes.Where(x => x.parent == null).Single();
+                                        newNode.parent = graphList[graphIndex].root;
+                                        graphList[graphIndex].nodes.Add(newNode);
+                                        deleteMe.Add(edgeIndex);
                                         go = true;
                                         break;
                                     }
@@ -1052,25 +1052,25 @@ namespace Ivy
             while (go && sortedNodes.Count > 0)
             {
                 go = false;
-                for (int myGraph = 0; myGraph < graphList.Count; myGraph++)
+                for (int graphIndex = 0; graphIndex < graphList.Count; graphIndex++)
                 {
-                    int add = -1;
-                    for (int node = 0; node < sortedNodes.Count; node++)
+                    int addedIndex = -1;
+                    for (int nodeIndex = 0; nodeIndex < sortedNodes.Count; nodeIndex++)
                     {
-                        List<MNode> neighborsInRoot = sortedNodes[node].neighbors.Intersect(graphList[myGraph].nodes).ToList();
+                        List<MNode> neighborsInRoot = sortedNodes[nodeIndex].neighbors.Intersect(graphList[graphIndex].nodes).ToList();
                         if (neighborsInRoot.Count > 0)
                         {
-                            graphList[myGraph].nodes.Add(sortedNodes[node]);
+                            graphList[graphIndex].nodes.Add(sortedNodes[nodeIndex]);
                             // The face joins through its lightest neighbor already in the region.
                             // Single throws if two edges join the same pair.
                             neighborsInRoot.Sort((x, y) => x.weight.CompareTo(y.weight));
-                            graphList[myGraph].edges.Add(sortedNodes[node].edges.Where(x => x.nodes.Contains(neighborsInRoot[0])).Single());
-                            add = node;
+                            graphList[graphIndex].edges.Add(sortedNodes[nodeIndex].edges.Where(x => x.nodes.Contains(neighborsInRoot[0])).Single());
+                            addedIndex = nodeIndex;
                             go = true;
                             break;
                         }
                     }
-                    if (add >= 0) sortedNodes.RemoveAt(add);
+                    if (addedIndex >= 0) sortedNodes.RemoveAt(addedIndex);
                 }
 
 
@@ -1096,19 +1096,19 @@ namespace Ivy
         /// <param name="root">the root node id from shich to start</param>
         /// <param name="iter">the maximum amount of steps from root in any direction</param>
         /// <returns></returns>
-        public MGraph Djikstra(int root, int iter = 32767)
+        public MGraph Djikstra(int root, int iter = short.MaxValue)
         {
-            MGraph uRoot = new MGraph(this);
-            uRoot.UpdateNodes();
+            MGraph tree = new MGraph(this);
+            tree.UpdateNodes();
             List<MEdge> edges = new List<MEdge>();
             double weight = 0;
-            foreach (var node in uRoot.nodes)
+            foreach (var node in tree.nodes)
             {
                 node.parent = null;
                 node.Key = double.MaxValue;
             }
-            uRoot.nodes.Where(x => x.meshid == root).Single().Key = 0;
-            PriorityQueue Q = new PriorityQueue(uRoot.nodes);
+            tree.nodes.Where(x => x.meshid == root).Single().Key = 0;
+            PriorityQueue Q = new PriorityQueue(tree.nodes);
             int i = 0;
             while (Q.size() > 0 && i <= iter)
             {
@@ -1140,14 +1140,14 @@ namespace Ivy
                 }
 
             }
-            uRoot.edges = new List<MEdge>(edges);
-            uRoot.UpdateNodes();
-            uRoot.root = uRoot.nodes.Where(x => x.meshid == root).Single();
+            tree.edges = new List<MEdge>(edges);
+            tree.UpdateNodes();
+            tree.root = tree.nodes.Where(x => x.meshid == root).Single();
             // UpdateAllParents runs until it has reached as many nodes as the list holds. Every
             // node must be reachable from root through the tree edges, or it never finishes.
-            uRoot.UpdateAllParents();
-            uRoot.weight = weight;
-            return uRoot;
+            tree.UpdateAllParents();
+            tree.weight = weight;
+            return tree;
         }
 
         /// <summary>
@@ -1449,11 +1449,10 @@ namespace Ivy
 
         public void SetRootbyWeight()
         {
-            List<MEdge> inter = new List<MEdge>(edges);
-            inter.Sort((x, y) => x.weight.CompareTo(y.weight));
+            List<MEdge> sortedEdges = new List<MEdge>(edges);
+            sortedEdges.Sort((x, y) => x.weight.CompareTo(y.weight));
             // Uses the lightest edge's first node. Throws if the graph has no edges.
-            MNode node = inter[0].nodes.First();
-            this.root = node;
+            this.root = sortedEdges[0].nodes.First();
             UpdateAllParents();
 
         }
@@ -1659,7 +1658,6 @@ namespace Ivy
         /// <returns></returns>
         public List<MGraph> PartitionByWeight(Interval interval, int minSize)
         {
-            List<MGraph> resultingGraphs = new List<MGraph>();
             List<MGraph> keepTheseGraphs = new List<MGraph>();
             List<MGraph> removedGraphs = new List<MGraph>();
             MGraph cachegraph = new MGraph(this);
@@ -1680,7 +1678,7 @@ namespace Ivy
             {
                 for (int j = removedGraphs.Count - 1; j >= 0; j--)
                 {
-                    MGraph joined = new MGraph();
+                    MGraph joined;
                     // Joins through the lightest edge with exactly one face in each piece. A small
                     // piece that touches no kept piece stays out of the result.
                     if (cachegraph.JoinSubGraphs(keepTheseGraphs[i], removedGraphs[j], out joined))
@@ -1691,8 +1689,7 @@ namespace Ivy
                 }
                 if (removedGraphs.Count == 0) break;
             }
-            resultingGraphs = keepTheseGraphs;
-            return resultingGraphs;
+            return keepTheseGraphs;
         }
         #endregion
 
@@ -1706,9 +1703,9 @@ namespace Ivy
             // A tree has one edge fewer than it has nodes. A single node without edges also
             // counts.
             bool edgesOnAllNodes = this.nodes.All(x => x.edges.Count > 0);
-            bool oneLessNode = this.nodes.Count - 1 == this.edges.Count;
+            bool oneLessEdge = this.nodes.Count - 1 == this.edges.Count;
             bool oneNode = this.nodes.Count == 1;
-            bool isTree = (edgesOnAllNodes && oneLessNode || oneNode);
+            bool isTree = (edgesOnAllNodes && oneLessEdge || oneNode);
             return isTree;
         }
 
@@ -1905,8 +1902,8 @@ namespace Ivy
                 }
                 foreach (var edge in graph.edges)
                 {
-                    var newEdge = new MEdge(new MEdge(oriEdges[edge.meshid]));
-                    newEdge.nodes = new List<MNode>(new List<MNode>(edge.nodes.Select(x => stripNodeDict[x.meshid]))).ToList();
+                    var newEdge = new MEdge(oriEdges[edge.meshid]);
+                    newEdge.nodes = edge.nodes.Select(x => stripNodeDict[x.meshid]).ToList();
                     newGraph.edges.Add(newEdge);
                 }
                 newGraph.UpdateNodes();
@@ -1932,19 +1929,19 @@ namespace Ivy
             MGraph newGraph = new MGraph(this);
             newGraph.nodes = new List<MNode>();
             newGraph.edges = new List<MEdge>();
-            Stack<MNode> visited = new Stack<MNode>();
-            Stack<MEdge> lastEdge = new Stack<MEdge>();
-            visited.Push(root);
+            Stack<MNode> toVisit = new Stack<MNode>();
+            Stack<MEdge> pendingEdges = new Stack<MEdge>();
+            toVisit.Push(root);
             root.parent = root;
-            while (visited.Count > 0)
+            while (toVisit.Count > 0)
             {
-                MNode workNode = visited.Pop();
+                MNode workNode = toVisit.Pop();
                 newGraph.nodes.Add(workNode);
-                // lastEdge is pushed together with visited, so both stacks stay paired. The root
-                // is popped while lastEdge is still empty, so it takes no edge.
-                if (lastEdge.Count > 0)
+                // pendingEdges is pushed together with toVisit, so both stacks stay paired. The root
+                // is popped while pendingEdges is still empty, so it takes no edge.
+                if (pendingEdges.Count > 0)
                 {
-                    MEdge nextEdge = lastEdge.Pop();
+                    MEdge nextEdge = pendingEdges.Pop();
                     newGraph.edges.Add(nextEdge);
                 }
                 List<MEdge> sorted = new List<MEdge>(workNode.edges);
@@ -1956,7 +1953,7 @@ namespace Ivy
                     MNode n = edge.nodes.Where(x => x != workNode).Single();
                     // A node already waiting on the stack is skipped. It keeps its first parent
                     // and its first edge.
-                    if (!newGraph.nodes.Contains(n) && !visited.Contains(n))
+                    if (!newGraph.nodes.Contains(n) && !toVisit.Contains(n))
                     {
                         nodes2push.Add(n); edges2Push.Add(edge);
                     }
@@ -1964,8 +1961,8 @@ namespace Ivy
                 for (int i = 0; i < nodes2push.Count; i++)
                 {
                     nodes2push[i].parent = workNode;
-                    visited.Push(nodes2push[i]);
-                    lastEdge.Push(edges2Push[i]);
+                    toVisit.Push(nodes2push[i]);
+                    pendingEdges.Push(edges2Push[i]);
                 }
             }
             newGraph.UpdateNodes();
@@ -1987,30 +1984,28 @@ namespace Ivy
         /// </summary>
         public MEdge FindEdgeToEarliestAncestor(MNode node1, MNode node2)
         {
-            MGraph mgH1 = new MGraph();
-            MGraph mgH2 = new MGraph();
-            mgH1 = this.FollowParent2Root(node1);
-            mgH2 = this.FollowParent2Root(node2);
-            if (mgH1.nodes.Count >= mgH2.nodes.Count)
+            MGraph path1 = this.FollowParent2Root(node1);
+            MGraph path2 = this.FollowParent2Root(node2);
+            if (path1.nodes.Count >= path2.nodes.Count)
             {
-                for (int j = 0; j < mgH1.nodes.Count; j++)
+                for (int j = 0; j < path1.nodes.Count; j++)
                 {
-                    if (mgH2.nodeDict.ContainsKey(mgH1.nodes[j].meshid))
+                    if (path2.nodeDict.ContainsKey(path1.nodes[j].meshid))
                     {
 
                         // nodes[j] is the first node also on the other path, and edges[j-1] is the
                         // step that leads into it.
-                        return mgH1.edges[j - 1];
+                        return path1.edges[j - 1];
                     }
                 }
             }
             else
             {
-                for (int j = 0; j < mgH2.nodes.Count; j++)
+                for (int j = 0; j < path2.nodes.Count; j++)
                 {
-                    if (mgH1.nodeDict.ContainsKey(mgH2.nodes[j].meshid))
+                    if (path1.nodeDict.ContainsKey(path2.nodes[j].meshid))
                     {
-                        return mgH2.edges[j - 1];
+                        return path2.edges[j - 1];
                     }
                 }
             }
@@ -2075,8 +2070,8 @@ namespace Ivy
                                 Intersection.CurveCurve(node.contour, node2.contour, 0, 0).Count > 1 //contours intersect
                                 ) //deal with exactly touching faces
                             {
-                                Curve[] sharedPoints = node.contour.DuplicateSegments();
-                                Point3d[] node1Pt = sharedPoints.Select(x => x.PointAtStart).ToArray();
+                                Curve[] nodeSegments = node.contour.DuplicateSegments();
+                                Point3d[] node1Pt = nodeSegments.Select(x => x.PointAtStart).ToArray();
                                 Point3d[] node2Pt = node2.contour.DuplicateSegments().Select(x => x.PointAtStart).ToArray();
                                 bool sharedCorner = false;
                                 for (int i = 0; i < node1Pt.Length; i++)
@@ -2204,8 +2199,8 @@ namespace Ivy
                                 Intersection.CurveCurve(node.contour, node2.contour, 0, 0).Count > 1 //contours intersect
                                 ) //deal with exactly touching faces
                             {
-                                Curve[] sharedPoints = node.contour.DuplicateSegments();
-                                Point3d[] node1Pt = sharedPoints.Select(x => x.PointAtStart).ToArray();
+                                Curve[] nodeSegments = node.contour.DuplicateSegments();
+                                Point3d[] node1Pt = nodeSegments.Select(x => x.PointAtStart).ToArray();
                                 Point3d[] node2Pt = node2.contour.DuplicateSegments().Select(x => x.PointAtStart).ToArray();
                                 bool sharedCorner = false;
                                 for (int i = 0; i < node1Pt.Length; i++)
@@ -2482,30 +2477,30 @@ namespace Ivy
                 while (usedNodes.Count() < this.nodes.Count)
                 {
                     Dictionary<int, HashSet<MNode>> tempNextNode = new Dictionary<int, HashSet<MNode>>();
-                    foreach (var first in nextNodesEvery)
+                    foreach (var frontier in nextNodesEvery)
                     {
                         HashSet<MNode> innerNextNodes = new HashSet<MNode>();
-                        foreach (var n in first.Value)
+                        foreach (var n in frontier.Value)
                         {
                             foreach (var m in n.neighbors)
                             {
                                 if (!usedNodes.Contains(m))
                                 {
-                                    allMarks[first.Key].Add(m);
-                                    cachedMarks.Add(m, first.Key);
+                                    allMarks[frontier.Key].Add(m);
+                                    cachedMarks.Add(m, frontier.Key);
                                     usedNodes.Add(m);
                                     innerNextNodes.Add(m);
                                 }
                             }
                         }
-                        tempNextNode[first.Key] = new HashSet<MNode>(innerNextNodes);
+                        tempNextNode[frontier.Key] = new HashSet<MNode>(innerNextNodes);
                     }
                     nextNodesEvery = tempNextNode;
 
                 }
                 while (true)
                 {
-                    int removeStuff = -1;
+                    int mergedId = -1;
                     foreach (int k in allMarks.Keys)
                     {
                         foreach (MNode o in allMarks[k])
@@ -2526,19 +2521,19 @@ namespace Ivy
                                     {
                                         cachedMarks[p] = k;
                                     }
-                                    removeStuff = otherMark;
+                                    mergedId = otherMark;
                                     break;
                                 }
                             }
 
-                            if (removeStuff >= 0) break;
+                            if (mergedId >= 0) break;
 
                         }
-                        if (removeStuff >= 0) break;
+                        if (mergedId >= 0) break;
                     }
-                    if (removeStuff >= 0)
+                    if (mergedId >= 0)
                     {
-                        allMarks.Remove(removeStuff);
+                        allMarks.Remove(mergedId);
                     }
                     else
                     {
@@ -2549,7 +2544,7 @@ namespace Ivy
                 foreach (var piece in allMarks)
                 {
                     HashSet<MEdge> edges2Add = new HashSet<MEdge>();
-                    MGraph outpiec;
+                    MGraph outPiece;
                     foreach (var node in piece.Value)
                     {
                         for (int i = 0; i < node.edges.Count; i++)
@@ -2563,7 +2558,7 @@ namespace Ivy
                         }
                     }
                     {
-                        outpiec = new MGraph()
+                        outPiece = new MGraph()
                         {
                             baseMesh = this.baseMesh,
                             nodes = new List<MNode>(piece.Value),
@@ -2573,8 +2568,8 @@ namespace Ivy
                             OriGraph = this.OriGraph,
                             root = piece.Value.First()
                         };
-                        outpiec.UpdateNodes();
-                        outList.Add(outpiec);
+                        outPiece.UpdateNodes();
+                        outList.Add(outPiece);
                     }
                 }
                 return outList;
@@ -2648,19 +2643,19 @@ namespace Ivy
         /// <param name="multiplicator"></param>
         public void SetHeights(double minHeight, double maxHeight, double multiplicator = 0.5)
         {
-            List<MNode> visitedNodes = new List<MNode> { this.root };
-            List<MNode> nextNodes = new List<MNode>();
+            List<MNode> currentRing = new List<MNode> { this.root };
+            List<MNode> processedNodes = new List<MNode>();
             root.height = maxHeight;
-            List<MNode> usedNodes = new List<MNode>();
+            List<MNode> nextRing = new List<MNode>();
             double interval = maxHeight - minHeight;
             while (true)
             {
                 // Heights shrink toward minHeight ring by ring. With min 1, max 5 and multiplier
                 // 0.5, the root keeps 5, the next ring gets 2, the one after 1.5 and the tips 1.
                 interval *= multiplicator;
-                foreach (MNode node in visitedNodes)
+                foreach (MNode node in currentRing)
                 {
-                    nextNodes.Add(node);
+                    processedNodes.Add(node);
                     if (node == root)
                     {
                         node.height = maxHeight;
@@ -2681,19 +2676,19 @@ namespace Ivy
                         MNode node2 = e.nodes.Where(x => x != node).Single();
                         // An edge gets its height once its other face has been processed. Dividing
                         // by cos(angle/2) stretches the height across the fold.
-                        if (nextNodes.Contains(node2))
+                        if (processedNodes.Contains(node2))
                         {
                             e.height = ((node.height + node2.height) / 2) / Math.Cos(e.angle / 2);
                         }
                         else
                         {
-                            usedNodes.Add(node2);
+                            nextRing.Add(node2);
                         }
                     }
                 }
-                if (usedNodes.Count == 0) break;
-                visitedNodes = new List<MNode>(usedNodes);
-                usedNodes = new List<MNode>();
+                if (nextRing.Count == 0) break;
+                currentRing = new List<MNode>(nextRing);
+                nextRing = new List<MNode>();
             }
         }
 
@@ -2706,7 +2701,7 @@ namespace Ivy
             // Each face is replaced by a fan of triangles to a raised center. Tree edges get an
             // extra raised midpoint, which forms a ridge.
             Mesh substMesh = baseMesh.DuplicateMesh();
-            Mesh OrgingAMesh = new Mesh();
+            Mesh fanMesh = new Mesh();
             List<int> replacedFaces = new List<int>();
             foreach (MNode node in nodes)
             {
@@ -2724,12 +2719,12 @@ namespace Ivy
                     {
                         // Tree edges are interior edges with two faces, so both normals exist. The
                         // midpoint moves along their average.
-                        List<Vector3d> connectedFaceCenter = baseMesh.TopologyEdges.GetConnectedFaces(i).Select(x => new Vector3d(baseMesh.FaceNormals[x])).ToList();
-                        Vector3d midNodes = (connectedFaceCenter[0] + connectedFaceCenter[1]) / 2;
-                        midNodes.Unitize();
+                        List<Vector3d> connectedFaceNormals = baseMesh.TopologyEdges.GetConnectedFaces(i).Select(x => new Vector3d(baseMesh.FaceNormals[x])).ToList();
+                        Vector3d avgNormal = (connectedFaceNormals[0] + connectedFaceNormals[1]) / 2;
+                        avgNormal.Unitize();
                         Point3d edgeCenterPoint = eL.PointAt(0.5);
                         double height = node.edges.Where(x => x.meshid == i).Single().height;
-                        edgeCenterPoint.Transform(Transform.Translation(midNodes * height));
+                        edgeCenterPoint.Transform(Transform.Translation(avgNormal * height));
                         Mesh oMesh = new Mesh();
                         oMesh.Vertices.Add(centerPoint);
                         oMesh.Vertices.Add(edgeCenterPoint);
@@ -2750,12 +2745,12 @@ namespace Ivy
                     }
                 }
                 replacedFaces.Add(node.meshid);
-                OrgingAMesh.Append(newMsh);
+                fanMesh.Append(newMsh);
             }
             // The original faces are deleted before the fans are appended. The PI weld then joins
             // all coincident vertices and closes the new surface.
             substMesh.Faces.DeleteFaces (replacedFaces);
-            substMesh.Append(OrgingAMesh);
+            substMesh.Append(fanMesh);
             substMesh.Weld(Math.PI);
             substMesh.UnifyNormals();
             substMesh.Compact();
@@ -2772,7 +2767,6 @@ namespace Ivy
             foreach (MNode node in nodes)
             {
                 List<GH_Line> branches = new List<GH_Line>();
-                List<int> topologyEdges = node.edges.Select(x => x.meshid).ToList();
                 Point3d centerPoint = baseMesh.Faces.GetFaceCenter(node.meshid);
                 Point3d intitialP = new Point3d(centerPoint);
                 Vector3d faceNormal = new Vector3d(baseMesh.FaceNormals[node.meshid]);
@@ -2783,13 +2777,12 @@ namespace Ivy
                 branches.Add(startLine);
                 foreach (var e in node.edges)
                 {
-                    List<Vector3d> connectedFaceCenter = baseMesh.TopologyEdges.GetConnectedFaces(e.meshid).Select(x => new Vector3d(baseMesh.FaceNormals[x])).ToList();
-                    Vector3d midNodes = (connectedFaceCenter[0] + connectedFaceCenter[1]) / 2;
-                    midNodes.Unitize();
+                    List<Vector3d> connectedFaceNormals = baseMesh.TopologyEdges.GetConnectedFaces(e.meshid).Select(x => new Vector3d(baseMesh.FaceNormals[x])).ToList();
+                    Vector3d avgNormal = (connectedFaceNormals[0] + connectedFaceNormals[1]) / 2;
+                    avgNormal.Unitize();
                     Point3d edgeCenterPoint = baseMesh.TopologyEdges.EdgeLine(e.meshid).PointAt(.5);
-                    edgeCenterPoint.Transform(Transform.Translation(midNodes * (e.height + offset)));
-                    var dummy = new GH_Line(new Line(edgeCenterPoint, centerPoint));
-                    branches.Add(dummy);
+                    edgeCenterPoint.Transform(Transform.Translation(avgNormal * (e.height + offset)));
+                    branches.Add(new GH_Line(new Line(edgeCenterPoint, centerPoint)));
                 }
 
                 nestedLines.AppendRange(branches, new GH_Path(node.meshid));
@@ -2918,15 +2911,15 @@ namespace Ivy
                 meassumentCenter += growpOfCogs[i] * plaFaceAreas[i] / cumulativeA;
             }
 
-            double[] aux = new double[growpOfCogs.Count];
+            double[] distances = new double[growpOfCogs.Count];
             int[] keys = nodes.Select(x => x.meshid).ToArray();
 
             for (int i = 0; i < growpOfCogs.Count; i++)
             {
-                aux[i] = meassumentCenter.DistanceTo(growpOfCogs[i]);
+                distances[i] = meassumentCenter.DistanceTo(growpOfCogs[i]);
             }
             // Face ids are sorted by their center's distance from that average, nearest first.
-            Array.Sort(aux, keys);
+            Array.Sort(distances, keys);
             //we can still divide all faces into increasingly large "rings"; however that would take a significant amount of time;
             //as the order of all faces is not known without excessive ammounts of geometry checking.
             return keys;
@@ -2942,58 +2935,58 @@ namespace Ivy
             // Builds rings of faces outward from the feature vertices. Returns positions in
             // this.edges, not topology ids, for edges whose two faces lie in different rings.
             List<List<int>> vertRings = new List<List<int>>();
-            List<int> visitedVert = new List<int>(feature);
+            List<int> ringVerts = new List<int>(feature);
             List<int> temp = new List<int>();
             List<int> allused = new List<int>();
             List<int> vertexEdges = new List<int>();
             while (true)
             {
-                List<int> cV = new List<int>();
-                List<int> out4rings = new List<int>();
-                foreach (int v in visitedVert)
+                List<int> nextVerts = new List<int>();
+                List<int> ringFaces = new List<int>();
+                foreach (int v in ringVerts)
                 {
                     int[] faceIndices = baseMesh.Vertices.GetVertexFaces(v);
                     foreach (int f in faceIndices)
                     {
                         // temp keeps each face in the first ring that reaches it, so the rings do
                         // not overlap.
-                        if (!out4rings.Contains(f) && !temp.Contains(f))
+                        if (!ringFaces.Contains(f) && !temp.Contains(f))
                         {
-                            out4rings.Add(f);
+                            ringFaces.Add(f);
                             temp.Add(f);
                         }
                     }
                 }
-                allused.AddRange(visitedVert);
-                if (out4rings.Count == 0) { break; } else { vertRings.Add(out4rings); }
-                foreach (int r in out4rings)
+                allused.AddRange(ringVerts);
+                if (ringFaces.Count == 0) { break; } else { vertRings.Add(ringFaces); }
+                foreach (int r in ringFaces)
                 {
                     var vert = MNode.GetVertex4Face(baseMesh, r);
                     foreach (int i in vert)
                     {
-                        if (!cV.Contains(i) && !allused.Contains(i))
+                        if (!nextVerts.Contains(i) && !allused.Contains(i))
                         {
-                            cV.Add(i);
+                            nextVerts.Add(i);
                         }
                     }
                 }
-                out4rings = new List<int>();
-                visitedVert = new List<int>(cV);
-                cV = new List<int>();
+                ringFaces = new List<int>();
+                ringVerts = new List<int>(nextVerts);
+                nextVerts = new List<int>();
             }
 
             for (int i = 0; i < this.edges.Count; i++)
             {
-                bool isEdgeAsocV = true;
+                bool crossesRings = true;
                 foreach (List<int> f in vertRings)
                 {
                     if (f.Contains(this.edges[i].nodes.First().meshid) && f.Contains(this.edges[i].nodes.Last().meshid))
                     {
-                        isEdgeAsocV = false;
+                        crossesRings = false;
                         break;
                     }
                 }
-                if (isEdgeAsocV)
+                if (crossesRings)
                 {
                     vertexEdges.Add(i);
                 }
@@ -3007,68 +3000,68 @@ namespace Ivy
         public List<int> OrangePeelEdgeIndex(List<List<int>> feature)
         {
             List<List<int>> vertRings = new List<List<int>>();
-            List<List<int>> visitedVert = new List<List<int>>(feature);
+            List<List<int>> ringVerts = new List<List<int>>(feature);
             List<int> temp = new List<int>();
             List<int> allused = new List<int>();
             List<int> vertexEdges = new List<int>();
             while (true)
             {
-                bool breakme = true;
-                List<List<int>> cV = new List<List<int>>();
-                foreach (List<int> f in visitedVert)
+                bool noNewRing = true;
+                List<List<int>> nextVerts = new List<List<int>>();
+                foreach (List<int> f in ringVerts)
                 {
 
-                    List<int> out4rings = new List<int>();
-                    List<int> connecd = new List<int>();
+                    List<int> nextRingVerts = new List<int>();
+                    List<int> ringFaces = new List<int>();
                     foreach (int v in f)
                     {
                         int[] faceIndices = baseMesh.Vertices.GetVertexFaces(v);
                         foreach (int fc in faceIndices)
                         {
-                            if (!connecd.Contains(fc) && !temp.Contains(fc))
+                            if (!ringFaces.Contains(fc) && !temp.Contains(fc))
                             {
-                                connecd.Add(fc);
+                                ringFaces.Add(fc);
                                 temp.Add(fc);
                             }
                         }
                     }
                     allused.AddRange(f);
-                    if (connecd.Count > 0)
+                    if (ringFaces.Count > 0)
                     {
-                        breakme = false;
-                        vertRings.Add(connecd);
-                        foreach (int r in connecd)
+                        noNewRing = false;
+                        vertRings.Add(ringFaces);
+                        foreach (int r in ringFaces)
                         {
                             var vert = MNode.GetVertex4Face(baseMesh, r);
                             foreach (int i in vert)
                             {
-                                if (!out4rings.Contains(i) && !allused.Contains(i))
+                                if (!nextRingVerts.Contains(i) && !allused.Contains(i))
                                 {
-                                    out4rings.Add(i);
+                                    nextRingVerts.Add(i);
                                 }
                             }
                         }
-                        connecd = new List<int>();
-                        cV.Add(out4rings);
-                        out4rings = new List<int>();
+                        ringFaces = new List<int>();
+                        nextVerts.Add(nextRingVerts);
+                        nextRingVerts = new List<int>();
                     }
                 }
-                if (breakme) break;
-                visitedVert = new List<List<int>>(cV);
+                if (noNewRing) break;
+                ringVerts = new List<List<int>>(nextVerts);
             }
 
             for (int i = 0; i < this.edges.Count; i++)
             {
-                bool isEdgeAsocV = true;
+                bool crossesRings = true;
                 foreach (List<int> f in vertRings)
                 {
                     if (f.Contains(this.edges[i].nodes.First().meshid) && f.Contains(this.edges[i].nodes.Last().meshid))
                     {
-                        isEdgeAsocV = false;
+                        crossesRings = false;
                         break;
                     }
                 }
-                if (isEdgeAsocV)
+                if (crossesRings)
                 {
                     vertexEdges.Add(i);
                 }
@@ -3090,18 +3083,18 @@ namespace Ivy
             graphEdges = new List<int>(this.edges.Select(x => x.meshid));
             nakedEdges = new List<int>(Enumerable.Range(0, this.baseMesh.TopologyEdges.Count).Where(x => this.baseMesh.TopologyEdges.GetConnectedFaces(x).Length == 1));
             cutEdges = new List<int>();
-            HashSet<int> cutEdges2 = new HashSet<int>();
+            HashSet<int> cutEdgeSet = new HashSet<int>();
             foreach (var node in nodes)
             {
                 foreach (int te in baseMesh.TopologyEdges.GetEdgesForFace(node.meshid).ToList())
                 {
                     if (!graphEdges.Contains(te) && !nakedEdges.Contains(te))
                     {
-                        cutEdges2.Add(te);
+                        cutEdgeSet.Add(te);
                     }
                 }
             }
-            cutEdges = new List<int>(cutEdges2);
+            cutEdges = new List<int>(cutEdgeSet);
 
         }
 
@@ -3266,11 +3259,11 @@ namespace Ivy
                 List<Point3d> nodeContour = node.GetPoints4Node(baseMesh);
                 // A positive per-node thinCoef overrides div. Values of 0.999 and above are stored
                 // as 1, which means the face is not thinned.
-                double upperbound = node.thinCoef > 0 ? node.thinCoef : div;
-                node.thinCoef = upperbound < 0.999 ? upperbound : 1;
+                double nodeCoef = node.thinCoef > 0 ? node.thinCoef : div;
+                node.thinCoef = nodeCoef < 0.999 ? nodeCoef : 1;
                 foreach (Point3d point in nodeContour)
                 {
-                    Point3d pt = new LineCurve(center, point).PointAtNormalizedLength(upperbound);
+                    Point3d pt = new LineCurve(center, point).PointAtNormalizedLength(nodeCoef);
                     node.tMeshVertices.Add(pt);
                 }
             }
@@ -3347,7 +3340,6 @@ namespace Ivy
         {
             List<MNode> secondNodes = new List<MNode>();
             List<MEdge> secondEdge = new List<MEdge>();
-            List<MEdge> remEdge = new List<MEdge>();
             foreach (var secondGraph in second)
             {
                 secondNodes.AddRange(secondGraph.nodes);
@@ -3355,23 +3347,19 @@ namespace Ivy
             }
             foreach (var firstGraph in first)
             {
-                remEdge.AddRange(firstGraph.edges);
-            }
-            foreach (var firstGraph in first)
-            {
                 // Root faces move up. Faces with the same id in second always move opposite to the
                 // matching face in first.
                 firstGraph.root.position = MeshPos.up;
-                List<MNode> uList = new List<MNode> { firstGraph.root };
+                List<MNode> currentRing = new List<MNode> { firstGraph.root };
                 firstGraph.root.position = MeshPos.up;
                 Vector3d faceNormal = new Vector3d(firstGraph.baseMesh.FaceNormals[firstGraph.root.meshid]);
                 firstGraph.root.OffsetThinNodeMesh(faceNormal * dir);
-                List<MNode> nodeList = new List<MNode>();
+                List<MNode> nextRing = new List<MNode>();
                 List<MNode> visited = new List<MNode> { firstGraph.root };
                 List<MEdge> used = new List<MEdge>();
                 while (true)
                 {
-                    foreach (var node in uList)
+                    foreach (var node in currentRing)
                     {
                         MNode secNode = secondNodes.Find(x => x.meshid == node.meshid);
                         Vector3d faceNormalSecond = new Vector3d(firstGraph.baseMesh.FaceNormals[node.meshid]);
@@ -3392,51 +3380,51 @@ namespace Ivy
                             if (!used.Contains(edge))
                             {
                                 used.Add(edge);
-                                MNode nodeTemp = edge.nodes.Where(x => x.meshid != node.meshid).Single();
-                                Vector3d faceNormalPrime = new Vector3d(firstGraph.baseMesh.FaceNormals[nodeTemp.meshid]);
+                                MNode otherNode = edge.nodes.Where(x => x.meshid != node.meshid).Single();
+                                Vector3d faceNormalPrime = new Vector3d(firstGraph.baseMesh.FaceNormals[otherNode.meshid]);
                                 // Across an edge that second also holds, both faces stay on the
                                 // same side. Across other edges, the side flips.
                                 if (secondEdge.Any(x => x.meshid == edge.meshid))
                                 {
                                     if (node.position == MeshPos.up)
                                     {
-                                        nodeTemp.position = MeshPos.up;
-                                        nodeTemp.OffsetThinNodeMesh(faceNormalPrime * dir);
+                                        otherNode.position = MeshPos.up;
+                                        otherNode.OffsetThinNodeMesh(faceNormalPrime * dir);
                                     }
                                     else
                                     {
-                                        nodeTemp.position = MeshPos.down;
-                                        nodeTemp.OffsetThinNodeMesh(faceNormalPrime * -dir);
+                                        otherNode.position = MeshPos.down;
+                                        otherNode.OffsetThinNodeMesh(faceNormalPrime * -dir);
                                     }
                                 }
                                 else
                                 {
                                     if (node.position == MeshPos.up)
                                     {
-                                        nodeTemp.position = MeshPos.down;
-                                        nodeTemp.OffsetThinNodeMesh(faceNormalPrime * -dir);
+                                        otherNode.position = MeshPos.down;
+                                        otherNode.OffsetThinNodeMesh(faceNormalPrime * -dir);
                                     }
                                     else
                                     {
-                                        nodeTemp.position = MeshPos.up;
-                                        nodeTemp.OffsetThinNodeMesh(faceNormalPrime * dir);
+                                        otherNode.position = MeshPos.up;
+                                        otherNode.OffsetThinNodeMesh(faceNormalPrime * dir);
                                     }
                                 }
                             }
 
                         }
-                        foreach (var tempNode in node.neighbors)
+                        foreach (var neighbor in node.neighbors)
                         {
-                            if (!visited.Contains(tempNode))
+                            if (!visited.Contains(neighbor))
                             {
-                                visited.Add(tempNode);
-                                nodeList.Add(tempNode);
+                                visited.Add(neighbor);
+                                nextRing.Add(neighbor);
                             }
                         }
                     }
-                    if (nodeList.Count == 0) break;
-                    uList = new List<MNode>(nodeList);
-                    nodeList = new List<MNode>();
+                    if (nextRing.Count == 0) break;
+                    currentRing = new List<MNode>(nextRing);
+                    nextRing = new List<MNode>();
                 }
             }
             foreach (var graph in first.Concat(second))
@@ -3445,7 +3433,7 @@ namespace Ivy
                 {
                     Vector3d edgeNormal = edge.GetEdgeNormal(graph.baseMesh);
                     edgeNormal.Unitize();
-                    List<bool> stuff = new List<bool>();
+                    List<bool> sideIsUp = new List<bool>();
 
                     for (int i = 0; i < edge.nodes.Count; i++)
                     {
@@ -3457,24 +3445,24 @@ namespace Ivy
                             // Vertices 2 and 3 are the face-side corners of the strip and follow
                             // their face. tMesh[i] belongs to edge.nodes[i].
                             MeshTools.MoveVertexes(edge.tMesh[i], new List<int> { 2, 3 }, faceNormalPrime * dir);
-                            stuff.Add(true);
+                            sideIsUp.Add(true);
                         }
                         else if (edge.nodes[i].position == MeshPos.down)
                         {
                             MeshTools.MoveVertexes(edge.tMesh[i], new List<int> { 2, 3 }, faceNormalPrime * -dir);
-                            stuff.Add(false);
+                            sideIsUp.Add(false);
                         }
                     }
                     // The edge-side vertices move only when both faces lie on the same side.
                     // Otherwise they stay between them.
-                    if (stuff.All(x => x))
+                    if (sideIsUp.All(x => x))
                     {
                         for (int i = 0; i < edge.tMesh.Count; i++)
                         {
                             MeshTools.MoveVertexes(edge.tMesh[i], new List<int> { 0, 1 }, edgeNormal * dir);
                         }
                     }
-                    else if (stuff.All(x => !x))
+                    else if (sideIsUp.All(x => !x))
                     {
                         for (int i = 0; i < edge.tMesh.Count; i++)
                         {
@@ -3496,7 +3484,6 @@ namespace Ivy
         {
             List<MNode> secondNodes = new List<MNode>();
             List<MEdge> secondEdge = new List<MEdge>();
-            List<MEdge> remEdge = new List<MEdge>();
             foreach (var secondGraph in second)
             {
                 foreach(var node in secondGraph.nodes)
@@ -3522,21 +3509,20 @@ namespace Ivy
                 {
                     e.tMesh = new List<Mesh> { firstGraph.thinMsh };
                 }
-                remEdge.AddRange(firstGraph.edges);
             }
             foreach (var firstGraph in first)
             {
                 firstGraph.root.position = MeshPos.up;
-                List<MNode> uList = new List<MNode> { firstGraph.root };
+                List<MNode> currentRing = new List<MNode> { firstGraph.root };
                 Vector3d faceNormal = new Vector3d(firstGraph.baseMesh.FaceNormals[firstGraph.root.meshid]);
                 faceNormal.Unitize();
                 MeshTools.MoveVertexes(firstGraph.root.tMesh, firstGraph.root.thinVerts, faceNormal * dir);
-                List<MNode> nodeList = new List<MNode>();
+                List<MNode> nextRing = new List<MNode>();
                 List<MNode> visited = new List<MNode> { firstGraph.root };
                 List<MEdge> used = new List<MEdge>();
                 while (true)
                 {
-                    foreach (var node in uList)
+                    foreach (var node in currentRing)
                     {
                         // Throws if a face in first has no node with the same id in second.
                         MNode secNode = secondNodes.Find(x => x.meshid == node.meshid);
@@ -3558,50 +3544,50 @@ namespace Ivy
                             if (!used.Contains(edge))
                             {
                                 used.Add(edge);
-                                MNode nodeTemp = edge.nodes.Where(x => x.meshid != node.meshid).Single();
-                                Vector3d faceNormalPrime = new Vector3d(firstGraph.baseMesh.FaceNormals[nodeTemp.meshid]);
+                                MNode otherNode = edge.nodes.Where(x => x.meshid != node.meshid).Single();
+                                Vector3d faceNormalPrime = new Vector3d(firstGraph.baseMesh.FaceNormals[otherNode.meshid]);
                                 faceNormalPrime.Unitize();
                                 if (secondEdge.Any(x => x.meshid == edge.meshid))
                                 {
                                     if (node.position == MeshPos.up)
                                     {
-                                        nodeTemp.position = MeshPos.up;
-                                        MeshTools.MoveVertexes(nodeTemp.tMesh, nodeTemp.thinVerts, faceNormalPrime * dir);
+                                        otherNode.position = MeshPos.up;
+                                        MeshTools.MoveVertexes(otherNode.tMesh, otherNode.thinVerts, faceNormalPrime * dir);
                                     }
                                     else
                                     {
-                                        nodeTemp.position = MeshPos.down;
-                                        MeshTools.MoveVertexes(nodeTemp.tMesh, nodeTemp.thinVerts, faceNormalPrime * -dir);
+                                        otherNode.position = MeshPos.down;
+                                        MeshTools.MoveVertexes(otherNode.tMesh, otherNode.thinVerts, faceNormalPrime * -dir);
                                     }
                                 }
                                 else
                                 {
                                     if (node.position == MeshPos.up)
                                     {
-                                        nodeTemp.position = MeshPos.down;
-                                        MeshTools.MoveVertexes(nodeTemp.tMesh, nodeTemp.thinVerts, faceNormalPrime * -dir);
+                                        otherNode.position = MeshPos.down;
+                                        MeshTools.MoveVertexes(otherNode.tMesh, otherNode.thinVerts, faceNormalPrime * -dir);
                                     }
                                     else
                                     {
-                                        nodeTemp.position = MeshPos.up;
-                                        MeshTools.MoveVertexes(nodeTemp.tMesh, nodeTemp.thinVerts, faceNormalPrime  * dir);
+                                        otherNode.position = MeshPos.up;
+                                        MeshTools.MoveVertexes(otherNode.tMesh, otherNode.thinVerts, faceNormalPrime  * dir);
                                     }
                                 }
                             }
 
                         }
-                        foreach (var tempNode in node.neighbors)
+                        foreach (var neighbor in node.neighbors)
                         {
-                            if (!visited.Contains(tempNode))
+                            if (!visited.Contains(neighbor))
                             {
-                                visited.Add(tempNode);
-                                nodeList.Add(tempNode);
+                                visited.Add(neighbor);
+                                nextRing.Add(neighbor);
                             }
                         }
                     }
-                    if (nodeList.Count == 0) break;
-                    uList = new List<MNode>(nodeList);
-                    nodeList = new List<MNode>();
+                    if (nextRing.Count == 0) break;
+                    currentRing = new List<MNode>(nextRing);
+                    nextRing = new List<MNode>();
                 }
             }
             foreach (var graph in first.Concat(second))
@@ -3609,25 +3595,25 @@ namespace Ivy
                 foreach (var edge in graph.edges)
                 {
                     Vector3d edgeNormal = edge.GetEdgeNormal(graph.baseMesh);
-                    List<bool> stuff = new List<bool>();
+                    List<bool> sideIsUp = new List<bool>();
 
                     for (int i = 0; i < edge.nodes.Count; i++)
                     {
                         if (edge.nodes[i].position == MeshPos.up)
                         {
-                            stuff.Add(true);
+                            sideIsUp.Add(true);
                         }
                         else if (edge.nodes[i].position == MeshPos.down)
                         {
-                            stuff.Add(false);
+                            sideIsUp.Add(false);
                         }
                     }
-                    if (stuff.All(x => x))
+                    if (sideIsUp.All(x => x))
                     {
                         MeshTools.MoveVertexes(edge.tMesh[0], edge.thinVerts, edgeNormal * dir);
                         
                     }
-                    else if (stuff.All(x => !x))
+                    else if (sideIsUp.All(x => !x))
                     {
                         MeshTools.MoveVertexes(edge.tMesh[0], edge.thinVerts, edgeNormal * -dir);
                     }
@@ -3656,45 +3642,44 @@ namespace Ivy
                 {
                     // The edge strip on each side is merged into that side's face mesh.
                     e.nodes[i].tMesh.Append(e.tMesh[i]);
-                   var chrLggr = "";
-                    e.nodes[i].tMesh.IsValidWithLog(out chrLggr);
+                   var validityLog = "";
+                    e.nodes[i].tMesh.IsValidWithLog(out validityLog);
                     
                 }
             }
             foreach (var n in tempGraph.nodes)
             {
-                string chrLggr = "";
-                n.tMesh.IsValidWithLog(out chrLggr);
+                string validityLog = "";
+                n.tMesh.IsValidWithLog(out validityLog);
             }
-            List<MNode> visitedNodes = new List<MNode> { tempGraph.root };
+            List<MNode> currentRing = new List<MNode> { tempGraph.root };
             List<MNode> nextNodes = new List<MNode>();
-            List<MNode> useNodes = new List<MNode> { tempGraph.root };
-            List<MEdge> usedEdges = new List<MEdge>();
+            List<MNode> visitedNodes = new List<MNode> { tempGraph.root };
             int counter = 0;
             List<Tuple<int,int>> origMshidFaces = new List<Tuple<int, int>>();
             while (true)
             {
-                foreach (var node in visitedNodes)
+                foreach (var node in currentRing)
                 {
                     thinMesh.Append(node.tMesh);
                     nodeMesh.Add(node.tMesh);
-                    var chrLggr = "";
-                    thinMesh.IsValidWithLog(out chrLggr);
+                    var validityLog = "";
+                    thinMesh.IsValidWithLog(out validityLog);
                     origMshidFaces.Add(new Tuple<int, int> (counter, node.meshid));
                     counter += node.tMesh.Faces.Count;
                     foreach (var n in node.neighbors)
                     {
-                        if (!useNodes.Contains(n))
+                        if (!visitedNodes.Contains(n))
                         {
 
-                            useNodes.Add(n);
+                            visitedNodes.Add(n);
                             nextNodes.Add(n);
                         }
                     }
 
                 }
                 if (nextNodes.Count == 0) break;
-                visitedNodes = new List<MNode>(nextNodes);
+                currentRing = new List<MNode>(nextNodes);
                 nextNodes = new List<MNode>();
             }
             // The graph is built from the merged thin mesh. Each recorded counter, the index of a
@@ -3746,7 +3731,6 @@ namespace Ivy
                         if (!usedEdges.Contains(edge))
                         {
                             usedEdges.Add(edge);
-                            var a = edge.nodes.IndexOf(n);
                             List<int> ids = new List<int>();
                             thinMesh.Vertices.Add(edge.tMeshVertices[edge.nodes.IndexOf(n)][0]);
                             meshVerts.Add(edge.tMeshVertices[edge.nodes.IndexOf(n)][0]);
@@ -3836,7 +3820,7 @@ namespace Ivy
             nodeOrigCoresp = new List<Tuple<int, int>>();
             // Holds squared lengths, starting at 1. The collapse tolerance is a tenth of the
             // shortest squared strip width, so 0.04 gives 0.004.
-            double shortestEdge = 1;
+            double minWidthSq = 1;
             foreach (MNode n in nodes)
             {
                 thinMesh.Vertices.AddVertices(n.tMeshVertices);
@@ -3860,14 +3844,14 @@ namespace Ivy
                     thinMesh.Faces.AddFace(new MeshFace(thinMesh.Vertices.Count - 4, thinMesh.Vertices.Count - 3, thinMesh.Vertices.Count - 2, thinMesh.Vertices.Count - 1));
                     // The strip's middle vertices, on the mesh edge, which the weave lifts.
                     edge.thinVerts.AddRange(new List<int> { thinMesh.Vertices.Count - 4, thinMesh.Vertices.Count - 3 });
-                    var dist1 = tempPts[1].DistanceToSquared(tempPts[2]);
-                    if (dist1 < shortestEdge) shortestEdge = dist1;
+                    var widthSq = tempPts[1].DistanceToSquared(tempPts[2]);
+                    if (widthSq < minWidthSq) minWidthSq = widthSq;
                 }
                 // Only the last strip face of each edge is recorded, with -1 marking it as edge
                 // material.
                 nodeOrigCoresp.Add(new Tuple<int, int>(thinMesh.Faces.Count - 1, -1));
             }
-            return MeshTools.CollapseVertices(thinMesh, (shortestEdge / 10)); ;
+            return MeshTools.CollapseVertices(thinMesh, (minWidthSq / 10));
             
         }
 
@@ -3876,17 +3860,17 @@ namespace Ivy
             
             // Node i of the new graph stands for face i of thinMsh. Item1 of each pair is read as
             // that node index.
-            MGraph StructGraph = new MGraph(thinMsh);
+            MGraph structGraph = new MGraph(thinMsh);
             foreach (var coresp in thinMshCoresp)
             {
-                StructGraph.nodes[coresp.Item1].tMeshOrigId = coresp.Item2;
+                structGraph.nodes[coresp.Item1].tMeshOrigId = coresp.Item2;
                 // Strip faces marked -1 have no source face, so their position is not set.
                 if (coresp.Item2 != -1)
                 {
-                    StructGraph.nodes[coresp.Item1].position = nodes.Where(x => x.meshid == coresp.Item2).Single().position;
+                    structGraph.nodes[coresp.Item1].position = nodes.Where(x => x.meshid == coresp.Item2).Single().position;
                 }
             }
-            return StructGraph;
+            return structGraph;
         }
 
         #endregion
