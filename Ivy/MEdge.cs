@@ -173,17 +173,17 @@ namespace Ivy
         }
 
         public MEdge SetWeightByParentBend(MEdge parent) {
-            MEdge ee = new MEdge(this);
-            ee.parent = new List<MEdge>() { parent };
+            MEdge weighted = new MEdge(this);
+            weighted.parent = new List<MEdge>() { parent };
   
             // Flat against Convex adds 1, and Concave against Convex adds 2.
-            if(ee.bend != parent.bend) {
-                ee.weight++;
-                if(ee.bend != Bend.Flat && parent.bend != Bend.Flat) {
-                    ee.weight++;
+            if(weighted.bend != parent.bend) {
+                weighted.weight++;
+                if(weighted.bend != Bend.Flat && parent.bend != Bend.Flat) {
+                    weighted.weight++;
                 }
             }
-            return ee;
+            return weighted;
         }
 
         /// <summary>
@@ -215,7 +215,7 @@ namespace Ivy
                     // The plane's x-axis runs along the shared side in the first face's winding
                     // order, so that order decides which sweep direction counts as Concave.
                     Vector3f x = mesh.Vertices[verts1[(i + 1) % verts1.Count]] - mesh.Vertices[verts1[i]];
-                    pl = new Plane((Point3d)mesh.Vertices[verts1[i]], (Vector3d)x);
+                    pl = new Plane(mesh.Vertices[verts1[i]], x);
                     found = true;
                     break;
                 }
@@ -226,9 +226,10 @@ namespace Ivy
             }
             // # Compute Angle
             double angle = Vector3d.VectorAngle(faceNorm1, faceNorm2, pl);
-            // VectorAngle measured in the plane returns a signed sweep: values above PI are
-            // Concave, values in (0.0001, PI] are Convex, and anything at or below 0.0001 is Flat.
-            if ((angle > Math.PI) && (angle < 6.2830853071795865)) {
+            // VectorAngle measured in the plane returns a signed sweep: values in (PI, 2 PI - 0.0001)
+            // are Concave, values in (0.0001, PI] are Convex, and the rest, within 0.0001 of a full
+            // turn, is Flat.
+            if ((angle > Math.PI) && (angle < 2 * Math.PI - 0.0001)) {
                 bendType = Bend.Concave;
             } else if((angle > 0.0001) && (angle <= Math.PI)) {
                 bendType = Bend.Convex;
@@ -298,7 +299,7 @@ namespace Ivy
         public Vector3d GetEdgeNormal(Mesh mesh) {
             Vector3d output = new Vector3d(0.0, 0.0, 0.0);
             for (int i = 0; i < nodes.Count; i++) {
-                Vector3d ffNormal = (Vector3d)mesh.FaceNormals[nodes[i].meshid];
+                Vector3d ffNormal = mesh.FaceNormals[nodes[i].meshid];
                 ffNormal.Unitize();
 
                 output = output + ffNormal;

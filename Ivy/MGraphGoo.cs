@@ -61,7 +61,7 @@ namespace Ivy
 
         public MGraphGoo DuplicateMGraphGoo()
         {
-            return new MGraphGoo(Value == null ? new MGraph() : Value.Duplicate() as MGraph);
+            return new MGraphGoo(Value == null ? new MGraph() : Value.Duplicate());
         }
 
 
@@ -325,9 +325,9 @@ namespace Ivy
 
         public override bool Write(GH_IWriter writer)
         {
-            BinaryFormatter binarF = new BinaryFormatter();
+            BinaryFormatter formatter = new BinaryFormatter();
             MemoryStream memstream = new MemoryStream();
-            binarF.Serialize(memstream, Value);
+            formatter.Serialize(memstream, Value);
             writer.SetByteArray(MGraphKey, memstream.ToArray());
             return true;
         }
@@ -343,9 +343,9 @@ namespace Ivy
                 return true;
             }
             MemoryStream memstream = new MemoryStream(reader.GetByteArray(MGraphKey));
-            BinaryFormatter binarF = new BinaryFormatter { Binder = new GraphBinder() };
+            BinaryFormatter formatter = new BinaryFormatter { Binder = new GraphBinder() };
             memstream.Position = 0;
-            Value = binarF.Deserialize(memstream) as MGraph;
+            Value = formatter.Deserialize(memstream) as MGraph;
             return true;
         }
 

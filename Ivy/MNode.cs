@@ -189,7 +189,7 @@ namespace Ivy
 
         public override string ToString()
         {
-            string normal = "meshId=" + meshid.ToString();
+            string meshIdText = "meshId=" + meshid.ToString();
             string ormesh = " origMeshId=" + origMeshid.ToString();
             string ed = " edges=";
             if (this.edges != null && this.edges.Count > 0)
@@ -238,7 +238,7 @@ namespace Ivy
             else
                 innodeCurve += "null";
 
-            return normal + ormesh + ed + ne + flapsCount + customFl + par + innodeCurve;
+            return meshIdText + ormesh + ed + ne + flapsCount + customFl + par + innodeCurve;
         }
 
 
@@ -297,8 +297,7 @@ namespace Ivy
         // </summary>
         public Point3d GetNodeCenter(Mesh mesh)
         {
-            int index = meshid;
-            return mesh.Faces.GetFaceCenter(index);
+            return mesh.Faces.GetFaceCenter(meshid);
         }
 
 

@@ -29,7 +29,7 @@ namespace Ivy
 
         public MNodeGoo DuplicateMNodeGoo()
         {
-            return new MNodeGoo(this.Value == null ? new MNode(-1) : this.Value.Duplicate() as MNode);
+            return new MNodeGoo(this.Value == null ? new MNode(-1) : this.Value.Duplicate());
         }
         public override IGH_Goo Duplicate()
         {

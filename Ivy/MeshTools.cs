@@ -549,15 +549,15 @@ namespace Ivy
         private static Flap DefaultFlap(Mesh mesh, int t)
         {
             Line ln = mesh.TopologyEdges.EdgeLine(t);
-            Vector3d avV = new Vector3d(0, 0, 0);
+            Vector3d meanNormal = new Vector3d(0, 0, 0);
             int[] faces = mesh.TopologyEdges.GetConnectedFaces(t);
             foreach (int face in faces)
             {
-                avV += mesh.FaceNormals[face];
+                meanNormal += mesh.FaceNormals[face];
             }
-            avV /= faces.Length;
+            meanNormal /= faces.Length;
             double width = ln.Length / 5;
-            return new Flap(ln.From, ln.To, avV, new List<Curve> { BuildFlap(ln, width, width, avV) }, t);
+            return new Flap(ln.From, ln.To, meanNormal, new List<Curve> { BuildFlap(ln, width, width, meanNormal) }, t);
         }
 
         /// <summary>

@@ -27,12 +27,12 @@ namespace Ivy
 
 		public static Transform TransformInterpolationQuat(Transform f, double c)
 		{
-			Quaternion fromQ = Quaternion.CreateFromRotationMatrix(new Matrix4x4(
+			Quaternion toQ = Quaternion.CreateFromRotationMatrix(new Matrix4x4(
 						 (float)f.M00, (float)f.M01, (float)f.M02, (float)f.M03,
 						 (float)f.M10, (float)f.M11, (float)f.M12, (float)f.M13,
 						 (float)f.M20, (float)f.M21, (float)f.M22, (float)f.M23,
 						 (float)f.M30, (float)f.M31, (float)f.M32, (float)f.M33));
-			Quaternion slProduct = Quaternion.Slerp(Quaternion.Identity, fromQ, (float)c);
+			Quaternion slProduct = Quaternion.Slerp(Quaternion.Identity, toQ, (float)c);
 			Matrix4x4 matrix = Matrix4x4.Transform(Matrix4x4.Identity, slProduct);
 			Transform tResult = new Transform();
 			tResult.M00 = matrix.M11;
@@ -51,8 +51,7 @@ namespace Ivy
 			tResult.M31 = matrix.M42;
 			tResult.M32 = matrix.M43;
 			tResult.M33 = matrix.M44;
-			Transform tempMat = new Transform(tResult);
-			return tempMat;
+			return tResult;
 		}
 
 		/* Check if point p2 lies within the extent of segment p1p3 */

@@ -260,11 +260,6 @@ namespace Rhino.Geometry
         public double M20, M21, M22, M23;
         public double M30, M31, M32, M33;
 
-        public Transform(Transform other)
-        {
-            this = other;
-        }
-
         public double this[int row, int column]
         {
             get
