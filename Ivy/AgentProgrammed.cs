@@ -86,7 +86,7 @@ namespace Ivy
             DA.GetData(5, ref iteration);
 
             // 3. Check if some values changed
-            bool flag = false;
+            bool inputsChanged = false;
             // Any count difference marks a change at once, and the element loops below only run
             // when all counts match, so they never index past the stored lists.
             if (rootIndexes.Count == rootIndexes_ref.Count &&
@@ -94,21 +94,21 @@ namespace Ivy
                 explInter.Count == explInter_ref.Count &&
                 behaviour.AllData(true).Count() == behaviour_ref.AllData(true).Count())
             {
-                for (int i = 0; i < rootIndexes.Count; i++) { if (rootIndexes[i] != rootIndexes_ref[i]) { flag = true; } }
-                for (int i = 0; i < conInter.Count; i++) { if (conInter[i] != conInter_ref[i]) { flag = true; } }
-                for (int i = 0; i < explInter.Count; i++) { if (explInter[i] != explInter_ref[i]) { flag = true; } }
+                for (int i = 0; i < rootIndexes.Count; i++) { if (rootIndexes[i] != rootIndexes_ref[i]) { inputsChanged = true; } }
+                for (int i = 0; i < conInter.Count; i++) { if (conInter[i] != conInter_ref[i]) { inputsChanged = true; } }
+                for (int i = 0; i < explInter.Count; i++) { if (explInter[i] != explInter_ref[i]) { inputsChanged = true; } }
                 for (int i = 0; i < behaviour.AllData(true).Count(); i++)
                 {
                     // Behavior values are compared flattened, so moving the same booleans into
                     // other branches does not trigger a rerun.
-                    if (behaviour.AllData(true).ElementAt(i) != behaviour_ref.AllData(true).ElementAt(i)) { flag = true; } // ignores tree structure
+                    if (behaviour.AllData(true).ElementAt(i) != behaviour_ref.AllData(true).ElementAt(i)) { inputsChanged = true; } // ignores tree structure
                 }
             }
-            else { flag = true; }
+            else { inputsChanged = true; }
             // A new graph reruns the agents too; the same graph object keeps the last run.
-            if (myGraph.Value != inGraph_ref.Value) { flag = true; }
+            if (myGraph.Value != inGraph_ref.Value) { inputsChanged = true; }
 
-            if (flag)
+            if (inputsChanged)
             {
                 // Extra intervals beyond the root count pass this check; only too few intervals
                 // are rejected.

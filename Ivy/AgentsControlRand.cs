@@ -82,7 +82,7 @@ namespace Ivy
             DA.GetData(5, ref iteration);
 
             // 3. Check if some values changed
-            bool flag = false;
+            bool inputsChanged = false;
             // The element loops only run when all counts match, so indexing into the stored lists
             // stays in range.
             if (rootIndexes.Count == rootIndexes_ref.Count &&
@@ -90,16 +90,16 @@ namespace Ivy
                 explInter.Count == explInter_ref.Count &&
                 behaviour.Count == behaviour_ref.Count)
             {
-                for (int i = 0; i < rootIndexes.Count; i++) { if (rootIndexes[i] != rootIndexes_ref[i]) { flag = true; } }
-                for (int i = 0; i < conInter.Count; i++) { if (conInter[i] != conInter_ref[i]) { flag = true; } }
-                for (int i = 0; i < explInter.Count; i++) { if (explInter[i] != explInter_ref[i]) { flag = true; } }
-                for (int i = 0; i < behaviour.Count; i++) { if (behaviour[i] != behaviour_ref[i]) { flag = true; } }
+                for (int i = 0; i < rootIndexes.Count; i++) { if (rootIndexes[i] != rootIndexes_ref[i]) { inputsChanged = true; } }
+                for (int i = 0; i < conInter.Count; i++) { if (conInter[i] != conInter_ref[i]) { inputsChanged = true; } }
+                for (int i = 0; i < explInter.Count; i++) { if (explInter[i] != explInter_ref[i]) { inputsChanged = true; } }
+                for (int i = 0; i < behaviour.Count; i++) { if (behaviour[i] != behaviour_ref[i]) { inputsChanged = true; } }
             }
-            else { flag = true; }
+            else { inputsChanged = true; }
             // A new graph reruns the agents too; the same graph object keeps the last run.
-            if (myGraph.Value != inGraph_ref.Value) { flag = true; }
+            if (myGraph.Value != inGraph_ref.Value) { inputsChanged = true; }
 
-            if (flag)
+            if (inputsChanged)
             {
                 // Only too few entries per root are errors; surplus intervals or behaviors pass.
                 if (rootIndexes.Count > conInter.Count)

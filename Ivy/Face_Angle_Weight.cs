@@ -47,22 +47,22 @@ namespace Ivy
         protected override void SolveInstance(IGH_DataAccess DA)
         {
            
-            MGraphGoo edgegoo = new MGraphGoo();
+            MGraphGoo graphGoo = new MGraphGoo();
            
-            if (!DA.GetData(0, ref edgegoo)) return;
+            if (!DA.GetData(0, ref graphGoo)) return;
             // Absolute values make a fold and its mirror weigh the same before scaling, so angles
             // of -0.4, 0.2 and 0.8 give 0.5, 0 and 1. The list follows the order of edges, so
             // AddCustomEdgeWeight relies on that order.
-            List< double> weights = MEdge.NormalizeWeights(edgegoo.Value.edges.Select(x => Math.Abs(x.angle)).ToList(), 0, 1);
+            List< double> weights = MEdge.NormalizeWeights(graphGoo.Value.edges.Select(x => Math.Abs(x.angle)).ToList(), 0, 1);
                 
            
             // The weights are applied to this new MGraph rather than to the input value, so the
             // graph held by the upstream component keeps its own weights.
-            MGraph GraphPre = new MGraph ( edgegoo.Value, true);
+            MGraph updGraph = new MGraph ( graphGoo.Value, true);
 
-            GraphPre.AddCustomEdgeWeight(weights);
+            updGraph.AddCustomEdgeWeight(weights);
 
-            DA.SetData(0, new MGraphGoo(GraphPre));
+            DA.SetData(0, new MGraphGoo(updGraph));
 
         }
 

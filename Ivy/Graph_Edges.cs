@@ -41,10 +41,10 @@ namespace Ivy
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             // 0. Placeholder variables 
-            GH_Structure<MGraphGoo> miGraph = new GH_Structure<MGraphGoo>();
+            GH_Structure<MGraphGoo> graphTree = new GH_Structure<MGraphGoo>();
 
             // 1. Grab data 
-            if (!DA.GetDataTree(0, out miGraph)) { return; }
+            if (!DA.GetDataTree(0, out graphTree)) { return; }
 
             // 2. prepare the data tree and trees to hold outputs
             GH_Structure<GH_Integer> meshId = new GH_Structure<GH_Integer>();
@@ -56,12 +56,12 @@ namespace Ivy
             GH_Structure<GH_Integer> bend = new GH_Structure<GH_Integer>();
 
             // 3. Collect the edge information and add to trees
-            foreach (GH_Path path in miGraph.Paths)
+            foreach (GH_Path path in graphTree.Paths)
             {
-                for (int i = 0; i < miGraph.get_Branch(path).Count; i++)
+                for (int i = 0; i < graphTree.get_Branch(path).Count; i++)
                 {
                     // Each graph is copied before its edges are read.
-                    var thisGraph = new MGraph(((MGraphGoo)miGraph.get_DataItem(path, i)).Value);
+                    var thisGraph = new MGraph(graphTree.get_DataItem(path, i).Value);
                     List<MEdge> allEdges = new List<MEdge>(thisGraph.edges);
                     // Edges are sorted by mesh edge index so branch order follows the mesh edge
                     // numbering.

@@ -11,8 +11,6 @@ using Grasshopper.Kernel.Geometry.Voronoi;
 using Grasshopper.Kernel.Data;
 using Rhino.Geometry;
 
-using DataTree = System.Collections.Generic.List<object>;
-
 namespace Ivy
     {
     /// <summary>
@@ -67,17 +65,17 @@ namespace Ivy
             GH_Structure<GH_Integer> depthTree = new GH_Structure<GH_Integer>();
             GH_Structure<MNodeGoo> nodeTree = new GH_Structure<MNodeGoo>();
 
-            foreach (GH_Path i in graphTree.Paths)
+            foreach (GH_Path path in graphTree.Paths)
             {
-                for (int j = 0; j < graphTree.get_Branch(i).Count; j++)
+                for (int j = 0; j < graphTree.get_Branch(path).Count; j++)
                 {
                     // The graph is read through a new MGraph built from the incoming value rather
                     // than through the wrapped value itself.
-                    MGraph g = new MGraph((graphTree.get_DataItem(i, j) as MGraphGoo).Value);
+                    MGraph g = new MGraph(graphTree.get_DataItem(path, j).Value);
                     List<MNode> Nodes = new List<MNode>(g.nodes);
                     // For example, item 2 on input path {0} gives {0;2}, and its node on face 15
                     // is later written under {0;2;15}.
-                    GH_Path dataPath = i.AppendElement(j);
+                    GH_Path dataPath = path.AppendElement(j);
                     nodeTree.AppendRange(Nodes.Select(x => new MNodeGoo(x)), dataPath);
                     foreach (MNode node in Nodes)
                     {

@@ -10,7 +10,6 @@ using Grasshopper.Kernel.Types;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Geometry;
 using Grasshopper.Kernel.Geometry.Voronoi;
-using DataTree = System.Collections.Generic.List<object>;
 using System.Collections;
 using System.Linq.Expressions;
 
@@ -263,8 +262,7 @@ namespace Ivy
             {
                 MGraph seg = segments[i];
                 int seed = workSeeds[i];
-                MGraph tempGraph = seg;
-                tempGraph.nodeDict = seg.nodes.ToDictionary(x => x.meshid);
+                seg.nodeDict = seg.nodes.ToDictionary(x => x.meshid);
                 seg.baseMesh = newGraph.baseMesh;
                 seg.OriGraph = newGraph;
                 seg.root = seg.nodeDict.ContainsKey(seed) ? seg.nodeDict[seed] : seg.nodes.FirstOrDefault() ?? seg.root;
@@ -296,26 +294,26 @@ namespace Ivy
             segments = new List<MGraph>();
             for (int i = 0; i < pieces; i++)
             {
-                MGraph newGraph = new MGraph(this.newGraph);
-                newGraph.nodes = new List<MNode>();
-                segments.Add(newGraph);
+                MGraph segment = new MGraph(this.newGraph);
+                segment.nodes = new List<MNode>();
+                segments.Add(segment);
             }
 
             for (int i = 0; i < newGraph.nodes.Count; i++)
             {
-                IEnumerable<int> enumerable = Enumerable.Range(0, workDjikstras.Count);
-                var processJob =
-                    from d in Enumerable.Zip(workDjikstras, enumerable, (d, s) => new { djikstra = d, index = s })
+                IEnumerable<int> seedIndexes = Enumerable.Range(0, workDjikstras.Count);
+                var clustersByDistance =
+                    from d in Enumerable.Zip(workDjikstras, seedIndexes, (d, s) => new { djikstra = d, index = s })
                     let val = d.djikstra.nodes[i].Key * weightTweaks[d.index]
-                    let selected = new { x = val, i = d.index }
-                    orderby selected.x
+                    let selected = new { distance = val, cluster = d.index }
+                    orderby selected.distance
                     select selected;
 
-                foreach (var job in processJob.ToList())
+                foreach (var candidate in clustersByDistance.ToList())
                 {
-                    if (segments[job.i].nodes.Count < maxFaces)
+                    if (segments[candidate.cluster].nodes.Count < maxFaces)
                     {
-                        segments[job.i].nodes.Add(newGraph.nodes[i]);
+                        segments[candidate.cluster].nodes.Add(newGraph.nodes[i]);
                         break;
                     }
                 }
@@ -331,25 +329,25 @@ namespace Ivy
             segments = new List<MGraph>();
             for (int i = 0; i < pieces; i++)
             {
-                MGraph newGraph = new MGraph(this.newGraph);
-                newGraph.nodes = new List<MNode>();
-                segments.Add(newGraph);
+                MGraph segment = new MGraph(this.newGraph);
+                segment.nodes = new List<MNode>();
+                segments.Add(segment);
             }
             List<MNode>[] nodesPerGraph = new List<MNode>[pieces];
 
-            List<(MNode Item1, int Item2)> nodesForProcessing = new List<(MNode, int)>();
+            List<(MNode Node, int Cluster)> nodesForProcessing = new List<(MNode, int)>();
             for (int i = 0; i < workDjikstras.Count; i++)
             {
                 nodesForProcessing.AddRange(workDjikstras[i].nodes.Select(x => (x, i)));
             }
-            nodesForProcessing.Sort((a, b) => a.Item1.Key.CompareTo(b.Item1.Key));
+            nodesForProcessing.Sort((a, b) => a.Node.Key.CompareTo(b.Node.Key));
             HashSet<int> NodeProcessed = new HashSet<int>();
             foreach (var pair in nodesForProcessing)
             {
-                if (!(NodeProcessed.Contains(pair.Item1.meshid)) && (segments[pair.Item2].nodes.Count < maxFaces))
+                if (!(NodeProcessed.Contains(pair.Node.meshid)) && (segments[pair.Cluster].nodes.Count < maxFaces))
                 {
-                    segments[pair.Item2].nodes.Add(newGraph.nodeDict[pair.Item1.meshid]);
-                    NodeProcessed.Add(pair.Item1.meshid);
+                    segments[pair.Cluster].nodes.Add(newGraph.nodeDict[pair.Node.meshid]);
+                    NodeProcessed.Add(pair.Node.meshid);
                 }
             }
         }

@@ -52,23 +52,23 @@ namespace Ivy
             // checked like any other index.
             DA.GetData(1, ref start);
 
-            MGraph G4 = new MGraph(graph.Value,true);
+            MGraph graphCopy = new MGraph(graph.Value,true);
             // Check if the start face is valid
-            if(!G4.nodes.Any(x => x.meshid == start))
+            if(!graphCopy.nodes.Any(x => x.meshid == start))
             {
                 
                 // Any start index that matches no node's meshid falls back to the first node. Mesh
                 // ids can have gaps after splits, so this check tests membership rather than
                 // range. A graph with no nodes would throw here.
-                start = G4.nodes[0].meshid;
+                start = graphCopy.nodes[0].meshid;
             }
-            // 32767 is passed as the second argument of Djikstra. The same value is used by the
+            // short.MaxValue is passed as the second argument of Djikstra. The same value is used by the
             // shortest path component.
-            MGraph G5 = G4.Djikstra(start, 32767);
+            MGraph tree = graphCopy.Djikstra(start, short.MaxValue);
             // The tree is annotated with LeafDistTreeNodes before output, as every tree-producing
             // component here does.
-            G5.LeafDistTreeNodes();
-           MGraphGoo result = new MGraphGoo(G5);
+            tree.LeafDistTreeNodes();
+           MGraphGoo result = new MGraphGoo(tree);
             DA.SetData(0, result);
         }
 

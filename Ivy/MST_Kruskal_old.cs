@@ -11,7 +11,6 @@ using Grasshopper.Kernel.Geometry;
 using Grasshopper.Kernel.Geometry.Voronoi;
 
 using Rhino.Geometry;
-using DataTree = System.Collections.Generic.List<object>;
 
 namespace Ivy
     {

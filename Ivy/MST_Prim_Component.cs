@@ -52,21 +52,21 @@ namespace Ivy
             // checked like any other index.
             DA.GetData(1, ref start);
 
-            MGraph G4 = new MGraph(graph.Value, true);
+            MGraph graphCopy = new MGraph(graph.Value, true);
             // Check if the start face is valid
-            if (!G4.nodes.Any(x => x.meshid == start))
+            if (!graphCopy.nodes.Any(x => x.meshid == start))
             {
 
                 // Any start index that matches no node's meshid falls back to the first node. Mesh
                 // ids can have gaps after splits, so this check tests membership rather than
                 // range. A graph with no nodes would throw here.
-                start = G4.nodes[0].meshid;
+                start = graphCopy.nodes[0].meshid;
             }
-            MGraph G5 = G4.Prim(start);
+            MGraph tree = graphCopy.Prim(start);
             // The tree is annotated with LeafDistTreeNodes before output, like the other tree
             // outputs.
-            G5.LeafDistTreeNodes();
-            MGraphGoo result = new MGraphGoo(G5);
+            tree.LeafDistTreeNodes();
+            MGraphGoo result = new MGraphGoo(tree);
             DA.SetData(0, result);
         }
 

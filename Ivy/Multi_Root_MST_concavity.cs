@@ -75,11 +75,11 @@ namespace Ivy
             DA.GetDataList(1, rootlist);
             DA.GetData(2, ref weight );
 
-            MGraph G4 = new MGraph(graph.Value, true);
+            MGraph graphCopy = new MGraph(graph.Value, true);
             // When no roots are given, the first node's mesh face is used as the only root.
             if (rootlist.Count == 0)
             {
-                rootlist.Add(G4.nodes[0].meshid);
+                rootlist.Add(graphCopy.nodes[0].meshid);
             }
            
             HashSet<int> unique = new HashSet<int> ();
@@ -101,7 +101,7 @@ namespace Ivy
             foreach (int root in CleanUnique)
             {
                 
-                if (!G4.nodes.Any(x=> x.meshid == root))
+                if (!graphCopy.nodes.Any(x=> x.meshid == root))
                 {
                   
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning,"there is no node in the mesh graph derived from mesh face number " + root);
@@ -121,7 +121,7 @@ namespace Ivy
 
 
             // Only the roots left in CleanUnique, the ones that match a node, are split from.
-            List<MGraph> GraphPost = G4.MultiRootSubgraphsEdge(CleanUnique, weight, sparse);
+            List<MGraph> GraphPost = graphCopy.MultiRootSubgraphsEdge(CleanUnique, weight, sparse);
 
             GraphPost.ForEach(x => x.LeafDistTreeNodes());
 

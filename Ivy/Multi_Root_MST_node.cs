@@ -129,13 +129,12 @@ namespace Ivy
       }
 
 
-      // roots holds only the roots left in Roots, the ones that match a node, and this list is
-      // the one passed to the split.
-      var roots = Roots;
+      // Roots now holds only the roots that match a node, and this list is the one passed to the
+      // split.
 
 
 
-      List<MGraph> sub_graphs = graph.MultiRootSubgraphsNode(roots, interval);
+      List<MGraph> sub_graphs = graph.MultiRootSubgraphsNode(Roots, interval);
 
       // Every subtree gets its leaf distances before output, as the other tree components do.
       sub_graphs.ForEach(x => x.LeafDistTreeNodes());

@@ -15,9 +15,9 @@ namespace Ivy
         /// <summary>
         /// A start of -1 guarantees a cache miss on the first solve.
         /// </summary>
-        private int testface = -1;
-        private MGraph djikstra2 = new MGraph();
-        private MGraphGoo modified = new MGraphGoo();
+        private int cachedStart = -1;
+        private MGraph cachedTree = new MGraph();
+        private MGraphGoo cachedGraph = new MGraphGoo();
         /// <summary>
         /// Initializes a new instance of the Shortest_Path_Component class.
         /// </summary>
@@ -62,19 +62,19 @@ namespace Ivy
             if (!DA.GetDataList(2, endlist)) return;
             // check if we have changed the inputs
 
-            if (testface != start || graph as object != modified as object)
+            if (cachedStart != start || graph as object != cachedGraph as object)
             {
-                MGraph G4 = new MGraph(graph.Value, true);
-                djikstra2 = G4.Djikstra(start, 32767);
-                testface = start;
-                modified = graph;
+                MGraph graphCopy = new MGraph(graph.Value, true);
+                cachedTree = graphCopy.Djikstra(start, short.MaxValue);
+                cachedStart = start;
+                cachedGraph = graph;
                
             }
             foreach (int end in endlist)
             {
                 // The end node is looked up by face id, like the start. The path is traced back
                 // from that node through its parents to the start.
-                MGraph pathresults = djikstra2.FollowParent2Root(djikstra2.nodes.Where(x => x.meshid == end).Single());
+                MGraph pathresults = cachedTree.FollowParent2Root(cachedTree.nodes.Where(x => x.meshid == end).Single());
                 outgoo.Add(new MGraphGoo(pathresults));
             }
 

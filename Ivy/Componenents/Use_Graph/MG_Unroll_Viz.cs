@@ -52,13 +52,13 @@ namespace Ivy.Componenents.Use_Graph
             
             double coef = 1.0;
             // Overwritten by the input default of 0 unless data collection fails.
-            int k = 10000;
+            int rootDistance = 10000;
 
             if (!DA.GetData(0, ref mg)) return;
 
             DA.GetData(1, ref faceInd);
             DA.GetData(2, ref coef);
-            DA.GetData(3, ref k);
+            DA.GetData(3, ref rootDistance);
 
 
             //Validations
@@ -101,15 +101,15 @@ namespace Ivy.Componenents.Use_Graph
             graph.RootDistTreeNodes();
 
 
-            List<int> changedMindList = new List<int>();
+            List<int> faceCorrespondence = new List<int>();
             List<List<Curve>> allCompCurves = new List<List<Curve>>();
 
 
             //Making the new flattened mesh
-            Mesh returnMesh = MeshTools.UnrollTree_Viz(graph, faceInd, coef, k, out changedMindList, out allCompCurves);
+            Mesh returnMesh = MeshTools.UnrollTree_Viz(graph, faceInd, coef, rootDistance, out faceCorrespondence, out allCompCurves);
 
             //Creating the transformed meshgraph
-            MGraph transformedGraph = graph.MakeMeshGraphFromFlatGraphPiece(returnMesh, changedMindList, allCompCurves);
+            MGraph transformedGraph = graph.MakeMeshGraphFromFlatGraphPiece(returnMesh, faceCorrespondence, allCompCurves);
 
             // The new graph's nodes are matched to the old root through their original mesh id,
             // since mesh ids change in the rebuilt mesh.

@@ -95,9 +95,9 @@ namespace Ivy.Componenents.Use_Graph
 
             // Edge directions are matched in each piece before the pieces are mapped back to the
             // original mesh.
-            foreach (MGraph gtest in splitGraphs)
+            foreach (MGraph piece in splitGraphs)
             {
-                gtest.MatchEdgeDirection();
+                piece.MatchEdgeDirection();
             }
 
 
@@ -109,9 +109,9 @@ namespace Ivy.Componenents.Use_Graph
             }
 
             DA.SetData(0, flatmesh);
-            DA.SetDataList(1, new List<MGraphGoo>(splitGraphs.Select(x => new MGraphGoo(x)).ToList()));
+            DA.SetDataList(1, splitGraphs.Select(x => new MGraphGoo(x)).ToList());
             // Each flat piece is wrapped in a fresh copy before output.
-            DA.SetDataList(2, new List<MGraphGoo>(origMeshSplits.Select(x => new MGraphGoo(new MGraph(x,true))).ToList()));
+            DA.SetDataList(2, origMeshSplits.Select(x => new MGraphGoo(new MGraph(x,true))).ToList());
             DA.SetDataList(3, splitedges);
         }
 

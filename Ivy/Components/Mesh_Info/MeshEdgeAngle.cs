@@ -41,9 +41,9 @@ namespace Ivy.Components.Mesh_Info
         {
             MGraphGoo meshgraph = new MGraphGoo();
             DA.GetData(0, ref meshgraph);
-            List<double> weights = new List<double>();
-            List<int> w_ids = new List<int>();
-            List<int> w_type = new List<int>();
+            List<double> angles = new List<double>();
+            List<int> edgeIds = new List<int>();
+            List<int> bendTypes = new List<int>();
 
             // The angle calculation reads face normals. They are rebuilt only when their count
             // differs from the face count, so a mesh whose normals are stale but equal in number
@@ -55,14 +55,14 @@ namespace Ivy.Components.Mesh_Info
                 MEdge.Bend type = 0;
                 // GetEdgeAngle returns the angle and sets the bend type through the out parameter.
                 // The type is recorded in the same step so the two lists stay aligned.
-                weights.Add(MEdge.GetEdgeAngle(meshgraph.Value.baseMesh, e.meshid, out type));
-                w_ids.Add(e.meshid);
-                w_type.Add((int)type);
+                angles.Add(MEdge.GetEdgeAngle(meshgraph.Value.baseMesh, e.meshid, out type));
+                edgeIds.Add(e.meshid);
+                bendTypes.Add((int)type);
             }
 
-            DA.SetDataList(0, w_ids);
-            DA.SetDataList(1, weights);
-            DA.SetDataList(2, w_type);
+            DA.SetDataList(0, edgeIds);
+            DA.SetDataList(1, angles);
+            DA.SetDataList(2, bendTypes);
         }
 
         /// <summary>

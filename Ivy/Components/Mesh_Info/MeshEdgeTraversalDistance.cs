@@ -37,8 +37,8 @@ namespace Ivy.Components.Mesh_Info
             MGraphGoo meshgraph = new MGraphGoo();
 
             DA.GetData(0, ref meshgraph);
-            List<double> weights = new List<double>();
-            List<int> w_ids = new List<int>();
+            List<double> distances = new List<double>();
+            List<int> edgeIds = new List<int>();
 
             foreach (MEdge e in meshgraph.Value.edges)
             {
@@ -46,12 +46,12 @@ namespace Ivy.Components.Mesh_Info
                 // face center. It is not the straight line between the centers. For example,
                 // centers 1.0 and 1.5 from the midpoint give 2.5, even when the straight gap is
                 // shorter.
-                weights.Add(e.GetEdgeTraversingDistance(meshgraph.Value.baseMesh));
-                w_ids.Add(e.meshid);
+                distances.Add(e.GetEdgeTraversingDistance(meshgraph.Value.baseMesh));
+                edgeIds.Add(e.meshid);
             }
 
-            DA.SetDataList(0, w_ids);
-            DA.SetDataList(1, weights);
+            DA.SetDataList(0, edgeIds);
+            DA.SetDataList(1, distances);
         }
 
         /// <summary>

@@ -38,9 +38,9 @@ namespace Ivy.Components.Mesh_Info
             DA.GetData(0, ref meshgraph);
             List<int> graphEdges = new List<int>();
             List<int> cutEdges = new List<int>();
-            List<int> stableEdges = new List<int>();
+            List<int> nakedEdges = new List<int>();
             // EdgeTypeLists fills three lists. Only the graph and cut lists are sent to outputs.
-            meshgraph.Value.EdgeTypeLists(out graphEdges, out cutEdges, out stableEdges);
+            meshgraph.Value.EdgeTypeLists(out graphEdges, out cutEdges, out nakedEdges);
             DA.SetDataList(0, graphEdges);
             DA.SetDataList(1, cutEdges);
         }

@@ -39,12 +39,12 @@ namespace Ivy.Components.Mesh_Info
             DA.GetDataTree(0, out MGraphTree);
             DA.GetDataTree(1, out stVerTree);
 
-            string pathmsg = "Tree paths do not match for the MeshGraph and the vertex id collections. \r\n" +
+            string listPathMsg = "Tree paths do not match for the MeshGraph and the vertex id collections. \r\n" +
                 "If you input a single list of MeshGraphs you need to have the vertex id tree in the {n;a} form where n \r\n" +
                 "is the number of MesghGraphs and a is the list of features for each MeshGraph";
-            string pathmsg1 = "Tree paths do not match for the MeshGraph and the vertex id collections. \r\n" +
+            string singlePathMsg = "Tree paths do not match for the MeshGraph and the vertex id collections. \r\n" +
                 "If you input a single MeshGraph you need to have the vertex id tree in the {a} form where a is the list of features for each MeshGraph";
-            string pathmsg3 = "Tree paths do not match for the MeshGraph and the vertex id collections. \r\n" +
+            string treePathMsg = "Tree paths do not match for the MeshGraph and the vertex id collections. \r\n" +
                 "If you input a tree of  MeshGraphs you need to have the vertex id tree in the {....;n;a} form where n \r\n" +
                 "is the number of MesghGraphs and a is the list of features for each MeshGraph";
 
@@ -65,10 +65,9 @@ namespace Ivy.Components.Mesh_Info
                 // With a single vertex branch, every graph in every branch is peeled from the same
                 // flattened start list, so one seed set serves all graphs.
                 List<int> flattstVerTree = stVerTree.FlattenData().Select(x => x.Value).ToList();
-                var allMGraphs = MGraphTree;
-                foreach (var p in allMGraphs.Paths)
+                foreach (var p in MGraphTree.Paths)
                 {
-                    var mgList = allMGraphs.Branch(p);
+                    var mgList = MGraphTree.Branch(p);
                     for (int i=0;i<mgList.Count;i++)
                     {
                         // Each graph gets its own output branch {p;i}, so graphs in the same input
@@ -86,7 +85,7 @@ namespace Ivy.Components.Mesh_Info
                 /// Here the user must have not simplified the tree correctly
                 if (inputDepth != 2 )
                 {
-                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, pathmsg);
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, listPathMsg);
                     return;
                 }
 
@@ -110,7 +109,7 @@ namespace Ivy.Components.Mesh_Info
                     // instead of being skipped, so no partial output tree is set.
                     if (stVerList.Count == 0)
                     {
-                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, pathmsg);
+                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, listPathMsg);
                         return;
                     }
                     /// Here we need to compute the orange peel for ALL the branches in the incoming tree
@@ -126,7 +125,7 @@ namespace Ivy.Components.Mesh_Info
                 // seed group.
                 if (inputDepth != 1)
                 {
-                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, pathmsg1);
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, singlePathMsg);
                     return;
                 }
                 List<List<int>> stVerList = new List<List<int>>();
@@ -139,7 +138,7 @@ namespace Ivy.Components.Mesh_Info
                 }
                 if (stVerList.Count == 0)
                 {
-                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, pathmsg);
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, listPathMsg);
                     return;
                 }
                 /// Here we need to compute the orange peel for ALL the branches in the incoming tree
@@ -170,7 +169,7 @@ namespace Ivy.Components.Mesh_Info
                         // tree-shape error.
                         if (stVerList.Count == 0)
                         {
-                            AddRuntimeMessage(GH_RuntimeMessageLevel.Error, pathmsg3);
+                            AddRuntimeMessage(GH_RuntimeMessageLevel.Error, treePathMsg);
                             return;
                         }
 

@@ -57,30 +57,30 @@ namespace Ivy.Components.Use_Graph
             MGraphGoo goo = new MGraphGoo();
             Vector3d dirA = new Vector3d();
             Vector3d dirB = new Vector3d();
-            var gl = new List<Curve>();
-            var gl2 = new List<Curve>();
+            var geometryA = new List<Curve>();
+            var geometryB = new List<Curve>();
 
             int ind = 0;
 
-            bool pFlap = false;
-            bool avVA = false;
-            bool avVB = false;
+            bool singleSided = false;
+            bool useDefaultDirA = false;
+            bool useDefaultDirB = false;
 
             DA.GetData(0, ref goo);
 
             // GetData returns false when the optional direction is not connected, and the average
             // face normal is used in its place.
             if (!DA.GetData(1, ref dirA))
-                avVA = true;
+                useDefaultDirA = true;
             if (!DA.GetData(2, ref dirB))
-                avVB = true;
+                useDefaultDirB = true;
 
-            DA.GetDataList(3, gl);
+            DA.GetDataList(3, geometryA);
 
             // With no side B geometry the single sided Flap constructor is used, and dirB is
             // ignored.
-            if (!DA.GetDataList(4, gl2))
-                pFlap = true;
+            if (!DA.GetDataList(4, geometryB))
+                singleSided = true;
 
             // The edge index has no default, so without input it stays 0 and the flap goes on the
             // first topology edge.
@@ -90,7 +90,7 @@ namespace Ivy.Components.Use_Graph
 
             // The fallback direction is the mean of the adjacent face normals, e.g. a single face
             // with normal (0,0,1) gives (0,0,1).
-            if (avVA)
+            if (useDefaultDirA)
             {
                 int[] inds = goo.Value.baseMesh.TopologyEdges.GetConnectedFaces(ind);
                 Vector3d avV = new Vector3d(0, 0, 0);
@@ -103,7 +103,7 @@ namespace Ivy.Components.Use_Graph
             }
             // Side B defaults to side A's direction, including the derived normal when A was also
             // left out.
-            if (avVB)
+            if (useDefaultDirB)
             {
                 dirB = dirA;
             }
@@ -111,10 +111,10 @@ namespace Ivy.Components.Use_Graph
 
 
             Flap myFlap = new Flap();
-            if (pFlap)
-                myFlap = new Flap(ln.From, ln.To, dirA, gl, ind);
+            if (singleSided)
+                myFlap = new Flap(ln.From, ln.To, dirA, geometryA, ind);
             else
-                myFlap = new Flap(ln.From, ln.To, dirA, dirB, gl, gl2, ind);
+                myFlap = new Flap(ln.From, ln.To, dirA, dirB, geometryA, geometryB, ind);
             DA.SetData(0, new FlapGoo(myFlap));
         }
 

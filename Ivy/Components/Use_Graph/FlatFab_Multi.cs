@@ -124,11 +124,11 @@ namespace Ivy.Components.Use_Graph
             foreach (GH_Path path in inputSplit.Paths)
             {
                 MGraph OriGraph = inputSplit.get_DataItem(path, 0).Value.OriGraph;
-                List<MGraph> baseGraphs = new List<MGraph>(inputSplit.get_DataList(path).Select(x => x.Value)); //IN
-                List<MGraph> baseGraphs2 = new List<MGraph>(inputFlat.get_DataList(path).Select(x => x.Value)); //IN
+                List<MGraph> splitGraphs = new List<MGraph>(inputSplit.get_DataList(path).Select(x => x.Value)); //IN
+                List<MGraph> flatGraphs = new List<MGraph>(inputFlat.get_DataList(path).Select(x => x.Value)); //IN
                 // Copies of the split graphs are used so that FlapsCustom can fill labels,
                 // placeholders and flaps without touching the input graphs.
-                List<MGraph> resetGraphs = baseGraphs.Select(x => new MGraph(x, true)).ToList();
+                List<MGraph> resetGraphs = splitGraphs.Select(x => new MGraph(x, true)).ToList();
 
                 HashSet<int> edgesConsidered;
                 // Writes into resetGraphs and reports in edgesConsidered the mesh edges that got a
@@ -138,29 +138,29 @@ namespace Ivy.Components.Use_Graph
                 // The total list grows across every path, so each branch records its start and
                 // reads its own outlines as curvesStart + i.
                 int curvesStart = baseMeshCurvesTOT.Count;
-                for (int i = 0; i < baseGraphs2.Count; i++)
+                for (int i = 0; i < flatGraphs.Count; i++)
                 {
 
-                    List<Curve> aux1 = new List<Curve>();
+                    List<Curve> outlineCurves = new List<Curve>();
 
                     //makes nakedcurves using the already unrolled parts
-                    var holes = baseGraphs2[i].baseMesh.GetOutlines(loc);
-                    aux1.AddRange(holes.Select(x => x.ToNurbsCurve()));
+                    var outlines = flatGraphs[i].baseMesh.GetOutlines(loc);
+                    outlineCurves.AddRange(outlines.Select(x => x.ToNurbsCurve()));
                     // The outlines from the flat graph are joined into closed curves, and flap
                     // cuts are later trimmed against them.
-                    baseMeshCurvesTOT.Add(MeshTools.ItterativeUnion(aux1)); //makes continuous closed polylines out of the naked curves
+                    baseMeshCurvesTOT.Add(MeshTools.ItterativeUnion(outlineCurves)); //makes continuous closed polylines out of the naked curves
 
-                    Point3d center = MeshTools.AverageCenterPoints(holes);
+                    Point3d center = MeshTools.AverageCenterPoints(outlines);
 
-                    for (int k = 0; k < baseGraphs2[i].nodes.Count; k++)
+                    for (int k = 0; k < flatGraphs[i].nodes.Count; k++)
                     {
                         // In-node curves go under path + part index + the node's origMeshid, e.g.
                         // {0;2} part 1 face 7 gives {0;2;1;7}.
                         GH_Path path2 = new GH_Path(path.AppendElement(i));
-                        path2 = path2.AppendElement(baseGraphs2[i].nodes[k].origMeshid);
+                        path2 = path2.AppendElement(flatGraphs[i].nodes[k].origMeshid);
 
                         //in node geoemtry curves
-                        curvesInnode.AppendRange(baseGraphs2[i].nodes[k].inNode.Select(x => new GH_Curve(x)).ToList(), path2);
+                        curvesInnode.AppendRange(flatGraphs[i].nodes[k].inNode.Select(x => new GH_Curve(x)).ToList(), path2);
 
                     }
                 }
@@ -193,36 +193,36 @@ namespace Ivy.Components.Use_Graph
                         text.AppendRange(stringVS.Select(tx => new GH_String(tx)), pathEdge);
 
                         //forach edge of mesh in node gets added to either the cutline curves, or the bend curves
-                        foreach (int ies in node.tEdges)
+                        foreach (int edgeId in node.tEdges)
                         {
                             // A flapped edge with custom flap geometry is cut along that geometry,
                             // trimmed against this part's outline.
-                            if (edgesConsidered.Contains(ies) && node.customFlaps[node.tEdges.IndexOf(ies)] != null)
+                            if (edgesConsidered.Contains(edgeId) && node.customFlaps[node.tEdges.IndexOf(edgeId)] != null)
                             {
-                                curvesCut.AppendRange(MeshTools.CurveCut(node.customFlaps[node.tEdges.IndexOf(ies)], baseMeshCurvesTOT[curvesStart + i], loc).Select(x => new GH_Curve(x)), pathEdge);
+                                curvesCut.AppendRange(MeshTools.CurveCut(node.customFlaps[node.tEdges.IndexOf(edgeId)], baseMeshCurvesTOT[curvesStart + i], loc).Select(x => new GH_Curve(x)), pathEdge);
                             }
                             // A flapped edge with no custom geometry is cut straight along its
                             // node line; this if starts the chain that classifies the remaining
                             // edges.
-                            if (edgesConsidered.Contains(ies) && node.customFlaps[node.tEdges.IndexOf(ies)] == null)
+                            if (edgesConsidered.Contains(edgeId) && node.customFlaps[node.tEdges.IndexOf(edgeId)] == null)
                             {
-                                curvesCut.Append(new GH_Curve(node.nodeLines[node.tEdges.IndexOf(ies)]), pathEdge);
+                                curvesCut.Append(new GH_Curve(node.nodeLines[node.tEdges.IndexOf(edgeId)]), pathEdge);
                             }
-                            else if (OriGraph.baseMesh.TopologyEdges.GetConnectedFaces(ies).Length == 1)
+                            else if (OriGraph.baseMesh.TopologyEdges.GetConnectedFaces(edgeId).Length == 1)
                             {
-                                curvesCut.Append(new GH_Curve(node.nodeLines[node.tEdges.IndexOf(ies)]), pathEdge);
+                                curvesCut.Append(new GH_Curve(node.nodeLines[node.tEdges.IndexOf(edgeId)]), pathEdge);
                             }
-                            else if (OriGraph.edgeDict[ies].bend == MEdge.Bend.Concave)
+                            else if (OriGraph.edgeDict[edgeId].bend == MEdge.Bend.Concave)
                             {
-                                curvesFlat.Append(new GH_Curve(node.nodeLines[node.tEdges.IndexOf(ies)]), pathEdge);
+                                curvesFoldIn.Append(new GH_Curve(node.nodeLines[node.tEdges.IndexOf(edgeId)]), pathEdge);
                             }
-                            else if (OriGraph.edgeDict[ies].bend == MEdge.Bend.Convex)
+                            else if (OriGraph.edgeDict[edgeId].bend == MEdge.Bend.Convex)
                             {
-                                curvesFoldOut.Append(new GH_Curve(node.nodeLines[node.tEdges.IndexOf(ies)]), pathEdge);
+                                curvesFoldOut.Append(new GH_Curve(node.nodeLines[node.tEdges.IndexOf(edgeId)]), pathEdge);
                             }
                             else
                             {
-                                curvesFoldIn.Append(new GH_Curve(node.nodeLines[node.tEdges.IndexOf(ies)]), pathEdge);
+                                curvesFlat.Append(new GH_Curve(node.nodeLines[node.tEdges.IndexOf(edgeId)]), pathEdge);
                             }
                         }
 
@@ -244,12 +244,12 @@ namespace Ivy.Components.Use_Graph
             GH_Structure<GH_Plane> ph = placeholders.Duplicate();
             GH_Structure<GH_Curve> cN = curvesInnode.Duplicate();
 
-            // curvesFlat holds the concave (fold-in) lines and curvesFoldIn the rest, so output 1,
-            // FoldIn, gets cF and output 3, Flat, gets cFI, as in FlatFab; the others go in order.
+            // curvesFoldIn holds the concave (fold-in) lines and curvesFlat the rest, so output 1,
+            // FoldIn, gets cFI and output 3, Flat, gets cF, as in FlatFab; the others go in order.
             DA.SetDataTree(0, cC);
-            DA.SetDataTree(1, cF);
+            DA.SetDataTree(1, cFI);
             DA.SetDataTree(2, cFO);
-            DA.SetDataTree(3, cFI);
+            DA.SetDataTree(3, cF);
             DA.SetDataTree(4, text);
             DA.SetDataTree(5, ph);
             DA.SetDataTree(6, cN);
